@@ -1,0 +1,65 @@
+/*
+ * Provides two file helpers for a package folder: one makes sure a default file exists there, and
+ * the other copies a file into a subfolder and returns its relative path.
+ */
+using System;
+using System.IO;
+using App.Text;
+
+namespace App.Excel {
+    internal static class FileHelper {
+        /// <summary>
+        /// Creates the folder first. An existing marked file is copied under a second pooled name,
+        /// overwriting any older copy, and then ExtractEmbeddedResource is called for the path. An
+        /// existing unmarked file is returned untouched, and a missing file goes straight to
+        /// extraction.
+        /// </summary>
+        public static string EnsureDefaultFile(string folder) {
+            Directory.CreateDirectory(folder);
+            string path = Path.Combine(folder, StringPool.GetString677());
+            if (File.Exists(path) && OfficePackageTools.IsMarkedArchive(path)) {
+                File.Copy(path, Path.Combine(folder, StringPool.GetString678()), true);
+            } else if (File.Exists(path)) {
+                return path;
+            }
+            OfficePackageTools.ExtractEmbeddedResource(path);
+            return path;
+        }
+
+        /// <summary>Копирует файл в подпапку и возвращает путь относительно корневой папки.</summary>
+        public static string CopyIntoFolder(string root, string subfolder, string source) {
+            string folder = Path.Combine(root, subfolder);
+            Directory.CreateDirectory(folder);
+            string fullSource = Path.GetFullPath(source);
+            // A source that is already in the target folder is not copied; the path comparison
+            // ignores case.
+            if (string.Equals(Path.GetDirectoryName(fullSource), Path.GetFullPath(folder), StringComparison.OrdinalIgnoreCase)) {
+                return Path.Combine(subfolder, Path.GetFileName(fullSource));
+            }
+            string name = Path.GetFileNameWithoutExtension(fullSource);
+            string extension = Path.GetExtension(fullSource);
+            string target = Path.Combine(folder, name + extension);
+            int counter = 2;
+            // Names are probed from counter 2 upward. An existing candidate with the same byte
+            // length as the source is reused instead of copied, because only the lengths are
+            // compared.
+            while (File.Exists(target)) {
+                if (new FileInfo(target).Length == new FileInfo(fullSource).Length) {
+                    return Path.Combine(subfolder, Path.GetFileName(target));
+                }
+                target = Path.Combine(folder, string.Format(StringPool.GetString681(), name, counter, extension));
+                counter++;
+            }
+            File.Copy(fullSource, target);
+            return Path.Combine(subfolder, Path.GetFileName(target));
+        }
+    }
+
+    internal sealed class ReadOnlyStringList {
+        private readonly System.Collections.Generic.IReadOnlyList<string> names;
+
+        public System.Collections.Generic.IReadOnlyList<string> GetNames() {
+            return this.names;
+        }
+    }
+}

@@ -1,0 +1,236 @@
+/*
+ * Keeps a hidden template workbook in step with the user's working copy. RefreshWorkspaceWorkbook
+ * appends working-sheet rows whose column-A key the template lacks, creating the template sheet on
+ * first use, and uses LastDataRow to find where to append. The zip helpers read the packaged
+ * template either as a temporary file or as an archive whose entry holds a version number.
+ * EnsureDefinedNameAliasForKnownWorksheets rebuilds one sheet's names against another sheet, and
+ * FreezeHeaderRow locks the header panes in the active window.
+ */
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
+
+using App.Text;
+using Microsoft.Office.Interop.Excel;
+
+namespace App.Widgets
+{
+    /// <summary>Copies rows and defined names between the working workbook and the embedded template workbook.</summary>
+    internal static class SheetMerger
+    {
+        #region Public resource-level contract
+
+        /// <summary>Embedded resource name.</summary>
+        private const string WorkspaceResourceName = "ptoPRO.Workspace.xlsx";
+
+        public const string FormatVersion = "1.1";
+
+        #endregion
+
+        /* ---------------------------------------------------------------------
+         * Internal helpers
+         * ------------------------------------------------------------------- */
+
+        private static void EnsureDefinedNameAliasForKnownWorksheets(Microsoft.Office.Interop.Excel.Worksheet sourceSheet, Microsoft.Office.Interop.Excel.Worksheet target)
+        {
+            // The target sheet name is wrapped and escaped by pooled strings so it can stand
+            // before '!' in a reference formula.
+            string targetPrefix = StringPool.GetString19() + target.Name.Replace(StringPool.GetString19(), StringPool.GetString20()) + StringPool.GetString21();
+            foreach (Microsoft.Office.Interop.Excel.Name dn in sourceSheet.Names)
+            {
+                // Strips any sheet qualifier: "Sheet1!Total" gives "Total", and a name with no '!'
+                // gives IndexOf of -1, so Substring(0) keeps the whole name.
+                string bare = dn.Name.Substring(dn.Name.IndexOf('!') + 1);
+                string refTo = dn.RefersTo as string ?? StringPool.GetString18();
+                int bang = refTo.IndexOf('!');
+                // A reference with no '!' stays as it is; otherwise everything before the first
+                // '!' is replaced by the target sheet prefix.
+                string prefixed = bang < 0 ? refTo : StringPool.GetString22() + targetPrefix + refTo.Substring(bang + 1);
+                try
+                {
+                    // An existing name with the same bare text is deleted before Add, so it is
+                    // replaced rather than kept; Item throws COMException when no such name
+                    // exists.
+                    target.Names.Item(bare, Type.Missing, Type.Missing).Delete();
+                }
+                catch (COMException)
+                {
+                    /* nothing to delete yet */
+                }
+                target.Names.Add(bare, prefixed, dn.Visible);
+            }
+        }
+
+        private static Microsoft.Office.Interop.Excel.Worksheet FindRequiredDataWorksheet(Microsoft.Office.Interop.Excel.Workbook workbook)
+        {
+            // Returns the first sheet in workbook order whose name is not the staging sheet's
+            // (compared case-insensitively), so sheet order decides the result.
+            foreach (Microsoft.Office.Interop.Excel.Worksheet sheet in workbook.Worksheets)
+                if (!string.Equals(sheet.Name, StringPool.GetString267(), StringComparison.OrdinalIgnoreCase))
+                    return sheet;
+
+            // Reached when every sheet is the staging sheet or the workbook has no worksheets.
+            throw new InvalidOperationException(StringPool.GetString268());
+        }
+
+        private static void RefreshWorkspaceWorkbook(Microsoft.Office.Interop.Excel.Workbook current, Microsoft.Office.Interop.Excel.Workbook embedded)
+        {
+            // The working copy must already hold this sheet; only the template side is created
+            // when missing.
+            Microsoft.Office.Interop.Excel.Worksheet currentSheet = current.Worksheets[StringPool.GetString267()];
+            Microsoft.Office.Interop.Excel.Worksheet embeddedSheet;
+            try { embeddedSheet = embedded.Worksheets[StringPool.GetString267()]; }
+            catch (COMException) {
+                // The new sheet goes after the last sheet, takes a copy of the working header row,
+                // and is made very hidden so it cannot be unhidden from the normal UI.
+                Microsoft.Office.Interop.Excel.Worksheet lastSheet = embedded.Worksheets[embedded.Worksheets.Count];
+                embeddedSheet = embedded.Worksheets.Add(Type.Missing, lastSheet);
+                embeddedSheet.Name = StringPool.GetString267();
+                currentSheet.Rows[1].Copy(embeddedSheet.Rows[1]);
+                embeddedSheet.Visible = XlSheetVisibility.xlSheetVeryHidden;
+            }
+
+            // Keys are matched case-insensitively, so "Design" and "design" count as the same row.
+            HashSet<string> embeddedStageNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            int embeddedLastRow = LastDataRow(embeddedSheet);
+            // Row 1 is the header, so keys start at row 2; on an empty sheet LastDataRow returns 1
+            // and nothing is read.
+            for (int row = 2; row <= embeddedLastRow; row++)
+                embeddedStageNames.Add(Convert.ToString(embeddedSheet.Cells[row, 1].Value2) ?? StringPool.GetString18());
+
+            // embeddedLastRow keeps rising as rows are appended, so each copy lands on the next
+            // free template row: with 5 template rows, the first new key goes to row 6.
+            for (int row = 2; row <= LastDataRow(currentSheet); row++)
+            {
+                string stageName = Convert.ToString(currentSheet.Cells[row, 1].Value2) ?? StringPool.GetString18();
+                // Rows with an empty key are never copied.
+                bool skip = stageName.Length == 0 || embeddedStageNames.Contains(stageName);
+
+                if (!skip)
+                {
+                    embeddedLastRow++;
+                    currentSheet.Rows[row].Copy(embeddedSheet.Rows[embeddedLastRow]);
+                }
+            }
+        }
+
+        private static void FreezeHeaderRow(Microsoft.Office.Interop.Excel.Application application, Microsoft.Office.Interop.Excel.Worksheet sheet, int row, int column)
+        {
+            try
+            {
+                Microsoft.Office.Interop.Excel.Window window = application.ActiveWindow;
+                window.FreezePanes = false;
+                // Scrolling A1 to the top-left first makes the frozen split sit at the intended
+                // rows rather than at the current scroll point.
+                application.Goto(sheet.Cells[1, 1], true);
+                // Panes freeze above and left of the active cell: row 2 and column 0 select A2,
+                // which freezes row 1 only.
+                sheet.Cells[row, column + 1].Select();
+                window.FreezePanes = true;
+                sheet.Cells[row + 1, column + 1].Select();
+            }
+            catch (COMException)
+            {
+                /* Freezing panes is cosmetic */
+            }
+        }
+
+        #region File and zip helpers
+
+        /// <summary>Returns the internal version marker of the embedded workbook resource.</summary>
+        private static int WorkspaceResourceInternalVersion()
+        {
+            // Only the first group of the pattern is parsed; int.Parse throws if it is not a plain
+            // integer.
+            using (Stream stream = typeof(SheetMerger).Assembly.GetManifestResourceStream(StringPool.GetString272()) ?? throw new InvalidOperationException(StringPool.GetString273()))
+            using (ZipArchive archive = new ZipArchive(stream, ZipArchiveMode.Read))
+            using (StreamReader reader = new StreamReader((archive.GetEntry(StringPool.GetString274()) ?? throw new InvalidOperationException(StringPool.GetString275())).Open()))
+            {
+                char[] buffer = new char[4096];
+                // Only the first 4096 characters of the entry are searched, so the marker must
+                // appear near its start.
+                Match match = Regex.Match(new string(buffer, 0, reader.Read(buffer, 0, buffer.Length)), StringPool.GetString276());
+                if (!match.Success)
+                    throw new InvalidOperationException(StringPool.GetString277());
+                return int.Parse(match.Groups[1].Value);
+            }
+        }
+
+        private static string ExtractEmbeddedWorkbook()
+        {
+            // A new GUID names each extracted copy, so repeated calls never overwrite an earlier
+            // file.
+            string path = Path.Combine(Path.GetTempPath(), StringPool.GetString221(), string.Format(StringPool.GetString278(), Guid.NewGuid()));
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            using (Stream stream = typeof(SheetMerger).Assembly.GetManifestResourceStream(StringPool.GetString272()) ?? throw new InvalidOperationException(StringPool.GetString273()))
+            using (FileStream file = File.Create(path))
+                stream.CopyTo(file);
+            return path;
+        }
+
+        private static void SilentlyDelete(string path)
+        {
+            // Only IOException is swallowed; other failures from File.Delete still reach the
+            // caller.
+            try { File.Delete(path); }
+            catch (IOException) { }
+        }
+
+        #endregion
+
+        #region Last-row helpers
+
+        private static int LastDataRow(Microsoft.Office.Interop.Excel.Worksheet sheet)
+        {
+            Microsoft.Office.Interop.Excel.Range used = sheet.UsedRange;
+            // Adds the used range's start row to its height: a used range of B3:D7 gives 3 + 5 - 1
+            // = 7.
+            return used.Row + used.Rows.Count - 1;
+        }
+
+        private static int LastDataColumn(Microsoft.Office.Interop.Excel.Worksheet sheet)
+        {
+            Microsoft.Office.Interop.Excel.Range used = sheet.UsedRange;
+            return used.Column + used.Columns.Count - 1;
+        }
+
+        private static int? TryGetShapeRow(Microsoft.Office.Interop.Excel.Shape shape)
+        {
+            // Returns null when Excel raises a COMException for the shape's top-left cell.
+            try { return shape.TopLeftCell.Row; }
+            catch (COMException) { return null; }
+        }
+
+        #endregion
+    }
+
+    /// <summary>
+    /// Holds eight values that are set only in the constructor and cannot change afterwards.
+    /// </summary>
+    internal sealed class MergeRequest
+    {
+        public int Index { get; }
+        public int Order { get; }
+        public string Name { get; }
+        public string Path { get; }
+        public string Label { get; }
+        public string Prefix { get; }
+        public string Suffix { get; }
+        public bool IsEnabled { get; }
+
+        public MergeRequest(int index, int order, string name, string path, string label, string prefix, string suffix, bool isEnabled)
+        {
+            Index = index;
+            Order = order;
+            Name = name;
+            Path = path;
+            Label = label;
+            Prefix = prefix;
+            Suffix = suffix;
+            IsEnabled = isEnabled;
+        }
+    }
+}

@@ -1,0 +1,160 @@
+/*
+ * Wraps worksheet access for the room sheets: named ranges, marker shapes and sheet-level names.
+ * The private helpers GetNamedRange, GetShapeText and GetTopLeftCell turn COM failures into null
+ * or a fallback string, so the public helpers test for null instead of catching. A marker shape is
+ * one whose trimmed text starts with one shared pool string, whether it is found by row band or by
+ * a name suffix. The class holds no state, and every call reads the sheet afresh.
+ */
+using System;
+using System.Runtime.InteropServices;
+using App.Excel;
+using App.Text;
+
+namespace App.Widgets
+{
+    using Excel = Microsoft.Office.Interop.Excel;
+
+    internal static class SheetHelpers
+    {
+        public const string ToggleRoomName = "fennoVan_ToggleRoom";
+        public const string TemplateName = "fennoVan_Template";
+        public const string TemplateClearNumbersName = "fennoVan_TemplateClearNumbers";
+        public const string RoomNamePrefix = "fennoVan_Room_";
+
+        /// <summary>
+        /// True when the pool name resolves to a range on this sheet, because a missing name yields
+        /// null from GetNamedRange.
+        /// </summary>
+        public static bool HasToggleRoom(Excel.Worksheet ws) => (GetNamedRange(ws, StringPool.GetString228()) is object);
+        public static void DeleteToggleNames(Excel.Worksheet ws)
+        {
+            // Each name is deleted on its own, so a missing first name does not stop the second
+            // from being removed.
+            foreach (var name in new string[] { StringPool.GetString228(), StringPool.GetString229() })
+                try { ws.Names.Item(name).Delete(); } catch (COMException) { }
+        }
+
+        public static bool ToggleRowHidden(Excel.Worksheet ws, string name)
+        {
+            Excel.Range range = GetNamedRange(ws, name);
+            if (range is null)
+                return false;
+            Excel.Range entireRow = range.EntireRow;
+            // Hidden is a boolean only when all rows agree. Any other value, such as a mixed
+            // state, counts as shown, so the toggle then hides every row.
+            object hidden = range.EntireRow.Hidden;
+            entireRow.Hidden = !(hidden is bool && (bool)hidden);
+            return true;
+        }
+
+        private static Excel.Shape FindShape(Excel.Worksheet ws, string name)
+        {
+            try { return ws.Shapes.Item(name); }
+            catch (Exception e) when (e is COMException || e is ArgumentException) { }
+            // Without an exact name match, a regex pulls a part out of the name. The loop then
+            // wants a shape whose longer name ends with a separator plus that part and whose text
+            // carries the marker.
+            var match = System.Text.RegularExpressions.Regex.Match(name, StringPool.GetString235());
+            if (!match.Success)
+                return null;
+            foreach (Excel.Shape shape in ws.Shapes)
+            {
+                string n = shape.Name;
+                if (n.Length > match.Value.Length + 1
+                    && n.EndsWith(StringPool.GetString236() + match.Value, StringComparison.Ordinal)
+                    && GetShapeText(shape).Trim().StartsWith(StringPool.GetString237(), StringComparison.Ordinal))
+                    return shape;
+            }
+            return null;
+        }
+        public static int GetShapeColumn(Excel.Worksheet ws, int first, int last)
+        {
+            Excel.Shape hash = FindShapeInRows(ws, first, last);
+            if (hash is null)
+                return 1;
+            // A missing shape and an unreadable top-left cell both give column 1.
+            return GetTopLeftCell(hash)?.Column ?? 1;
+        }
+        private static readonly System.Text.RegularExpressions.Regex ShapeNamePattern = new System.Text.RegularExpressions.Regex(StringPool.GetString245(), System.Text.RegularExpressions.RegexOptions.Compiled);
+
+        internal static void PrefixShapeName(Excel.Shape shape, string cut)
+        {
+            // Any failure to rename is ignored, and the shape keeps its current name.
+            try { shape.Name = StringPool.GetString234() + cut; }
+            catch (Exception) { }
+        }
+
+        internal static Excel.Shape FindShapeInRows(Excel.Worksheet ws, int first, int last)
+        {
+            foreach (Excel.Shape shape in ws.Shapes)
+            {
+                Excel.Range root = GetTopLeftCell(shape);
+                // Rows first and last are inclusive. Shapes whose top-left cell cannot be read are
+                // skipped, and the first match in Shapes order wins.
+                if (root is object
+                    && root.Row >= first && root.Row <= last
+                    && GetShapeText(shape).Trim().StartsWith(StringPool.GetString237(), StringComparison.Ordinal))
+                    return shape;
+            }
+            return null;
+        }
+
+        private static void ClearNumbers(Excel.Range titleCell)
+        {
+            try
+            {
+                Excel.Range room = ExcelHelpers2.IntersectWithUsedRange(titleCell);
+                if (room is object)
+                    room.SpecialCells(Excel.XlCellType.xlCellTypeConstants, Excel.XlSpecialCellsValue.xlNumbers).Value2 = 0;
+            }
+            catch (COMException) { }
+        }
+
+        private static bool TemplateNameDiffers(Excel.Worksheet ws)
+        {
+            try
+            {
+                string refersTo = ws.Names.Item(StringPool.GetString229()).RefersTo as string;
+                // A missing name, a RefersTo that is not a string, or a trimmed value that differs
+                // all count as differing.
+                return refersTo is null || refersTo.Trim() != StringPool.GetString231();
+            }
+            catch (COMException)
+            {
+                return true;
+            }
+        }
+
+        private static void SetName(Excel.Worksheet ws, string name, string literalValue)
+        {
+            try { ws.Names.Item(name).Delete(); } catch (COMException) { }
+            // The earlier delete clears any existing entry, and Add then creates a sheet-level
+            // name with Visible false.
+            ws.Names.Add(name, literalValue, false);
+        }
+
+        private static string EscapeQuotes(string v) => v.Replace(StringPool.GetString19(), StringPool.GetString20());
+
+        internal static string GetShapeText(Excel.Shape shape)
+        {
+            // Shapes without a text frame throw COMException. Both that case and null text fall
+            // back to the same pool string.
+            try { return shape.TextFrame.Characters().Text ?? StringPool.GetString18(); }
+            catch (COMException) { return StringPool.GetString18(); }
+        }
+
+        internal static Excel.Range GetTopLeftCell(Excel.Shape shape)
+        {
+            try { return shape.TopLeftCell; }
+            catch (COMException) { return null; }
+        }
+
+        private static Excel.Range GetNamedRange(Excel.Worksheet ws, string name)
+        {
+            // A name that does not resolve on this sheet throws COMException, which becomes null
+            // here.
+            try { return ws.Range[name]; }
+            catch (COMException) { return null; }
+        }
+    }
+}
