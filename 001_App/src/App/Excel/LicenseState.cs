@@ -27,9 +27,9 @@ internal static partial class LicenseState
             Version? version = typeof(LicenseState).Assembly.GetName().Version;
             if (version == null)
             {
-                return UiStrings.StringPool.GetString18();
+                return App.Text.StringPool.GetString18();
             }
-            return string.Format(UiStrings.StringPool.VersionFormat(), version.Major, version.Minor, version.Build);
+            return string.Format(App.Text.StringPool.VersionFormat(), version.Major, version.Minor, version.Build);
         }
     }
 
@@ -42,9 +42,9 @@ internal static partial class LicenseState
             // joined with the separator.
             if (plans.Count == 0)
             {
-                return UiStrings.StringPool.DefaultPurchaseUrl();
+                return App.Text.StringPool.DefaultPurchaseUrl();
             }
-            return UiStrings.StringPool.PurchaseUrlPrefix() + string.Join(UiStrings.StringPool.PlanSeparator(), plans);
+            return App.Text.StringPool.PurchaseUrlPrefix() + string.Join(App.Text.StringPool.PlanSeparator(), plans);
         }
     }
 
@@ -97,10 +97,10 @@ internal static partial class LicenseState
     {
         try
         {
-            using (RegistryKey? key = Registry.CurrentUser.CreateSubKey(UiStrings.StringPool.SettingsKeyPath()))
+            using (RegistryKey? key = Registry.CurrentUser.CreateSubKey(App.Text.StringPool.SettingsKeyPath()))
             {
                 // Stored as Unix seconds in invariant-culture text; registry errors are ignored.
-                key?.SetValue(UiStrings.StringPool.LastSyncValue(),
+                key?.SetValue(App.Text.StringPool.LastSyncValue(),
                     DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString(CultureInfo.InvariantCulture));
             }
         }

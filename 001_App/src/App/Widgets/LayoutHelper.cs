@@ -22,7 +22,7 @@ internal static class LayoutHelper
         {
             if (!control.Visible) { continue; }
             // Controls tagged with this pooled string are left out of the stack.
-            if (control.Tag as string == UiStrings.StringPool.GetString27()) { continue; }
+            if (control.Tag as string == App.Text.StringPool.GetString27()) { continue; }
             var itemWidth = Math.Max(Theme.ScaleInt(40), width - control.Margin.Horizontal);
             switch (control)
             {
@@ -41,7 +41,7 @@ internal static class LayoutHelper
                     break;
                 default:
                     // Controls with this other tag keep their own width.
-                    if (control.Tag as string != UiStrings.StringPool.GetString28()) { control.Width = itemWidth; }
+                    if (control.Tag as string != App.Text.StringPool.GetString28()) { control.Width = itemWidth; }
                     break;
             }
             control.Location = new Point(x + control.Margin.Left, bottom + control.Margin.Top);

@@ -30,13 +30,13 @@ namespace App.Widgets
                 {
                     // Text is the displayed text; when it isn't a string the pooled fallback is
                     // used, and both caption and value are trimmed.
-                    string caption = (cell.Text as string ?? UiStrings.StringPool.GetString18()).Trim();
-                    string value = (((Range)sheet.Cells[cell.Row + 1, cell.Column]).Text as string ?? UiStrings.StringPool.GetString18()).Trim();
+                    string caption = (cell.Text as string ?? App.Text.StringPool.GetString18()).Trim();
+                    string value = (((Range)sheet.Cells[cell.Row + 1, cell.Column]).Text as string ?? App.Text.StringPool.GetString18()).Trim();
                     // A blank caption is replaced by the cell's relative A1 address, such as C2,
                     // so every entry still has a label.
                     columns.Add(new Notice(
                         cell.Column,
-                        caption.Length == 0 ? ((string)cell.Address[false, false, XlReferenceStyle.xlA1] ?? UiStrings.StringPool.GetString18()) : caption,
+                        caption.Length == 0 ? ((string)cell.Address[false, false, XlReferenceStyle.xlA1] ?? App.Text.StringPool.GetString18()) : caption,
                         value));
                 }
             return columns;
@@ -75,7 +75,7 @@ namespace App.Widgets
 
         private static void WriteLabelRow(Worksheet sheet, int row, string text)
         {
-            sheet.Cells[row, 1].Value2 = UiStrings.StringPool.GetString26();
+            sheet.Cells[row, 1].Value2 = App.Text.StringPool.GetString26();
             sheet.Cells[row, 2].Value2 = text;
             Range labelRange = sheet.Range[sheet.Cells[row, 1], sheet.Cells[row, 2]];
             labelRange.Font.Bold = true;

@@ -22,7 +22,7 @@ internal sealed class SplitterHandle : Control
         Cursor = Cursors.VSplit;
         Width = Theme.ScaleInt(10);
         BackColor = Theme.NeutralLight;
-        TooltipHelper.SetTooltip(this, UiStrings.StringPool.GetString29());
+        TooltipHelper.SetTooltip(this, App.Text.StringPool.GetString29());
     }
     
     public event Action<int> DragMoved;
