@@ -59,20 +59,32 @@ internal static class StringPool
     public static string GetString89() => nameof(GetString89);
     public static string GetString115() => nameof(GetString115);
     public static string GetString120() => nameof(GetString120);
-    public static string GetString146() => nameof(GetString146);
-    public static string GetString162() => nameof(GetString162);
-    public static string GetString167() => nameof(GetString167);
-    public static string GetString169() => nameof(GetString169);
-    public static string GetString171() => nameof(GetString171);
-    public static string GetString174() => nameof(GetString174);
-    public static string GetString179() => nameof(GetString179);
-    public static string GetString180() => nameof(GetString180);
-    public static string GetString181() => nameof(GetString181);
-    public static string GetString208() => nameof(GetString208);
+    // Windows line break, turned into GetString218 before lines are split (LayoutEngine.SplitLines, dialogs)
+    public static string GetString146() => "\r\n";
+    // Main document part of a .docx package, read by OfficePackageTools
+    public static string GetString162() => "word/document.xml";
+    // WordprocessingML namespace, read by OfficePackageTools and LayoutEngine
+    public static string GetString167() => "http://schemas.openxmlformats.org/wordprocessingml/2006/main";
+    // WordprocessingML text element
+    public static string GetString169() => "t";
+    // WordprocessingML width attribute and character-scale element, read by LayoutEngine
+    public static string GetString171() => "w";
+    // WordprocessingML character-spacing element, read by LayoutEngine.GetOffset
+    public static string GetString174() => "spacing";
+    // WordprocessingML run-properties element
+    public static string GetString179() => "rPr";
+    // WordprocessingML font-size element (half points), read by LayoutEngine
+    public static string GetString180() => "sz";
+    // WordprocessingML value attribute
+    public static string GetString181() => "val";
+    // WordprocessingML paragraph element
+    public static string GetString208() => "p";
     public static string GetString211() => nameof(GetString211);
     public static string GetString213() => nameof(GetString213);
-    public static string GetString218() => nameof(GetString218);
-    public static string GetString220() => nameof(GetString220);
+    // Line break that joins unwrapped lines and that OfficePackageTools turns into breaks
+    public static string GetString218() => "\n";
+    // WordprocessingML on/off value that turns a toggle off, read by LayoutEngine.IsOn
+    public static string GetString220() => "0";
     public static string GetString221() => nameof(GetString221);
     public static string GetString223() => nameof(GetString223);
     public static string GetString224() => nameof(GetString224);
@@ -84,7 +96,8 @@ internal static class StringPool
     public static string GetString233() => nameof(GetString233);
     public static string GetString234() => nameof(GetString234);
     public static string GetString235() => nameof(GetString235);
-    public static string GetString236() => nameof(GetString236);
+    // Space that joins words when LayoutEngine wraps text and separates numbers in PDF operators
+    public static string GetString236() => " ";
     public static string GetString237() => nameof(GetString237);
     public static string GetString241() => nameof(GetString241);
     public static string GetString245() => nameof(GetString245);
@@ -264,7 +277,8 @@ internal static class StringPool
     public static string GetString632() => nameof(GetString632);
     public static string GetString633() => nameof(GetString633);
     public static string GetString635() => nameof(GetString635);
-    public static string GetString636() => nameof(GetString636);
+    // Number format of PDF coordinates in PdfMerger (no exponent, point as decimal separator)
+    public static string GetString636() => "0.###";
     public static string GetString637() => nameof(GetString637);
     public static string GetString638() => nameof(GetString638);
     public static string GetString640() => nameof(GetString640);
@@ -306,65 +320,110 @@ internal static class StringPool
     public static string GetString677() => nameof(GetString677);
     public static string GetString678() => nameof(GetString678);
     public static string GetString679() => nameof(GetString679);
-    public static string GetString681() => nameof(GetString681);
-    public static string GetString698() => nameof(GetString698);
-    public static string GetString699() => nameof(GetString699);
-    public static string GetString700() => nameof(GetString700);
-    public static string GetString707() => nameof(GetString707);
-    public static string GetString708() => nameof(GetString708);
+    // File name of a numbered copy (name, counter, extension) in FileHelper.CopyIntoFolder
+    public static string GetString681() => "{0} ({1}){2}";
+    // WordprocessingML paragraph-properties element, read by OfficePackageTools.ReadPlaceholderCounts
+    public static string GetString698() => "pPr";
+    // xml:space attribute that keeps spaces in rewritten text elements
+    public static string GetString699() => "space";
+    // xml:space value that keeps spaces in rewritten text elements
+    public static string GetString700() => "preserve";
+    // WordprocessingML run-fonts element, read by LayoutEngine
+    public static string GetString707() => "rFonts";
+    // WordprocessingML font attribute of rFonts, read by LayoutEngine
+    public static string GetString708() => "ascii";
     public static string GetString709() => nameof(GetString709);
-    public static string GetString710() => nameof(GetString710);
-    public static string GetString711() => nameof(GetString711);
-    public static string GetString712() => nameof(GetString712);
-    public static string GetString713() => nameof(GetString713);
-    public static string GetString714() => nameof(GetString714);
-    public static string GetString715() => nameof(GetString715);
-    public static string GetString716() => nameof(GetString716);
-    public static string GetString717() => nameof(GetString717);
-    public static string GetString718() => nameof(GetString718);
-    public static string GetString719() => nameof(GetString719);
-    public static string GetString720() => nameof(GetString720);
-    public static string GetString721() => nameof(GetString721);
-    public static string GetString722() => nameof(GetString722);
-    public static string GetString723() => nameof(GetString723);
-    public static string GetString724() => nameof(GetString724);
-    public static string GetString725() => nameof(GetString725);
-    public static string GetString726() => nameof(GetString726);
-    public static string GetString727() => nameof(GetString727);
-    public static string GetString728() => nameof(GetString728);
-    public static string GetString729() => nameof(GetString729);
-    public static string GetString730() => nameof(GetString730);
-    public static string GetString731() => nameof(GetString731);
+    // WordprocessingML bold element, read by LayoutEngine
+    public static string GetString710() => "b";
+    // WordprocessingML italic element, read by LayoutEngine
+    public static string GetString711() => "i";
+    // WordprocessingML on/off value that turns a toggle off, read by LayoutEngine.IsOn
+    public static string GetString712() => "false";
+    // XML namespace of the xml:space attribute
+    public static string GetString713() => "http://www.w3.org/XML/1998/namespace";
+    // A paragraph whose whole text is one brace-delimited placeholder, laid out by LayoutEngine.Apply
+    public static string GetString714() => @"^\{([^{}]+)\}$";
+    // WordprocessingML run property that follows the character scale in rPr (LayoutEngine.ApplyWidth)
+    public static string GetString715() => "kern";
+    // WordprocessingML run property that follows the character scale in rPr (LayoutEngine.ApplyWidth)
+    public static string GetString716() => "position";
+    // WordprocessingML run property that follows the character scale in rPr (LayoutEngine.ApplyWidth)
+    public static string GetString717() => "szCs";
+    // WordprocessingML run property that follows the character scale in rPr (LayoutEngine.ApplyWidth)
+    public static string GetString718() => "highlight";
+    // WordprocessingML run property that follows the character scale in rPr (LayoutEngine.ApplyWidth)
+    public static string GetString719() => "u";
+    // WordprocessingML run property that follows the character scale in rPr (LayoutEngine.ApplyWidth)
+    public static string GetString720() => "effect";
+    // WordprocessingML run property that follows the character scale in rPr (LayoutEngine.ApplyWidth)
+    public static string GetString721() => "bdr";
+    // WordprocessingML run property that follows the character scale in rPr (LayoutEngine.ApplyWidth)
+    public static string GetString722() => "shd";
+    // WordprocessingML run property that follows the character scale in rPr (LayoutEngine.ApplyWidth)
+    public static string GetString723() => "fitText";
+    // WordprocessingML run property that follows the character scale in rPr (LayoutEngine.ApplyWidth)
+    public static string GetString724() => "vertAlign";
+    // WordprocessingML run property that follows the character scale in rPr (LayoutEngine.ApplyWidth)
+    public static string GetString725() => "rtl";
+    // WordprocessingML run property that follows the character scale in rPr (LayoutEngine.ApplyWidth)
+    public static string GetString726() => "cs";
+    // WordprocessingML run property that follows the character scale in rPr (LayoutEngine.ApplyWidth)
+    public static string GetString727() => "em";
+    // WordprocessingML run property that follows the character scale in rPr (LayoutEngine.ApplyWidth)
+    public static string GetString728() => "lang";
+    // WordprocessingML run property that follows the character scale in rPr (LayoutEngine.ApplyWidth)
+    public static string GetString729() => "eastAsianLayout";
+    // WordprocessingML run property that follows the character scale in rPr (LayoutEngine.ApplyWidth)
+    public static string GetString730() => "specVanish";
+    // WordprocessingML run property that follows the character scale in rPr (LayoutEngine.ApplyWidth)
+    public static string GetString731() => "oMath";
     public static string GetString732() => nameof(GetString732);
     public static string GetString733() => nameof(GetString733);
-    public static string GetString734() => nameof(GetString734);
-    public static string GetString735() => nameof(GetString735);
+    // Suffix of the XML parts that OfficePackageTools measures
+    public static string GetString734() => @"(?i)\.xml$";
+    // Suffix of OPC relationship parts
+    public static string GetString735() => ".rels";
     public static string GetString736() => nameof(GetString736);
     public static string GetString737() => nameof(GetString737);
-    public static string GetString738() => nameof(GetString738);
+    // OPC relationship target attribute
+    public static string GetString738() => "Target";
     public static string GetString739() => nameof(GetString739);
     public static string GetString740() => nameof(GetString740);
     public static string GetString741() => nameof(GetString741);
-    public static string GetString742() => nameof(GetString742);
-    public static string GetString743() => nameof(GetString743);
+    // OPC relationship element
+    public static string GetString742() => "Relationship";
+    // OPC relationship type attribute
+    public static string GetString743() => "Type";
     public static string GetString744() => nameof(GetString744);
     public static string GetString745() => nameof(GetString745);
     public static string GetString746() => nameof(GetString746);
-    public static string GetString747() => nameof(GetString747);
-    public static string GetString748() => nameof(GetString748);
+    // Relationship part of the main document part
+    public static string GetString747() => "word/_rels/document.xml.rels";
+    // Main document part whose elements refer to the stripped relationships
+    public static string GetString748() => "word/document.xml";
     public static string GetString749() => nameof(GetString749);
-    public static string GetString750() => nameof(GetString750);
-    public static string GetString751() => nameof(GetString751);
-    public static string GetString752() => nameof(GetString752);
-    public static string GetString753() => nameof(GetString753);
+    // WordprocessingML break element that InsertBreaks adds
+    public static string GetString750() => "br";
+    // Brace-delimited placeholder; group 1 holds the key (OfficePackageTools.FieldPattern)
+    public static string GetString751() => @"\{([^{}]+)\}";
+    // OPC relationships namespace
+    public static string GetString752() => "http://schemas.openxmlformats.org/package/2006/relationships";
+    // Namespace of r:id attributes that refer to relationships
+    public static string GetString753() => "http://schemas.openxmlformats.org/officeDocument/2006/relationships";
     public static string GetString754() => nameof(GetString754);
     public static string GetString755() => nameof(GetString755);
-    public static string GetString756() => nameof(GetString756);
-    public static string GetString757() => nameof(GetString757);
-    public static string GetString758() => nameof(GetString758);
-    public static string GetString759() => nameof(GetString759);
-    public static string GetString760() => nameof(GetString760);
-    public static string GetString761() => nameof(GetString761);
+    // PDF operators that open a translation of the page content (PdfMerger.ClampPageOrigin)
+    public static string GetString756() => "q 1 0 0 1 ";
+    // PDF operator that ends the translation matrix (PdfMerger.ClampPageOrigin)
+    public static string GetString757() => " cm\n";
+    // PDF operator that restores the graphics state after the page content
+    public static string GetString758() => "\nQ\n";
+    // PDF page key of the crop box
+    public static string GetString759() => "/CropBox";
+    // PDF operator that saves the graphics state before the page content
+    public static string GetString760() => "q\n";
+    // PDF operator that restores the graphics state before the stamp is drawn
+    public static string GetString761() => "\nQ\n";
     public static string GetString762() => nameof(GetString762);
     public static string GetString763() => nameof(GetString763);
     public static string GetString764() => nameof(GetString764);
@@ -446,13 +505,20 @@ internal static class StringPool
     public static string GetString921() => nameof(GetString921);
     public static string GetString922() => nameof(GetString922);
     public static string GetString923() => nameof(GetString923);
-    public static string GetString926() => nameof(GetString926);
-    public static string GetString927() => nameof(GetString927);
-    public static string GetString928() => nameof(GetString928);
-    public static string GetString929() => nameof(GetString929);
-    public static string GetString930() => nameof(GetString930);
-    public static string GetString931() => nameof(GetString931);
-    public static string GetString932() => nameof(GetString932);
+    // Font cache key (name, size, style) in LayoutEngine; distinct formats need distinct keys
+    public static string GetString926() => "{0}|{1}|{2}";
+    // Package parts whose placeholders FillTemplateCopy fills
+    public static string GetString927() => @"^word/(document|header\d+|footer\d+)\.xml$";
+    // OPC relationship target-mode attribute
+    public static string GetString928() => "TargetMode";
+    // OPC target mode of a relationship that points outside the package
+    public static string GetString929() => "External";
+    // Suffix of the hyperlink relationship type, which the remote-link check lets pass
+    public static string GetString930() => "/hyperlink";
+    // OPC relationship id attribute
+    public static string GetString931() => "Id";
+    // r:id attribute by which content refers to a relationship
+    public static string GetString932() => "id";
     public static string GetString933() => nameof(GetString933);
     public static string GetString934() => nameof(GetString934);
     public static string GetString935() => nameof(GetString935);
@@ -499,26 +565,44 @@ internal static class StringPool
     public static string eZ() => nameof(eZ);
     public static string ex() => nameof(ex);
     public static string ey() => nameof(ey);
-    public static string gF() => nameof(gF);
-    public static string gG() => nameof(gG);
-    public static string gH() => nameof(gH);
-    public static string gI() => nameof(gI);
+    // WordprocessingML table-grid element, read by LayoutEngine
+    public static string gF() => "tblGrid";
+    // WordprocessingML paragraph-properties element, kept by LayoutEngine
+    public static string gG() => "pPr";
+    // WordprocessingML table-cell properties element, written by LayoutEngine
+    public static string gH() => "tcPr";
+    // WordprocessingML grid-span element, read and written by LayoutEngine
+    public static string gI() => "gridSpan";
     public static string gJ() => nameof(gJ);
-    public static string gK() => nameof(gK);
-    public static string gL() => nameof(gL);
-    public static string gM() => nameof(gM);
-    public static string gN() => nameof(gN);
-    public static string gO() => nameof(gO);
-    public static string gP() => nameof(gP);
-    public static string ge() => nameof(ge);
-    public static string gf() => nameof(gf);
+    // WordprocessingML width-type attribute, written by LayoutEngine
+    public static string gK() => "type";
+    // WordprocessingML run element
+    public static string gL() => "r";
+    // xml:space value that keeps spaces in rewritten text elements
+    public static string gM() => "preserve";
+    // WordprocessingML default cell-margins element, read by LayoutEngine
+    public static string gN() => "tblCellMar";
+    // WordprocessingML start cell-margin element (other name of left), read by LayoutEngine
+    public static string gO() => "start";
+    // WordprocessingML end cell-margin element (other name of right), read by LayoutEngine
+    public static string gP() => "end";
+    // WordprocessingML table-cell element, read by LayoutEngine
+    public static string ge() => "tc";
+    // WordprocessingML grid-column element, read by LayoutEngine
+    public static string gf() => "gridCol";
     public static string gg() => nameof(gg);
     public static string gh() => nameof(gh);
     public static string gi() => nameof(gi);
-    public static string gj() => nameof(gj);
-    public static string gk() => nameof(gk);
-    public static string gl() => nameof(gl);
-    public static string gm() => nameof(gm);
-    public static string gn() => nameof(gn);
-    public static string go() => nameof(go);
+    // WordprocessingML table-cell width element, written by LayoutEngine
+    public static string gj() => "tcW";
+    // WordprocessingML width type in twentieths of a point, written by LayoutEngine
+    public static string gk() => "dxa";
+    // xml:space attribute that keeps spaces in rewritten text elements
+    public static string gl() => "space";
+    // WordprocessingML table-properties element, read by LayoutEngine
+    public static string gm() => "tblPr";
+    // WordprocessingML left cell-margin element, read by LayoutEngine
+    public static string gn() => "left";
+    // WordprocessingML right cell-margin element, read by LayoutEngine
+    public static string go() => "right";
 }
