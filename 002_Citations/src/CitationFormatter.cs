@@ -248,7 +248,7 @@ namespace Citations
                 ? StringTable.GetString7() + member.GetTitle().Trim()
                 : string.Format(StringTable.GetString165(), member.GetRevision());
             return ValidateEntry(members, index, exists)
-                .Select(x => StringTable.GetString222() + prefix + StringTable.GetString223() + x.Text())
+                .Select(x => StringTable.GetString222() + prefix + StringTable.GetString223() + x.Text)
                 .ToList();
         }
 
@@ -339,14 +339,14 @@ namespace Citations
         {
             var member = members[index];
             var values = new Dictionary<string, string>(StringComparer.Ordinal);
-            foreach (var key in Worksheet.AllNames())
+            foreach (var key in Worksheet.AllNames)
             {
                 values[key] = input.GetCell(key);
             }
 
             // Extra cells are captured before any keys are overwritten. They are written back
             // after the cleanup pass, so blank ones stay blank instead of getting the placeholder.
-            var extra = input.Cells().Where(x => Worksheet.GetRowIndex(x.Key) > 0).ToList();
+            var extra = input.Cells.Where(x => Worksheet.GetRowIndex(x.Key) > 0).ToList();
 
             if (values[StringTable.GetString135()].Trim().Length == 0)
             {
@@ -389,7 +389,7 @@ namespace Citations
                 values[item.Key] = (item.Value ?? string.Empty).Replace("\u2028", "\n").Replace('\r', '\n').Trim(' ', '\t');
             }
 
-            foreach (var item in input.Cells().Where(x => Worksheet.IsHeightKey(x.Key)).ToList())
+            foreach (var item in input.Cells.Where(x => Worksheet.IsHeightKey(x.Key)).ToList())
             {
                 // The height key with its last character removed is passed to GetRowHeight. The
                 // height is only written when that call returns a value.

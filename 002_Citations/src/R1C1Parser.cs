@@ -117,9 +117,9 @@ namespace Citations
         {
             // When Flag is false the message also receives firstRow and lastRow; otherwise only
             // the address and row index.
-            return !reference.Flag
-                ? string.Format(StringTable.GetString52(), address, reference.Index, firstRow, lastRow)
-                : string.Format(StringTable.GetString53(), address, reference.Index);
+            return !reference.Flag()
+                ? string.Format(StringTable.GetString52(), address, reference.Index(), firstRow, lastRow)
+                : string.Format(StringTable.GetString53(), address, reference.Index());
         }
     }
 }

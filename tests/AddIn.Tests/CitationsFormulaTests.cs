@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Citations;
+using Xunit;
+
+public class CitationsFormulaTests
+{
+    // An in-memory workbook for FormulaFormatter: cells hold a formula and the value Excel computed for it.
+    class Grid : Book
+    {
+        public readonly Dictionary<string, Page> Pages = new Dictionary<string, Page>();
+        public Page this[string name] => Pages.TryGetValue(name, out var page) ? page : Pages[name] = new Page(this, name);
+        public override Sheet A(string name) => Pages.TryGetValue(name, out var page) ? page : null;
+    }
+
+    class Page : Sheet
+    {
+        readonly Grid grid; readonly string name;
+        public readonly Dictionary<string, Cell> Cells = new Dictionary<string, Cell>(StringComparer.OrdinalIgnoreCase);
+        public Page(Grid grid, string name) { this.grid = grid; this.name = name; }
+        public void Set(string address, string formula, double value) => Cells[address] = new Cell(this, address, formula, CellValue.FromNumber(value));
+        public void Set(string address, CellValue value) => Cells[address] = new Cell(this, address, null, value);
+        public override string A() => name;
+        public override CellRange A(string address) => Cells.TryGetValue(address.Replace("$", ""), out var cell) ? new Range(cell) : null;
+        public override Book a() => grid;
+        public override CellValue a(string formula) => throw new NotSupportedException();
+    }
+
+    class Range : CellRange
+    {
+        readonly FormulaCell cell;
+        public Range(FormulaCell cell) { this.cell = cell; }
+        public override int A() => 1;
+        public override IEnumerable<FormulaCell> a() { yield return cell; }
+    }
+
+    class Cell : FormulaCell
+    {
+        readonly Page page; readonly string address, formula; readonly CellValue value;
+        public Cell(Page page, string address, string formula, CellValue value) { this.page = page; this.address = address; this.formula = formula; this.value = value; }
+        public override Sheet A() => page;
+        public override string a() => address;
+        public override bool B() => formula != null;
+        public override string b() => formula;
+        public override CellValue C() => value;
+    }
+
+    [Fact]
+    public void FormatExpandsReferencesIntoFormulasAndValues()
+    {
+        var grid = new Grid();
+        grid["Main"].Set("A1", "=B1+C1*2", 3.17);
+        grid["Main"].Set("B1", CellValue.FromText("2,5"));
+        grid["Main"].Set("C1", "='My Data'!A1", 1 / 3d);
+        grid["My Data"].Set("A1", "=$A$2", 1 / 3d);
+        grid["My Data"].Set("A2", CellValue.FromNumber(1 / 3d));
+
+        Assert.Equal("=2.5+0.33*2", new FormulaFormatter().Format(grid["Main"].Cells["A1"]));
+    }
+
+    [Fact]
+    public void FormatShowsTheValueAtACycleAndPastTheDepthLimit()
+    {
+        var grid = new Grid();
+        grid["S"].Set("A1", "=B1+1", 7);
+        grid["S"].Set("B1", "=A1*2", 14);
+        Assert.Equal("=7*2+1", new FormulaFormatter().Format(grid["S"].Cells["A1"]));
+
+        for (int row = 1; row <= 60; row++)
+            grid["S"].Set("C" + row, "=C" + (row + 1), row);
+        Assert.Equal("=" + (FormulaFormatter.MaxDepth + 2), new FormulaFormatter().Format(grid["S"].Cells["C1"]));
+    }
+
+    [Fact]
+    public void ParseRelativeRefsReportsAbsoluteAndOutOfBlockRows()
+    {
+        var refs = R1C1Parser.ParseRelativeRefs(
+            "=R5C1+R[-3]C+R[1]C+SUM(Other!R[-9]C:R[-8]C)&\"R2C2\"+SUM(R[-9]C:R[-8]C)+ROUND(RC,0)", 10, 8, 12);
+
+        Assert.Equal(new[] { (5, true), (7, false), (1, false), (2, false) }, refs.Select(r => (r.Index(), r.Flag())));
+    }
+}
