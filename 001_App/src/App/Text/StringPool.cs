@@ -87,9 +87,12 @@ internal static class StringPool
     public static string GetString220() => "0";
     public static string GetString221() => nameof(GetString221);
     public static string GetString223() => nameof(GetString223);
-    public static string GetString224() => nameof(GetString224);
-    public static string GetString225() => nameof(GetString225);
-    public static string GetString226() => nameof(GetString226);
+    // Opens the sum that ExcelHelper writes into a room block's first row, over the rows below it
+    public static string GetString224() => "=SUM(";
+    // Range separator: between the two addresses of that sum, and between the column letters of a span
+    public static string GetString225() => ":";
+    // Closes that sum
+    public static string GetString226() => ")";
     public static string GetString228() => nameof(GetString228);
     public static string GetString229() => nameof(GetString229);
     public static string GetString231() => nameof(GetString231);
@@ -209,8 +212,10 @@ internal static class StringPool
     public static string GetString441() => nameof(GetString441);
     public static string GetString442() => nameof(GetString442);
     public static string GetString443() => nameof(GetString443);
-    public static string GetString444() => nameof(GetString444);
-    public static string GetString445() => nameof(GetString445);
+    // Reads width and height back from the panel-size name that GetString445 writes
+    public static string GetString444() => @"(\d+)x(\d+)";
+    // Panel size stored per workbook in a hidden name, parsed back by GetString444
+    public static string GetString445() => "{0}x{1}";
     public static string GetString447() => nameof(GetString447);
     public static string GetString449() => nameof(GetString449);
     public static string GetString460() => nameof(GetString460);
