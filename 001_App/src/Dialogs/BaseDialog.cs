@@ -39,7 +39,7 @@ namespace Dialogs {
             // the form. Confirm uses DialogResult.None, so it closes the form only when
             // HandleFillClick finds no validation error.
             AnimatedButton cancelButton = this.AddButton(StringPool.GetString83(), ButtonVariant.Secondary, DialogResult.Cancel, null);
-            (this.AddButton(StringPool.GetString844(), ButtonVariant.Primary, DialogResult.None, ButtonIcon.Check)).Click += this.HandleFillClick;
+            (this.AddButton(StringPool.GetString844(), ButtonVariant.Primary, DialogResult.None, IconKind.Check)).Click += this.HandleFillClick;
             CancelButton = cancelButton;
             Shown += this.HandleShown;
             FormClosed += this.HandleFormClosed;

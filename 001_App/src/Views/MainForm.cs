@@ -36,7 +36,7 @@ namespace Views {
         /// <summary>
         /// The click is forwarded to onClick without the sender or the event arguments.
         /// </summary>
-        private static AnimatedButton CreateButton(string text, ButtonVariant variant, ButtonIcon? icon, Action onClick) {
+        private static AnimatedButton CreateButton(string text, ButtonVariant variant, IconKind? icon, Action onClick) {
             AnimatedButton button = new AnimatedButton(text, variant, icon) {
                 Tag = StringPool.GetString28()
             };
@@ -545,7 +545,7 @@ namespace Views {
             LabeledToggle toggle = new LabeledToggle(StringPool.GetString1020(), UserSettings.ReadBool(key, defaultValue), true, false) {
                 Margin = new Padding(0, -Theme.ScaleInt(2), 0, Theme.ScaleInt(4))
             };
-            toggle.AddClicked(delegate (bool value) {
+            toggle.AddToggled(delegate (bool value) {
                 UserSettings.WriteBool(key, value);
             });
             return toggle;

@@ -488,7 +488,7 @@ namespace App.Dialogs
             LabeledToggle toggle = new LabeledToggle(StringPool.GetString807(), themeEnabled, true, false){Location = new Point(left, this.GetBodyPanel().Padding.Top), Width = width};
             // Toggle changes are forwarded live to listeners while the dialog is open, regardless
             // of the final DialogResult.
-            toggle.AddClicked(this.OnToggleChanged);
+            toggle.AddToggled(this.OnToggleChanged);
             this.GetBodyPanel().Controls.Add(toggle);
             WrappingLabel toggleNote = CreateNote(StringPool.GetString808(), left, toggle.Bottom + Theme.ScaleInt(2), width);
             this.GetBodyPanel().Controls.Add(toggleNote);

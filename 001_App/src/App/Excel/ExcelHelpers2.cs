@@ -7,9 +7,10 @@ using System;
 using System.Globalization;
 using App.Text;
 using ExcelDna.Integration;
-using Excel = Microsoft.Office.Interop.Excel;
 
 namespace App.Excel {
+    using Excel = Microsoft.Office.Interop.Excel;
+
     internal static class ExcelHelpers2 {
         private static readonly CultureInfo fixedCulture = CultureInfo.GetCultureInfo(StringPool.GetString533());
 

@@ -9,9 +9,10 @@ using System;
 using System.Collections.Concurrent;
 using System.Runtime.InteropServices;
 using App.Text;
-using Excel = Microsoft.Office.Interop.Excel;
 
 namespace App.Excel {
+    using Excel = Microsoft.Office.Interop.Excel;
+
     internal static class WorkbookRepairer {
         private const string LegacyPrefix = "ProPTO_";
         private const string CurrentPrefix = "ptoPRO_";

@@ -21,12 +21,12 @@ internal class AnimatedButton : Control, IButtonControl
     /// press.
     /// </summary>
     private readonly AnimatedValue _hoverAnimator, _pressAnimator;
-    private StijlLogo? _icon;
-    private StijlButtonStyle _style;
+    private IconKind? _icon;
+    private ButtonVariant _style;
     private DialogResult _dialogResult = DialogResult.None;
     
-    public AnimatedButton(string text, StijlButtonStyle style = StijlButtonStyle.Secondary,
-                          StijlLogo? icon = null)
+    public AnimatedButton(string text, ButtonVariant style = ButtonVariant.Secondary,
+                          IconKind? icon = null)
     {
         // UserPaint, AllPaintingInWmPaint and OptimizedDoubleBuffer let OnPaint draw everything
         // into a buffer. ResizeRedraw repaints on resize, and Selectable lets the button take
@@ -56,7 +56,7 @@ internal class AnimatedButton : Control, IButtonControl
         set => _dialogResult = value;
     }
     
-    public StijlButtonStyle Variant
+    public ButtonVariant Variant
     {
         get => _style;
         set
@@ -200,7 +200,7 @@ internal class AnimatedButton : Control, IButtonControl
             }
             textColor = Theme.InkMuted;
         }
-        else if (_style == StijlButtonStyle.Primary)
+        else if (_style == ButtonVariant.Primary)
         {
             using (var path2 = Theme.CreateRoundedPath(rectangle, radius))
             {
@@ -219,10 +219,10 @@ internal class AnimatedButton : Control, IButtonControl
             Color fillColor, borderColor, hoverFill, hoverBorder;
             switch (_style)
             {
-                case StijlButtonStyle.Ghost:
+                case ButtonVariant.Danger:
                     (fillColor, borderColor, textColor, hoverFill, hoverBorder) = (Theme.SurfaceWhite, Theme.NeutralMid, Theme.DangerRed, Theme.DangerTint, Theme.DangerRed);
                     break;
-                case StijlButtonStyle.Quiet:
+                case ButtonVariant.Ghost:
                     (fillColor, borderColor, textColor, hoverFill, hoverBorder) = (Color.FromArgb(0, Theme.SurfaceWhite), Color.FromArgb(0, Theme.BorderGray), Theme.BrandGreenDark, Theme.NeutralLight, Color.FromArgb(0, Theme.BorderGray));
                     break;
                 default:
@@ -248,7 +248,7 @@ internal class AnimatedButton : Control, IButtonControl
         {
             // A dotted ring inset 3 pixels inside the button shape, drawn white on Primary so it
             // shows against the green fill.
-            using (var focusRing = new Pen(_style == StijlButtonStyle.Primary ? Color.White : Theme.BrandGreen,
+            using (var focusRing = new Pen(_style == ButtonVariant.Primary ? Color.White : Theme.BrandGreen,
                 Theme.ScaleFloat(1.0f)) { DashStyle = DashStyle.Dot })
             {
                 g.DrawRectangle(focusRing, rectangle.X + Theme.ScaleFloat(3.0f),
@@ -268,7 +268,7 @@ internal class AnimatedButton : Control, IButtonControl
             var blockX = bounds.X + (bounds.Width - blockWidth) / 2;
             // The icon is tinted with the text color and gets the fill color as its last argument.
             // It drops one pixel while pressed, matching the label.
-            g.DrawImage(IconRenderer.RenderColoredIcon(_icon.Value, iconSide, textColor, _style == StijlButtonStyle.Primary ? Theme.BrandGreen : Theme.SurfaceWhite),
+            g.DrawImage(IconRenderer.RenderColoredIcon(_icon.Value, iconSide, textColor, _style == ButtonVariant.Primary ? Theme.BrandGreen : Theme.SurfaceWhite),
                 blockX, bounds.Y + (bounds.Height - iconSide) / 2 + (pressEase > 0.5f ? 1 : 0),
                 iconSide, iconSide
             );

@@ -80,11 +80,11 @@ namespace App.Widgets {
     /// </summary>
     internal sealed class SectionPanel : Panel {
         private readonly string header;
-        private readonly Mdi? headerIcon;
+        private readonly IconKind? headerIcon;
         private bool layingOut;
         private string subtitle = StringPool.GetString18();
         private Control? trailing;
-        public SectionPanel(string title, Mdi? icon = null) {
+        public SectionPanel(string title, IconKind? icon = null) {
             SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
             header = title; headerIcon = icon;
             BackColor = Theme.NeutralLight;
@@ -242,14 +242,14 @@ namespace App.Widgets {
             Graphics gfx = e.Graphics;
             Theme.ApplyQualitySettings(gfx);
             gfx.Clear(BackColor);
-            Color fill; Color fg; Color accent; Mdi icon;
+            Color fill; Color fg; Color accent; IconKind icon;
             // Neutral and any unlisted tone fall through to the default colors.
             switch (tone) {
-                case Tone.Primary: (fill, fg, accent, icon) = (Theme.TintGreenWhite, Theme.BrandGreenDark, Theme.BrandGreenLight, Mdi.Check); break;
-                case Tone.Warning: (fill, fg, accent, icon) = (Theme.WarningTint, Color.FromArgb(122, 78, 10), Theme.WarningBrown, Mdi.Alert); break;
-                case Tone.Info: (fill, fg, accent, icon) = (Theme.NeutralLight, Theme.InkMid, Theme.InkMuted, Mdi.Info); break;
-                case Tone.Danger: (fill, fg, accent, icon) = (Theme.DangerTint, Color.FromArgb(138, 28, 28), Theme.DangerRed, Mdi.Alert); break;
-                default: (fill, fg, accent, icon) = (Theme.TintGreenWhite, Theme.BrandDeepGreen, Theme.BrandAccent, Mdi.Info); break;
+                case Tone.Primary: (fill, fg, accent, icon) = (Theme.TintGreenWhite, Theme.BrandGreenDark, Theme.BrandGreenLight, IconKind.Check); break;
+                case Tone.Warning: (fill, fg, accent, icon) = (Theme.WarningTint, Color.FromArgb(122, 78, 10), Theme.WarningBrown, IconKind.Alert); break;
+                case Tone.Info: (fill, fg, accent, icon) = (Theme.NeutralLight, Theme.InkMid, Theme.InkMuted, IconKind.Info); break;
+                case Tone.Danger: (fill, fg, accent, icon) = (Theme.DangerTint, Color.FromArgb(138, 28, 28), Theme.DangerRed, IconKind.Alert); break;
+                default: (fill, fg, accent, icon) = (Theme.TintGreenWhite, Theme.BrandDeepGreen, Theme.BrandAccent, IconKind.Info); break;
             }
             using (GraphicsPath gp = Theme.CreateRoundedPath(new RectangleF(0.5f, 0.5f, Width - 1, Height - 1), Theme.ScaleFloat(8f))) {
                 using (var brush = new SolidBrush(fill)) gfx.FillPath(brush, gp);

@@ -1,7 +1,7 @@
 /*
  * Defines two immutable data holders: Notice pairs a numeric code with a title and body, and
  * ReleaseInfo holds a name, major and minor numbers and a list of tags. Both set every field once
- * in their constructors and expose them only through read-only properties.
+ * in their constructors and expose them only through read-only accessors.
  */
 using System.Collections.Generic;
 
@@ -27,9 +27,9 @@ namespace App.Widgets
             get { return code; }
         }
 
-        public string Title
+        public string Title()
         {
-            get { return title; }
+            return title;
         }
 
         public string Body
@@ -58,24 +58,24 @@ namespace App.Widgets
             this.tags = tags;
         }
 
-        public string Name
+        public string Name()
         {
-            get { return name; }
+            return name;
         }
 
-        public int Major
+        public int Major()
         {
-            get { return major; }
+            return major;
         }
 
-        public int Minor
+        public int Minor()
         {
-            get { return minor; }
+            return minor;
         }
 
-        public IReadOnlyList<string> Tags
+        public IReadOnlyList<string> Tags()
         {
-            get { return tags; }
+            return tags;
         }
     }
 }

@@ -247,11 +247,11 @@ namespace App.Widgets
                 _documentPage.Visible = index == 3;
             };
             // Before the panel has a parent form there is nothing to suspend, so the visibilities
-            // are then set directly without WindowNative.SuspendRedrawThen.
+            // are then set directly without WindowNative.RunWithRedrawSuspended.
             Form form = FindForm();
             if (form != null)
             {
-                WindowNative.SuspendRedrawThen(form, apply);
+                WindowNative.RunWithRedrawSuspended(form, apply);
                 return;
             }
             apply();
@@ -439,7 +439,7 @@ namespace App.Widgets
             exportSection.AddControl(_exportModeTabs);
             LabeledToggle exportToggle = new LabeledToggle(StringPool.GetString414(), _exportOption, true, false);
             // The toggle only records its state here; the value is read when export is clicked.
-            exportToggle.AddClicked(value => _exportOption = value);
+            exportToggle.AddToggled(value => _exportOption = value);
             exportSection.AddControl(exportToggle);
             exportSection.AddControl(CreateButton(StringPool.GetString415(), ButtonVariant.Primary, IconKind.Export, OnExportClicked));
             exportSection.AddControl(_exportNoticeBadge);

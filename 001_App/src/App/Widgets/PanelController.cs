@@ -152,7 +152,7 @@ namespace App.Widgets
 
         internal static Application ExcelApplication => GetExcelInstance();
 
-        internal static void ShowStatus(string message, ScopeKind kind = ScopeKind.ScopeDefault)
+        internal static void ShowStatus(string message, Tone kind = Tone.Neutral)
         {
             UpdateTitle();
             RunOnPanelWindow(p => p.ShowNotice(message, kind));
@@ -247,23 +247,23 @@ namespace App.Widgets
             {
                 if (page == PageMainIndex)
                 {
-                    p.ShowFirstNotice(text, ScopeKind.ScopeAlternate);
+                    p.ShowFirstNotice(text, Tone.Warning);
                     return;
                 }
 
                 if (page == PageLabelOptionsIndex)
                 {
-                    p.ShowSecondNotice(text, ScopeKind.ScopeAlternate);
+                    p.ShowSecondNotice(text, Tone.Warning);
                     return;
                 }
 
                 if (page == PageExportIndex)
                 {
-                    p.ShowNotice(text, ScopeKind.ScopeAlternate);
+                    p.ShowNotice(text, Tone.Warning);
                     return;
                 }
 
-                p.ShowThirdNotice(text, ScopeKind.ScopeAlternate);
+                p.ShowThirdNotice(text, Tone.Warning);
             });
 
             return false;
@@ -422,7 +422,7 @@ namespace App.Widgets
             RunOnPanelWindow(p =>
             {
                 p.ResetLabel();
-                p.ShowThirdNotice(StringPool.GetString825(), ScopeKind.ScopeDefault);
+                p.ShowThirdNotice(StringPool.GetString825(), Tone.Neutral);
             });
         }
 
@@ -442,7 +442,7 @@ namespace App.Widgets
 
             UpdateTitle();
 
-            RunOnPanelWindow(p => p.ShowThirdNotice(string.Format(StringPool.GetString831(), actions.Count), ScopeKind.ScopeDefault));
+            RunOnPanelWindow(p => p.ShowThirdNotice(string.Format(StringPool.GetString831(), actions.Count), Tone.Neutral));
         }
 
         private static void RunLabelsOptionsAction(string labelName, string before)
@@ -475,7 +475,7 @@ namespace App.Widgets
                 ? string.Concat(StringPool.GetString237(), labelName, StringPool.GetString486())
                 : string.Concat(StringPool.GetString237(), labelName, StringPool.GetString485(), before, StringPool.GetString389());
 
-            RunOnPanelWindow(p => p.ShowSecondNotice(message, ScopeKind.ScopeDefault));
+            RunOnPanelWindow(p => p.ShowSecondNotice(message, Tone.Neutral));
         }
 
         private static void UpdateTitle()

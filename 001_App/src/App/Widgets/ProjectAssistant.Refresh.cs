@@ -212,25 +212,33 @@ namespace App.Widgets
     /// </summary>
     internal sealed class MergeRequest
     {
-        public int Index { get; }
-        public int Order { get; }
-        public string Name { get; }
-        public string Path { get; }
-        public string Label { get; }
-        public string Prefix { get; }
+        private readonly int index;
+        private readonly int order;
+        private readonly string name;
+        private readonly string path;
+        private readonly string label;
+        private readonly string prefix;
         public string Suffix { get; }
-        public bool IsEnabled { get; }
+        private readonly bool isEnabled;
 
         public MergeRequest(int index, int order, string name, string path, string label, string prefix, string suffix, bool isEnabled)
         {
-            Index = index;
-            Order = order;
-            Name = name;
-            Path = path;
-            Label = label;
-            Prefix = prefix;
+            this.index = index;
+            this.order = order;
+            this.name = name;
+            this.path = path;
+            this.label = label;
+            this.prefix = prefix;
             Suffix = suffix;
-            IsEnabled = isEnabled;
+            this.isEnabled = isEnabled;
         }
+
+        public int Index() => index;
+        public int Order() => order;
+        public string Name() => name;
+        public string Path() => path;
+        public string Label() => label;
+        public string Prefix() => prefix;
+        public bool IsEnabled() => isEnabled;
     }
 }

@@ -11,10 +11,11 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using App.Text;
-using Excel = Microsoft.Office.Interop.Excel;
 
 namespace App.Widgets
 {
+    using Excel = Microsoft.Office.Interop.Excel;
+
     /// <summary>
     /// Лист вопросов книги: чтение, добавление, удаление и переход к ячейкам вопроса.
     /// </summary>

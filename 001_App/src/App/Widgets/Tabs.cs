@@ -18,12 +18,12 @@ using System.Windows.Forms;
 internal sealed class HoverIconButton : Control
 {
     private readonly AnimatedValue _animator;
-    private readonly StijlLogo _icon;
+    private readonly IconKind _icon;
     private readonly Color _color;
     private readonly Color _background;
     private readonly Color _activeColor;
     
-    public HoverIconButton(StijlLogo icon, Color color, Color background, Color activeColor, string label)
+    public HoverIconButton(IconKind icon, Color color, Color background, Color activeColor, string label)
     {
         SetStyle(ControlStyles.UserPaint | ControlStyles.SupportsTransparentBackColor |
             ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
@@ -79,7 +79,7 @@ internal sealed class SegmentedTabBar : Control
     /// </summary>
     private float _visualIndex;
     private int _index;
-    private readonly List<(string Label, StijlLogo? Icon)> _tabs = [];
+    private readonly List<(string Label, IconKind? Icon)> _tabs = [];
     /// <summary>
     /// Ticks about every 15 ms drive the slide. The timer runs only while _visualIndex has not
     /// reached _index.
@@ -124,7 +124,7 @@ internal sealed class SegmentedTabBar : Control
         }
     }
     
-    public void AddSegment(string label, StijlLogo? icon = null)
+    public void AddSegment(string label, IconKind? icon = null)
     {
         _tabs.Add((label, icon));
         Invalidate();

@@ -66,7 +66,7 @@ namespace App.Widgets {
 
                     ExcelReportHelper.SaveSettings(workbook, dialog.GetSettings());
 
-                    PanelController.ShowStatus(StringPool.GetString301(), StatusKind.Primary);
+                    PanelController.ShowStatus(StringPool.GetString301(), Tone.Primary);
                 }
             }
         }
@@ -103,7 +103,7 @@ namespace App.Widgets {
             var folder = workbook != null ? GetWorkbookFolder(workbook) : null; if (folder is null) return;
 
             Process.Start(new ProcessStartInfo(FileHelper.EnsureDefaultFile(folder)) { UseShellExecute = true });
-            PanelController.ShowStatus(StringPool.GetString326(), StatusKind.Primary);
+            PanelController.ShowStatus(StringPool.GetString326(), Tone.Primary);
         }
 
         public static void InitializeWorkbookFolders() {

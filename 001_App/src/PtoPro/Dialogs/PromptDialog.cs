@@ -48,7 +48,7 @@ namespace PtoPro.Dialogs
             // Growing the multiline input resizes the whole dialog to fit.
             input.SizeChanged += new EventHandler(this.OnInputSizeChanged);
             AnimatedButton cancel = AddButton(StringPool.GetString83(), ButtonVariant.Secondary, DialogResult.Cancel, null);
-            AddButton(StringPool.GetString883(), ButtonVariant.Primary, DialogResult.OK, ButtonIcon.Confirm);
+            AddButton(StringPool.GetString883(), ButtonVariant.Primary, DialogResult.OK, IconKind.Confirm);
             // Making Cancel the CancelButton lets Escape close the dialog with
             // DialogResult.Cancel.
             CancelButton = cancel;

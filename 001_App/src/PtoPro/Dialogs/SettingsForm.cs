@@ -106,7 +106,7 @@ namespace PtoPro.Dialogs
                 ApplyValue(key, item.GetValue());
                 overrides.GetTitles()[key] = item.GetTitle();
                 UpdatePreview();
-                statusBadge.Configure(StringPool.GetString740() + FormatKey(key) + StringPool.GetString849() + item.GetTitle().Replace(StringPool.GetString285(), StringPool.GetString18()) + StringPool.GetString850(), BadgeTone.Primary);
+                statusBadge.Configure(StringPool.GetString740() + FormatKey(key) + StringPool.GetString849() + item.GetTitle().Replace(StringPool.GetString285(), StringPool.GetString18()) + StringPool.GetString850(), Tone.Primary);
             }
         }
 
@@ -176,7 +176,7 @@ namespace PtoPro.Dialogs
             {
                 // Invalid content is shown as an error and is not retried. The timer stays stopped
                 // until the next file change restarts it.
-                statusBadge.Configure(ex.Message, BadgeTone.Danger);
+                statusBadge.Configure(ex.Message, Tone.Danger);
                 return;
             }
             catch (Exception)
@@ -188,7 +188,7 @@ namespace PtoPro.Dialogs
             }
             preview.EndInteraction();
             UpdatePreview();
-            statusBadge.Configure(StringPool.GetString852(), BadgeTone.Primary);
+            statusBadge.Configure(StringPool.GetString852(), Tone.Primary);
         }
 
         private void OpenDocument()
@@ -200,11 +200,11 @@ namespace PtoPro.Dialogs
                 {
                     UseShellExecute = true
                 });
-                statusBadge.Configure(StringPool.GetString853(), BadgeTone.Neutral);
+                statusBadge.Configure(StringPool.GetString853(), Tone.Neutral);
             }
             catch (Exception ex)
             {
-                statusBadge.Configure(StringPool.GetString854() + ex.Message, BadgeTone.Danger);
+                statusBadge.Configure(StringPool.GetString854() + ex.Message, Tone.Danger);
             }
         }
 
@@ -212,7 +212,7 @@ namespace PtoPro.Dialogs
         {
             // Invalid gets its own message. Every other state uses the second text.
             ValueState state = EvaluateState(key, profiles[profileIndex]);
-            statusBadge.Configure((state == ValueState.Invalid) ? (StringPool.GetString740() + FormatKey(key) + StringPool.GetString863()) : (StringPool.GetString740() + FormatKey(key) + StringPool.GetString862()), BadgeTone.Danger);
+            statusBadge.Configure((state == ValueState.Invalid) ? (StringPool.GetString740() + FormatKey(key) + StringPool.GetString863()) : (StringPool.GetString740() + FormatKey(key) + StringPool.GetString862()), Tone.Danger);
         }
 
         protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
@@ -331,7 +331,7 @@ namespace PtoPro.Dialogs
             // only if a title was actually removed.
             if (value != text && overrides.GetTitles().Remove(key))
             {
-                statusBadge.Configure(StringPool.GetString740() + FormatKey(key) + StringPool.GetString878(), BadgeTone.Neutral);
+                statusBadge.Configure(StringPool.GetString740() + FormatKey(key) + StringPool.GetString878(), Tone.Neutral);
             }
             UpdatePreview();
         }
@@ -357,15 +357,15 @@ namespace PtoPro.Dialogs
             // A null key resets the badge to the default status text.
             if (key == null)
             {
-                statusBadge.Configure(defaultStatus, BadgeTone.Neutral);
+                statusBadge.Configure(defaultStatus, Tone.Neutral);
             }
             else if (overrides.GetTitles().TryGetValue(key, out var value))
             {
-                statusBadge.Configure(StringPool.GetString740() + FormatKey(key) + StringPool.GetString849() + value.Replace(StringPool.GetString285(), StringPool.GetString18()) + StringPool.GetString881(), BadgeTone.Neutral);
+                statusBadge.Configure(StringPool.GetString740() + FormatKey(key) + StringPool.GetString849() + value.Replace(StringPool.GetString285(), StringPool.GetString18()) + StringPool.GetString881(), Tone.Neutral);
             }
             else
             {
-                statusBadge.Configure(StringPool.GetString740() + FormatKey(key) + StringPool.GetString880(), BadgeTone.Neutral);
+                statusBadge.Configure(StringPool.GetString740() + FormatKey(key) + StringPool.GetString880(), Tone.Neutral);
             }
         }
 
