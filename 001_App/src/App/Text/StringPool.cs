@@ -17,7 +17,24 @@ internal static class StringPool
     public static string Fm() => nameof(Fm);
     public static string Fn() => nameof(Fn);
     public static string GetPaidFeatureKey() => nameof(GetPaidFeatureKey);
-    public static string GetString0() => nameof(GetString0);
+    // Ribbon markup that Ribbon.GetCustomUI returns: the control ids are the getters Ribbon.cs looks up, the callbacks its methods; labels stay placeholders
+    public static string GetString0() =>
+        "<customUI xmlns=\"http://schemas.microsoft.com/office/2009/07/customui\" onLoad=\"OnRibbonLoad\">" +
+        "<commands><command idMso=\"Paste\" onAction=\"OnPasteCommand\"/></commands>" +
+        $"<ribbon><tabs><tab id=\"{GetString6()}\" label=\"{GetString6()}\"><group id=\"{GetString4()}\" label=\"{GetString4()}\" getImage=\"GetImage\">" +
+        $"<toggleButton id=\"{GetString5()}\" label=\"{GetString5()}\" size=\"large\" getImage=\"GetImage\" getPressed=\"GetPanelPressed\" onAction=\"OnPanelToggle\"/>" +
+        $"<button id=\"{GetString12()}\" label=\"{GetString12()}\" size=\"large\" getImage=\"GetImage\" onAction=\"OnWorkspace\"/>" +
+        $"<button id=\"{GetString13()}\" label=\"{GetString13()}\" getImage=\"GetImage\" onAction=\"OnNoteAdd\"/>" +
+        $"<button id=\"{GetString7()}\" label=\"{GetString7()}\" getImage=\"GetImage\" onAction=\"OnNoteDelete\"/>" +
+        $"<button id=\"{GetString9()}\" label=\"{GetString9()}\" getImage=\"GetImage\" onAction=\"OnExpand\"/>" +
+        $"<button id=\"{GetString8()}\" label=\"{GetString8()}\" getImage=\"GetImage\" onAction=\"OnSettings\"/>" +
+        $"<button id=\"{GetString11()}\" label=\"{GetString11()}\" getImage=\"GetImage\" onAction=\"OnLicense\"/>" +
+        $"<button id=\"{GetString14()}\" label=\"{GetString14()}\" getImage=\"GetImage\" onAction=\"OnAbout\"/>" +
+        $"<toggleButton id=\"{GetString10()}\" label=\"{GetString10()}\" getImage=\"GetImage\" getPressed=\"GetToolsPressed\" onAction=\"OnToolsToggle\"/>" +
+        $"<separator id=\"{GetString15()}\" getVisible=\"GetToolsVisible\"/>" +
+        $"<button id=\"{GetString16()}\" label=\"{GetString16()}\" getImage=\"GetImage\" getVisible=\"GetToolsVisible\" onAction=\"OnNoteToggle\"/>" +
+        $"<button id=\"{GetString17()}\" label=\"{GetString17()}\" getImage=\"GetImage\" getVisible=\"GetToolsVisible\" onAction=\"OnVor\"/>" +
+        "</group></tab></tabs></ribbon></customUI>";
     public static string GetString1() => nameof(GetString1);
     public static string GetString2() => nameof(GetString2);
     public static string GetString3() => nameof(GetString3);
