@@ -472,7 +472,8 @@ internal static class StringPool
     public static string GetString792() => nameof(GetString792);
     public static string GetString793() => nameof(GetString793);
     public static string GetString794() => nameof(GetString794);
-    public static string GetString795() => nameof(GetString795);
+    // Manifest resource name of the licence text that LicenseDialog shows (LogicalName in AddIn.csproj).
+    public static string GetString795() => "License.txt";
     public static string GetString796() => nameof(GetString796);
     public static string GetString797() => nameof(GetString797);
     public static string GetString798() => nameof(GetString798);
