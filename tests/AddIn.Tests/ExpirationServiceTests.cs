@@ -4,7 +4,9 @@ using Expiration;
 using LicenseServerStub;
 using Xunit;
 
-// LicenseService keeps one base URL for the process, so its tests share this one class.
+// LicenseService keeps one base URL for the process, so its tests share this class and one collection
+// with the add-in's licence tests.
+[Collection("LicenseService")]
 public class ExpirationServiceTests
 {
     private static readonly LicenseKey Device = new LicenseKey("ab12-cd34");

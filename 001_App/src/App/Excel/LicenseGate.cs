@@ -21,9 +21,9 @@ internal static partial class LicenseGate
     public const string BasePlanId = "base";
     public const string SecondaryPlanId = "aosr";
 
-    public static bool EnsureLicensed(Excel.Application app)
+    public static bool EnsureLicensed(Excel.Application app, string planOrFeature = null)
     {
-        if (HasLicense())
+        if (HasLicense(planOrFeature))
         {
             return true;
         }
