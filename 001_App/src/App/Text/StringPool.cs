@@ -257,7 +257,8 @@ internal static class StringPool
     public static string GetString530() => nameof(GetString530);
     public static string GetString531() => nameof(GetString531);
     public static string GetString532() => nameof(GetString532);
-    public static string GetString533() => nameof(GetString533);
+    // Culture name that ExcelHelpers2 hands to CultureInfo.GetCultureInfo: the empty name, the invariant culture
+    public static string GetString533() => "";
     public static string GetString534() => nameof(GetString534);
     public static string GetString535() => nameof(GetString535);
     public static string GetString536() => nameof(GetString536);
