@@ -29,6 +29,47 @@ namespace App.Excel
         private const double WrapFactor = 0.94;
 
         /// <summary>
+        /// Lays out each paragraph whose own text is one whole placeholder: the value is split into
+        /// lines and wrapped into the paragraph's cell, with overflow rows below, and the key is the
+        /// marker. A key with no value is recorded once and its paragraph is left unchanged.
+        /// Example: "{Works}" whose height key holds 80 in the field map is scaled to 80% first.
+        /// </summary>
+        internal static void Apply(XDocument doc, IReadOnlyDictionary<string, string> data, List<string> missing)
+        {
+            using (TextMeasurer measurer = new TextMeasurer())
+            {
+                // ToList takes a snapshot, because filling adds rows and their paragraphs.
+                foreach (XElement paragraph in doc.Descendants(Ns + StringPool.GetString208()).ToList())
+                {
+                    Match match = MarkerPattern.Match(string.Concat(GetOwnedTexts(paragraph).Select(text => text.Value)).Trim());
+                    if (!match.Success)
+                    {
+                        continue;
+                    }
+                    string key = match.Groups[1].Value.Trim();
+                    string value;
+                    if (!data.TryGetValue(key, out value))
+                    {
+                        if (!missing.Contains(key))
+                        {
+                            missing.Add(key);
+                        }
+                        continue;
+                    }
+                    // The width percent stored under the key's height key is applied before the
+                    // wrapping, so the scaled text is what gets measured.
+                    string width;
+                    int percent;
+                    if (data.TryGetValue(Citations.Worksheet.ToHeightKey(key), out width) && int.TryParse(width, NumberStyles.Integer, CultureInfo.InvariantCulture, out percent))
+                    {
+                        ApplyWidth(paragraph, percent);
+                    }
+                    FillWrapped(paragraph, SplitLines(value), measurer, key);
+                }
+            }
+        }
+
+        /// <summary>
         /// The caller owns and disposes the measurer. With no enclosing cell, the lines are joined
         /// into the paragraph unwrapped.
         /// </summary>

@@ -22,6 +22,7 @@ using System.Xml;
 using System.Xml.Linq;
 using App.Text;
 using PdfSharp.Drawing;
+using PdfSharp.Fonts;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
 
@@ -373,6 +374,8 @@ namespace App.Excel
 
     internal static class PdfMerger
     {
+        // PDFsharp needs a font resolver before the first stamp is drawn.
+        static PdfMerger() { if (GlobalFontSettings.FontResolver == null) GlobalFontSettings.FontResolver = new StampFontResolver(); }
         /// <summary>
         /// The main document comes first and is never stamped, and attachments follow in list
         /// order. If any Append throws, Save is never reached and no output file is written.

@@ -85,7 +85,7 @@ internal sealed class OwnerDrawListBox : ListBox
         var font = Theme.GetFont(7.5f, FontStyle.Regular);
         var right = row.Right - Theme.ScaleInt(8);
         var top = row.Top + Theme.ScaleInt(5);
-        foreach (var (text, color) in item.Badges.Reverse())
+        foreach (var (text, color) in Enumerable.Reverse(item.Badges))
         {
             var width = Theme.MeasureText(text, font).Width + Theme.ScaleInt(8);
             right -= width;
