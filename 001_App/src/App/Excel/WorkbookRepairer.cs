@@ -14,8 +14,18 @@ namespace App.Excel {
     using Excel = Microsoft.Office.Interop.Excel;
 
     internal static class WorkbookRepairer {
-        private const string LegacyPrefix = "ProPTO_";
-        private const string CurrentPrefix = "ptoPRO_";
+        internal const string LegacyPrefix = "ProPTO_";
+        internal const string CurrentPrefix = "ptoPRO_";
+
+        /// <summary>
+        /// Repairs every open workbook, each on its own, once Excel takes macros (AddInStartup).
+        /// </summary>
+        public static void Run(Excel.Application app) {
+            foreach (Excel.Workbook workbook in app.Workbooks) {
+                RepairAndNotify(app, workbook);
+            }
+        }
+
         public static int RepairWorkbook(Excel.Workbook workbook) {
             int changed = 0;
             foreach (Excel.Name definedName in workbook.Names) {

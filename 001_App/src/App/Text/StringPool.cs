@@ -119,7 +119,8 @@ internal static class StringPool
     // Space that joins words when LayoutEngine wraps text and separates numbers in PDF operators
     public static string GetString236() => " ";
     public static string GetString237() => nameof(GetString237);
-    public static string GetString241() => nameof(GetString241);
+    // Macro that WorkbookRepairer gives room marker shapes: RoomLabelCommand's [ExcelCommand] name
+    public static string GetString241() => App.Excel.WorkbookRepairer.CurrentPrefix + "ToggleRoom";
     public static string GetString245() => nameof(GetString245);
     public static string GetString246() => nameof(GetString246);
     public static string GetString247() => nameof(GetString247);
@@ -259,9 +260,12 @@ internal static class StringPool
     public static string GetString532() => nameof(GetString532);
     // Culture name that ExcelHelpers2 hands to CultureInfo.GetCultureInfo: the empty name, the invariant culture
     public static string GetString533() => "";
-    public static string GetString534() => nameof(GetString534);
-    public static string GetString535() => nameof(GetString535);
-    public static string GetString536() => nameof(GetString536);
+    // Defined-name prefix of old workbooks that WorkbookRepairer renames
+    public static string GetString534() => App.Excel.WorkbookRepairer.LegacyPrefix;
+    // The add-in's defined-name prefix: WorkbookRepairer renames to it, ExcelHelper skips names with it (QuestionSheet's among them)
+    public static string GetString535() => App.Excel.WorkbookRepairer.CurrentPrefix;
+    // The old room macro that marker shapes of old workbooks call, repointed by WorkbookRepairer
+    public static string GetString536() => App.Excel.WorkbookRepairer.LegacyPrefix + "ToggleRoom";
     public static string GetString538() => nameof(GetString538);
     public static string GetString539() => nameof(GetString539);
     public static string GetString540() => nameof(GetString540);
