@@ -279,7 +279,7 @@ namespace Microsoft.Office.Interop.Excel
                     cell.Value = s.Substring(1);
                     break;
                 case string s when cell.Style.NumberFormat.Format != "@"
-                    && double.TryParse(s, NumberStyles.Float, CultureInfo.CurrentCulture, out double number):
+                    && double.TryParse(s, NumberStyles.Float, CultureInfo.CurrentCulture, out double number) && !double.IsNaN(number) && !double.IsInfinity(number):
                     cell.Value = number;
                     break;
                 case string s:
@@ -669,6 +669,14 @@ namespace Microsoft.Office.Interop.Excel
                 var last = areas.Count > 0 ? areas[areas.Count - 1] : default;
                 if (areas.Count > 0 && last.R1 == r && last.C2 == c - 1) areas[areas.Count - 1] = new Area(r, last.C1, r, c);
                 else areas.Add(new Area(r, c, r, c));
+            }
+            // Runs of cells in a row are joined first, then runs that continue the same columns of the row above.
+            for (int i = areas.Count - 1; i > 0; i--)
+            {
+                int above = areas.FindIndex(a => a.R2 == areas[i].R1 - 1 && a.C1 == areas[i].C1 && a.C2 == areas[i].C2);
+                if (above < 0) continue;
+                areas[above] = new Area(areas[above].R1, areas[above].C1, areas[i].R2, areas[i].C2);
+                areas.RemoveAt(i);
             }
             if (areas.Count == 0) throw Com.Error("No cells were found.");
             return new Range(Sheet, areas);
