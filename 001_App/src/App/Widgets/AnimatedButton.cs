@@ -3,8 +3,8 @@
  * IButtonControl. Two animated values track hover and press. The mouse handlers set their targets,
  * and OnPaint reads their current values to blend the fill, border and text colors for each style
  * variant. The width follows the measured label, and an optional icon is centered together with
- * the label as one block. A click on an enabled button raises Click and, when a DialogResult is
- * set, passes it to the owning form.
+ * the label as one block. A click on an enabled button passes a set DialogResult to the owning
+ * form, then raises Click.
  */
 namespace App.Widgets;
 
@@ -137,14 +137,15 @@ internal class AnimatedButton : Control, IButtonControl
     protected override void OnClick(EventArgs e)
     {
         if (!Enabled) { return; }
-        base.OnClick(e);
-        // The form's DialogResult is set only for a value other than None. When no form is found,
-        // Click has still been raised.
+        // The form's DialogResult is set only for a value other than None, and before Click is
+        // raised, so a Click handler can still reset it to keep the form open. When no form is
+        // found, Click is still raised.
         if (DialogResult != DialogResult.None)
         {
             var form = FindForm();
             if (form != null) { form.DialogResult = DialogResult; }
         }
+        base.OnClick(e);
     }
     
     protected override void OnKeyDown(KeyEventArgs e)
