@@ -305,6 +305,11 @@ namespace Microsoft.Office.Interop.Excel
             XLCellValue v;
             try { v = cell.Value; }
             catch (Exception) { return ErrorCode(XLError.NameNotRecognized); }
+            return ValueOf(v);
+        }
+
+        internal static object ValueOf(XLCellValue v)
+        {
             switch (v.Type)
             {
                 case XLDataType.Blank: return null;
@@ -332,7 +337,7 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>Excel's Int32 code for an error value, such as -2146826281 for #DIV/0!.</summary>
-        private static int ErrorCode(XLError error) =>
+        internal static int ErrorCode(XLError error) =>
             unchecked((int)0x800A0000) + new[] { 2000, 2007, 2015, 2023, 2029, 2036, 2042 }[(int)error];
 
         private static string FormatCode(IXLNumberFormat format)

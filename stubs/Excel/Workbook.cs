@@ -289,6 +289,15 @@ namespace Microsoft.Office.Interop.Excel
             Xl.Delete();
         }
 
+        /// <summary>Evaluates a formula (with or without its '=') on this sheet; the result reads as Value2 does, a failure as an error code.</summary>
+        public object Evaluate(object Name)
+        {
+            object value;
+            try { value = Excel.Range.ValueOf(Xl.Evaluate(((string)Name).TrimStart('='))); }
+            catch (Exception) { return Excel.Range.ErrorCode(XLError.NameNotRecognized); }
+            return value is DateTime t ? t.ToOADate() : value;
+        }
+
         /// <summary>Copies the sheet before Before or after After, possibly into another workbook, and activates the copy.</summary>
         public void Copy(object Before = null, object After = null)
         {

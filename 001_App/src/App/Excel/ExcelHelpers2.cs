@@ -33,7 +33,7 @@ namespace App.Excel {
         /// Each listed code has its own pooled string; any other value, zero included, gets the
         /// default text.
         /// </summary>
-        private static string ErrorCodeText(int errorCode) {
+        internal static string ErrorCodeText(int errorCode) {
             switch (errorCode) {
                 case -2146826288: return StringPool.GetString530();
                 case -2146826281: return StringPool.GetString527();

@@ -4,9 +4,11 @@
  * below it, used as the value. HasSheet looks up a worksheet by name. The private writers format a
  * two-column block in columns A and B: WriteTitleRow merges one row into a title, and
  * WriteLabelRow fills a label row, each passing edge styling to ApplyMediumBorder or
- * ApplyThinBorders. IsNonZero reads a cell's raw number with a small tolerance.
+ * ApplyThinBorders. IsNonZero reads a cell's raw number with a small tolerance. CreateSheet
+ * builds a new sheet from ReadColumns' entries with these writers.
  */
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Microsoft.Office.Interop.Excel;
 
@@ -47,6 +49,32 @@ namespace App.Widgets
             // Only the requested name is trimmed, and case is ignored, so " Data " matches a sheet
             // named DATA.
             return workbook.Worksheets.Cast<Worksheet>().Any(sheet => string.Equals(sheet.Name, sheetName.Trim(), System.StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// Adds a sheet after the source, titled with the new name above a label row with the
+        /// source's name, then one bordered row per entry: the caption in A and the value in B, as
+        /// a number when the text reads as one. The result holds the new name, the entry count,
+        /// the count of entries with a non-zero value and the captions of the others.
+        /// </summary>
+        public static ReleaseInfo CreateSheet(Application app, Worksheet source, List<Notice> columns, string sheetName)
+        {
+            Worksheet sheet = (Worksheet)((Workbook)source.Parent).Worksheets.Add(System.Type.Missing, source);
+            sheet.Name = sheetName;
+            WriteTitleRow(sheet, 1, sheetName, 14);
+            WriteLabelRow(sheet, 2, source.Name);
+            List<string> withoutValue = new List<string>();
+            int row = 3;
+            foreach (Notice column in columns)
+            {
+                sheet.Cells[row, 1].Value2 = column.Title();
+                sheet.Cells[row, 2].Value2 = double.TryParse(column.Body, NumberStyles.Number, CultureInfo.CurrentCulture, out double number) ? (object)number : column.Body;
+                if (!IsNonZero(sheet, row, 2))
+                    withoutValue.Add(column.Title());
+                row++;
+            }
+            ApplyThinBorders(sheet.Range[sheet.Cells[3, 1], sheet.Cells[row - 1, 2]]);
+            return new ReleaseInfo(sheet.Name, columns.Count, columns.Count - withoutValue.Count, withoutValue);
         }
 
         private static bool IsNonZero(Worksheet sheet, int row, int column)

@@ -67,6 +67,17 @@ namespace App.Widgets
             }
             return null;
         }
+        /// <summary>
+        /// Every marker shape on the sheet, in Shapes order; empty when the sheet has none.
+        /// </summary>
+        public static System.Collections.Generic.IReadOnlyCollection<Excel.Shape> GetToggleShapes(Excel.Worksheet ws)
+        {
+            var shapes = new System.Collections.Generic.List<Excel.Shape>();
+            foreach (Excel.Shape shape in ws.Shapes)
+                if (GetShapeText(shape).Trim().StartsWith(StringPool.GetString237(), StringComparison.Ordinal))
+                    shapes.Add(shape);
+            return shapes;
+        }
         public static int GetShapeColumn(Excel.Worksheet ws, int first, int last)
         {
             Excel.Shape hash = FindShapeInRows(ws, first, last);
