@@ -28,6 +28,9 @@ namespace App.Widgets {
         [DllImport("user32.dll")]
         private static extern IntPtr GetFocus();
         public bool PreFilterMessage(ref Message m) {
+            // user32's GetFocus and WindowFromPoint exist only on Windows; elsewhere (Mono) the
+            // controls keep their own click and wheel handling.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT) return false;
             // A click outside a focused list box hands focus to the scroll panel around it,
             // so the wheel scrolls the panel again.
             if (m.Msg is 0x201 or 0x204) {
