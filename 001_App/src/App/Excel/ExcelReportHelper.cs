@@ -22,7 +22,7 @@ using Excel = Microsoft.Office.Interop.Excel;
 /// Константы листов и папок АОСР и помощники книги: пути к папкам, ссылки на ячейки, именованные ссылки,
 /// построение таблиц листов реестра и бланка.
 /// </summary>
-internal static class ExcelReportHelper
+internal static partial class ExcelReportHelper
 {
     /// <summary>Имя листа объекта АОСР.</summary>
     public const string ObjectCaption = "Объект АОСР";

@@ -148,10 +148,13 @@ internal static class StringPool
     public static string GetString285() => nameof(GetString285);
     public static string GetString286() => nameof(GetString286);
     public static string GetString287() => nameof(GetString287);
-    public static string GetString297() => nameof(GetString297);
+    // Template file in the temp folder for a workbook never saved: a .docx so the shell opens it in its application
+    public static string GetString297() => nameof(GetString297) + ".docx";
     public static string GetString298() => nameof(GetString298);
-    public static string GetString299() => nameof(GetString299);
-    public static string GetString300() => nameof(GetString300);
+    // Reads width and height back from the settings dialog's size that GetString300 writes
+    public static string GetString299() => @"(\d+)x(\d+)";
+    // Settings dialog size stored in a hidden name, parsed back by GetString299
+    public static string GetString300() => "{0}x{1}";
     public static string GetString301() => nameof(GetString301);
     public static string GetString304() => nameof(GetString304);
     public static string GetString307() => nameof(GetString307);
@@ -163,8 +166,10 @@ internal static class StringPool
     public static string GetString348() => nameof(GetString348);
     public static string GetString349() => nameof(GetString349);
     public static string GetString350() => nameof(GetString350);
-    public static string GetString351() => nameof(GetString351);
-    public static string GetString352() => nameof(GetString352);
+    // Program that OpenFolderWindow starts from the Windows folder to show the package folder
+    public static string GetString351() => "explorer.exe";
+    // Quote: around the folder argument of explorer.exe, and closing the text constant SetDefinedName writes
+    public static string GetString352() => "\"";
     public static string GetString356() => nameof(GetString356);
     public static string GetString357() => nameof(GetString357);
     public static string GetString358() => nameof(GetString358);
@@ -311,8 +316,10 @@ internal static class StringPool
     public static string GetString638() => nameof(GetString638);
     public static string GetString640() => nameof(GetString640);
     public static string GetString642() => nameof(GetString642);
-    public static string GetString643() => nameof(GetString643);
-    public static string GetString644() => nameof(GetString644);
+    // Reads the text back out of the constant that SetDefinedName writes (GetString644 + value + GetString352)
+    public static string GetString643() => "^=\"(.*)\"$";
+    // Opens the text constant that SetDefinedName writes as a hidden name's formula
+    public static string GetString644() => "=\"";
     public static string GetString645() => nameof(GetString645);
     public static string GetString646() => nameof(GetString646);
     public static string GetString647() => nameof(GetString647);
@@ -345,7 +352,8 @@ internal static class StringPool
     public static string GetString674() => nameof(GetString674);
     public static string GetString675() => nameof(GetString675);
     public static string GetString676() => nameof(GetString676);
-    public static string GetString677() => nameof(GetString677);
+    // Template file in the package folder: a .docx so the shell opens it and Word converts it
+    public static string GetString677() => nameof(GetString677) + ".docx";
     public static string GetString678() => nameof(GetString678);
     public static string GetString679() => nameof(GetString679);
     // File name of a numbered copy (name, counter, extension) in FileHelper.CopyIntoFolder
@@ -515,13 +523,24 @@ internal static class StringPool
     public static string GetString848() => nameof(GetString848);
     public static string GetString849() => nameof(GetString849);
     public static string GetString850() => nameof(GetString850);
-    public static string GetString851() => nameof(GetString851);
+    // A numbered placeholder's text, {key:line}: group 1 the key, group 2 the line; SettingsForm.GetHighestNumber reads it
+    public static string GetString851() => @"^\{([^{}]+):(\d+)\}$";
     public static string GetString852() => nameof(GetString852);
     public static string GetString853() => nameof(GetString853);
     public static string GetString854() => nameof(GetString854);
+    public static string GetString855() => nameof(GetString855);
+    public static string GetString856() => nameof(GetString856);
+    public static string GetString857() => nameof(GetString857);
+    public static string GetString858() => nameof(GetString858);
+    public static string GetString859() => nameof(GetString859);
+    public static string GetString860() => nameof(GetString860);
+    public static string GetString861() => nameof(GetString861);
     public static string GetString862() => nameof(GetString862);
     public static string GetString863() => nameof(GetString863);
     public static string GetString864() => nameof(GetString864);
+    public static string GetString865() => nameof(GetString865);
+    public static string GetString866() => nameof(GetString866);
+    public static string GetString867() => nameof(GetString867);
     public static string GetString878() => nameof(GetString878);
     public static string GetString880() => nameof(GetString880);
     public static string GetString881() => nameof(GetString881);

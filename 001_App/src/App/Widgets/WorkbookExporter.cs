@@ -30,7 +30,7 @@ namespace App.Widgets {
         [DllImport("user32.dll")]
         private static extern bool EnableWindow(IntPtr hWnd, bool bEnable);
 
-        private static Application ExcelApp { get { return PanelController.ExcelApplication(); } }
+        private static Application ExcelApp { get { return PanelController.ExcelApplication; } }
         /// <summary>
         /// A new adapter is built on every read, so each message box and dialog gets the current
         /// Excel window as its owner.
