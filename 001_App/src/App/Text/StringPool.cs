@@ -54,10 +54,14 @@ internal static class StringPool
     public static string GetString17() => nameof(GetString17);
     // The empty string that the code uses as "none" (`?? GetString18()`, `Length > 0`).
     public static string GetString18() => "";
-    public static string GetString19() => nameof(GetString19);
-    public static string GetString20() => nameof(GetString20);
-    public static string GetString21() => nameof(GetString21);
-    public static string GetString22() => nameof(GetString22);
+    // Quote around a sheet name in a reference formula (SheetMerger, SheetHelpers)
+    public static string GetString19() => "'";
+    // That quote doubled inside a sheet name
+    public static string GetString20() => "''";
+    // Closing quote and the bang before the cell part of such a reference
+    public static string GetString21() => "'!";
+    // Leading '=' of a name's formula, which ThemeManager.ReadColor strips to parse a stored colour back
+    public static string GetString22() => "=";
     public static string GetString26() => nameof(GetString26);
     public static string GetString27() => nameof(GetString27);
     public static string GetString28() => nameof(GetString28);
@@ -136,13 +140,19 @@ internal static class StringPool
     public static string GetString257() => nameof(GetString257);
     public static string GetString267() => nameof(GetString267);
     public static string GetString268() => nameof(GetString268);
+    public static string GetString269() => nameof(GetString269);
+    public static string GetString270() => nameof(GetString270);
+    public static string GetString271() => nameof(GetString271);
     public static string GetString272() => nameof(GetString272);
     public static string GetString273() => nameof(GetString273);
-    public static string GetString274() => nameof(GetString274);
+    // Package part of the workspace workbook that holds its version marker (SheetMerger.WorkspaceResourceInternalVersion)
+    public static string GetString274() => "docProps/custom.xml";
     public static string GetString275() => nameof(GetString275);
-    public static string GetString276() => nameof(GetString276);
+    // The version marker in that part: a custom property whose number is the first group
+    public static string GetString276() => "name=\"WorkspaceVersion\"><vt:r8>(\\d+)<";
     public static string GetString277() => nameof(GetString277);
-    public static string GetString278() => nameof(GetString278);
+    // File name of an extracted copy of the workspace workbook; Excel opens it by its extension
+    public static string GetString278() => "{0}.xlsx";
     public static string GetString281() => nameof(GetString281);
     public static string GetString283() => nameof(GetString283);
     public static string GetString285() => nameof(GetString285);

@@ -28,6 +28,68 @@ namespace App.Widgets
 
         public const string FormatVersion = "1.1";
 
+        /// <summary>
+        /// What a reset of the sheet would lose: its filled cells, its rooms and its shapes, one
+        /// entry each that is not zero. An empty list means nothing would be lost.
+        /// </summary>
+        public static List<string> CollectResetWarnings(Microsoft.Office.Interop.Excel.Application app, Microsoft.Office.Interop.Excel.Worksheet sheet)
+        {
+            List<string> warnings = new List<string>();
+            int cells = (int)app.WorksheetFunction.CountA(sheet.UsedRange, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
+                Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
+                Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
+                Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing,
+                Type.Missing, Type.Missing, Type.Missing, Type.Missing);
+            if (cells > 0)
+                warnings.Add(StringPool.GetString269() + cells);
+            int rooms = SheetHelpers.GetRegions(sheet).Count;
+            if (rooms > 0)
+                warnings.Add(StringPool.GetString270() + rooms);
+            if (sheet.Shapes.Count > 0)
+                warnings.Add(StringPool.GetString271() + sheet.Shapes.Count);
+            return warnings;
+        }
+
+        /// <summary>
+        /// Lays the sheet out anew from the embedded workspace workbook: the sheet's cells, shapes
+        /// and sheet names go, the workspace sheet's cells and names come in, pointed at this sheet,
+        /// the workbook gets the workspace's staging rows it lacks, and the header row is frozen.
+        /// </summary>
+        public static void ClearSheet(Microsoft.Office.Interop.Excel.Application app, Microsoft.Office.Interop.Excel.Worksheet sheet)
+        {
+            // A resource without its version marker stops the reset before the sheet is touched.
+            WorkspaceResourceInternalVersion();
+            Workbook current = (Workbook)sheet.Parent;
+            string path = ExtractEmbeddedWorkbook();
+            Workbook embedded = app.Workbooks.Open(path);
+            try
+            {
+                Microsoft.Office.Interop.Excel.Worksheet source = FindRequiredDataWorksheet(embedded);
+                List<Microsoft.Office.Interop.Excel.Shape> shapes = new List<Microsoft.Office.Interop.Excel.Shape>();
+                foreach (Microsoft.Office.Interop.Excel.Shape shape in sheet.Shapes)
+                    shapes.Add(shape);
+                shapes.ForEach(shape => shape.Delete());
+                List<Microsoft.Office.Interop.Excel.Name> names = new List<Microsoft.Office.Interop.Excel.Name>();
+                foreach (Microsoft.Office.Interop.Excel.Name name in sheet.Names)
+                    names.Add(name);
+                names.ForEach(name => name.Delete());
+                sheet.Cells.Clear();
+                sheet.Cells.EntireRow.Hidden = false;
+                source.UsedRange.Copy(sheet.Range[source.UsedRange.Address[false, false, XlReferenceStyle.xlA1]]);
+                EnsureDefinedNameAliasForKnownWorksheets(source, sheet);
+                // The workspace workbook is the side that holds the staging sheet; the user's
+                // workbook gets it, very hidden, when it has none.
+                RefreshWorkspaceWorkbook(embedded, current);
+            }
+            finally
+            {
+                embedded.Close(false);
+                SilentlyDelete(path);
+            }
+            sheet.Activate();
+            FreezeHeaderRow(app, sheet, 2, 0);
+        }
+
         #endregion
 
         /* ---------------------------------------------------------------------

@@ -47,6 +47,82 @@ namespace App.Widgets
             return true;
         }
 
+        /// <summary>
+        /// The sheet's marked regions: the ranges of its sheet names that carry the room prefix,
+        /// one per room, its header row first. Names that no longer resolve are left out.
+        /// </summary>
+        public static System.Collections.Generic.IReadOnlyList<Excel.Range> GetRegions(Excel.Worksheet ws)
+        {
+            var regions = new System.Collections.Generic.List<Excel.Range>();
+            foreach (Excel.Name name in ws.Names)
+            {
+                string bare = name.Name.Substring(name.Name.IndexOf('!') + 1);
+                Excel.Range range = bare.StartsWith(RoomNamePrefix, StringComparison.Ordinal) ? GetNamedRange(ws, bare) : null;
+                if (range is object)
+                    regions.Add(range);
+            }
+            return regions;
+        }
+
+        /// <summary>
+        /// Marks the room whose marker shape is named shapeName: the sheet's toggle-room name is
+        /// pointed at the room's rows below its header, and those rows are hidden or shown. Returns
+        /// that name, or null when the shape or its room is not found or the room has no such rows.
+        /// </summary>
+        public static string TogglePicked(Excel.Worksheet ws, string shapeName)
+        {
+            Excel.Shape shape = FindShape(ws, shapeName);
+            Excel.Range cell = shape is null ? null : GetTopLeftCell(shape);
+            if (cell is null)
+                return null;
+            foreach (Excel.Range room in GetRegions(ws))
+            {
+                int first = room.Row, last = room.Row + room.Rows.Count - 1;
+                if (cell.Row < first || cell.Row > last)
+                    continue;
+                // The header row keeps the marker shape, so it stays visible and can be clicked again.
+                if (last == first)
+                    return null;
+                string rows = "$" + (first + 1) + StringPool.GetString225() + "$" + last;
+                SetName(ws, StringPool.GetString228(), StringPool.GetString22() + StringPool.GetString19() + EscapeQuotes(ws.Name) + StringPool.GetString21() + rows);
+                ToggleRowHidden(ws, StringPool.GetString228());
+                return StringPool.GetString228();
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The text of a hidden sheet label, or null when the sheet has no such name.
+        /// </summary>
+        public static string GetLabel(Excel.Worksheet ws, string labelName)
+        {
+            try
+            {
+                string value = (ws.Names.Item(labelName).RefersTo as string ?? StringPool.GetString18()).TrimStart('=');
+                // A text constant reads back as ="text" with its quotes doubled.
+                return value.Length > 1 && value[0] == '"' && value[value.Length - 1] == '"'
+                    ? value.Substring(1, value.Length - 2).Replace("\"\"", "\"")
+                    : value;
+            }
+            catch (COMException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Writes a hidden sheet label as a text constant; null removes it.
+        /// </summary>
+        public static void SetLabel(Excel.Application app, Excel.Worksheet ws, string labelName, string value)
+        {
+            if (value is null)
+            {
+                try { ws.Names.Item(labelName).Delete(); } catch (COMException) { }
+                return;
+            }
+            SetName(ws, labelName, StringPool.GetString22() + "\"" + value.Replace("\"", "\"\"") + "\"");
+        }
+
         private static Excel.Shape FindShape(Excel.Worksheet ws, string name)
         {
             try { return ws.Shapes.Item(name); }

@@ -84,6 +84,17 @@ namespace App.Widgets
                 RecolorSheet(app, sheet, DefaultRoomColor(), DefaultDetailColor(), wantedRoom, wantedDetail);
         }
 
+        /// <summary>
+        /// Swaps the room-header fill and then the detail fill across the used range. The two
+        /// swatch lists share no colour, so the second swap never catches cells of the first.
+        /// </summary>
+        private static void RecolorSheet(Excel.Application app, Excel.Worksheet sheet, int oldRoom, int oldDetail, int newRoom, int newDetail)
+        {
+            Excel.Range used = sheet.UsedRange;
+            ReplaceFillColor(app, used, oldRoom, newRoom);
+            ReplaceFillColor(app, used, oldDetail, newDetail);
+        }
+
         private static void ReplaceFillColor(Excel.Application app, Excel.Range usedRange, int oldColor, int newColor)
         {
             // Equal colours return early, so a theme that changes only one fill leaves the other

@@ -59,6 +59,47 @@ public static partial class FormatGuard
         SetGuardEnabled(app, enabled);
     }
 
+    /// <summary>
+    /// Sets the flag, attaches the activation handlers once, and binds or frees the guarded keys
+    /// for the active sheet at once.
+    /// </summary>
+    internal static void SetGuardEnabled(Excel.Application app, bool enabled)
+    {
+        IsGuardEnabled = enabled;
+        if (!_sheetHandlersAttached)
+        {
+            app.SheetActivate += OnSheetActivate;
+            app.WorkbookActivate += OnWorkbookActivate;
+            _sheetHandlersAttached = true;
+        }
+        UpdateKeyBindings(app);
+    }
+
+    /// <summary>
+    /// The procedure the guarded keys are bound to. OnKey names no key, and only Ctrl+V comes with
+    /// Ctrl held: it pastes through the guard. Delete and Backspace clear the selected cells'
+    /// contents and leave their formats.
+    /// </summary>
+    [ExcelCommand(Name = RegistryGuardValue)]
+    public static void RunGuardedKey()
+    {
+        if ((System.Windows.Forms.Control.ModifierKeys & System.Windows.Forms.Keys.Control) != 0)
+        {
+            PasteWithGuard();
+            return;
+        }
+        try
+        {
+            if (CurrentApp.Selection is Excel.Range cells)
+            {
+                cells.ClearContents();
+            }
+        }
+        catch (COMException)
+        {
+        }
+    }
+
     /// <summary>Вставка с учётом защиты; если защита не сработала, выполняется обычная вставка Excel.</summary>
     [ExcelCommand(Name = PasteCommandName)]
     public static void PasteWithGuard()
@@ -115,8 +156,8 @@ public static partial class FormatGuard
             return false;
         }
 
-        // Paste is tried before PasteValues, and only the first command Excel reports as enabled
-        // is scheduled.
+        // PasteValues, which keeps the sheet's formats, is tried before Paste, and only the first
+        // command Excel reports as enabled is scheduled.
         foreach (string msoId in PasteMsoIds)
         {
             if (app.CommandBars.GetEnabledMso(msoId))
@@ -207,5 +248,5 @@ public static partial class FormatGuard
         "{DELETE}", "{BACKSPACE}", "^v",
     };
 
-    private static readonly string[] PasteMsoIds = { "Paste", "PasteValues" };
+    private static readonly string[] PasteMsoIds = { "PasteValues", "Paste" };
 }
