@@ -73,8 +73,8 @@ namespace App.Widgets
                 foreach (Microsoft.Office.Interop.Excel.Name name in sheet.Names)
                     names.Add(name);
                 names.ForEach(name => name.Delete());
+                sheet.UsedRange.EntireRow.Hidden = false;
                 sheet.Cells.Clear();
-                sheet.Cells.EntireRow.Hidden = false;
                 source.UsedRange.Copy(sheet.Range[source.UsedRange.Address[false, false, XlReferenceStyle.xlA1]]);
                 EnsureDefinedNameAliasForKnownWorksheets(source, sheet);
                 // The workspace workbook is the side that holds the staging sheet; the user's
