@@ -11,7 +11,11 @@ using Excel = Microsoft.Office.Interop.Excel;
 
 // Sheet commands on the Excel stand-in: the reset to the workspace, the sheet colours, the format
 // guard and the room marks. One Excel for the class, as the guard keeps its state for the process;
-// the user settings they write are removed after each test.
+// the user settings they write are removed after each test. The class runs alone, as its timers and
+// dialogs need the message loop to themselves.
+[CollectionDefinition("Excel", DisableParallelization = true)]
+public class ExcelCollection { }
+
 [Collection("Excel")]
 public class SheetCommandsTests : IDisposable
 {
@@ -96,11 +100,15 @@ public class SheetCommandsTests : IDisposable
         App.CutCopyMode = Excel.XlCutCopyMode.xlCut;
         Assert.False(FormatGuard.CanPasteWithGuard(App));
         App.CutCopyMode = Excel.XlCutCopyMode.xlCopy;
+        int executed = App.CommandBars.Executed.Count;
         Assert.True(FormatGuard.CanPasteWithGuard(App));
-        for (int i = 0; i < 100 && App.CommandBars.Executed.Count < 2; i++)
+        // The paste runs on a later tick of the message loop, which a modal form keeps going.
+        using (var loop = new Form { ShowInTaskbar = false, Opacity = 0 })
+        using (var poll = new Timer { Interval = 20 })
         {
-            Application.DoEvents();
-            System.Threading.Thread.Sleep(10);
+            poll.Tick += (s, e) => { if (App.CommandBars.Executed.Count > executed) loop.Close(); };
+            poll.Start();
+            loop.ShowDialog();
         }
         Assert.Equal("PasteValues", App.CommandBars.Executed.Last());
 
