@@ -30,6 +30,21 @@ namespace App.Excel
     }
     internal static class FileLookup
     {
+        /// <summary>
+        /// The document of the active workbook, titled with the workbook's name; with no workbook
+        /// the model stays empty.
+        /// </summary>
+        public static DocumentModel Load(Microsoft.Office.Interop.Excel.Application app)
+        {
+            DocumentModel model = new DocumentModel();
+            Microsoft.Office.Interop.Excel.Workbook workbook = app.ActiveWorkbook;
+            if (workbook != null)
+            {
+                model.SetTitle(workbook.Name);
+            }
+            return model;
+        }
+
         private sealed class FileExistsChecker
         {
             public string baseDirectory;

@@ -57,9 +57,47 @@ namespace App.Excel {
 
     internal sealed class ReadOnlyStringList {
         private readonly System.Collections.Generic.IReadOnlyList<string> names;
+        private readonly DocumentEntry entry;
+
+        public ReadOnlyStringList(DocumentEntry entry, System.Collections.Generic.IReadOnlyList<string> names) {
+            this.entry = entry;
+            this.names = names;
+        }
+
+        public DocumentEntry GetEntry() {
+            return this.entry;
+        }
 
         public System.Collections.Generic.IReadOnlyList<string> GetNames() {
             return this.names;
+        }
+    }
+
+    /// <summary>
+    /// One entry of a document section: its id, the name of the group it is listed under, and
+    /// its key.
+    /// </summary>
+    internal sealed class DocumentEntry {
+        private readonly int id;
+        private readonly string name;
+        private readonly string key;
+
+        public DocumentEntry(int id, string name, string key) {
+            this.id = id;
+            this.name = name;
+            this.key = key;
+        }
+
+        public int GetId() {
+            return this.id;
+        }
+
+        public string GetName() {
+            return this.name;
+        }
+
+        public string GetKey() {
+            return this.key;
         }
     }
 }

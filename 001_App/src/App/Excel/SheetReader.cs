@@ -4,6 +4,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace App.Excel;
@@ -41,6 +42,21 @@ internal sealed class ErrorReport
 
 internal static class SheetReader
 {
+  /// <summary>
+  /// The quick-entry page's report of the active sheet: its name and how many rows under the
+  /// header hold a value. Anything but a worksheet gives an empty report.
+  /// </summary>
+  public static ErrorReport Read(global::Microsoft.Office.Interop.Excel.Application application)
+  {
+    if (application.ActiveSheet is not global::Microsoft.Office.Interop.Excel.Worksheet sheet)
+    {
+      return ErrorReport.Create(App.Text.StringPool.GetString18());
+    }
+
+    var rows = Read(sheet).Count(cells => cells.Any(cell => cell.Length > 0));
+    return ErrorReport.Create(sheet.Name + App.Text.StringPool.GetString440() + rows);
+  }
+
   private static IEnumerable<IReadOnlyList<string>> Read(global::Microsoft.Office.Interop.Excel.Worksheet sheet)
   {
     // A used range of one cell gives a scalar Value2, not an array, so nothing is yielded.

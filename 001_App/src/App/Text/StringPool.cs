@@ -248,7 +248,7 @@ internal static class StringPool
     // Reads width and height back from the panel-size name that GetString445 writes
     public static string GetString444() => @"(\d+)x(\d+)";
     // Panel size stored per workbook in a hidden name, parsed back by GetString444
-    public static string GetString445() => "{0}x{1}";
+    public static string GetString445() => "=\"{0}x{1}\"";
     public static string GetString447() => nameof(GetString447);
     public static string GetString449() => nameof(GetString449);
     public static string GetString460() => nameof(GetString460);

@@ -247,13 +247,13 @@ namespace App.Widgets
             {
                 if (page == PageMainIndex)
                 {
-                    p.ShowFirstNotice(text, Tone.Warning);
+                    p.ShowQuickNotice(text, Tone.Warning);
                     return;
                 }
 
                 if (page == PageLabelOptionsIndex)
                 {
-                    p.ShowSecondNotice(text, Tone.Warning);
+                    p.ShowRoomNotice(text, Tone.Warning);
                     return;
                 }
 
@@ -263,7 +263,7 @@ namespace App.Widgets
                     return;
                 }
 
-                p.ShowThirdNotice(text, Tone.Warning);
+                p.ShowMergeNotice(text, Tone.Warning);
             });
 
             return false;
@@ -422,7 +422,7 @@ namespace App.Widgets
             RunOnPanelWindow(p =>
             {
                 p.ResetLabel();
-                p.ShowThirdNotice(StringPool.GetString825(), Tone.Neutral);
+                p.ShowMergeNotice(StringPool.GetString825(), Tone.Neutral);
             });
         }
 
@@ -442,7 +442,7 @@ namespace App.Widgets
 
             UpdateTitle();
 
-            RunOnPanelWindow(p => p.ShowThirdNotice(string.Format(StringPool.GetString831(), actions.Count), Tone.Neutral));
+            RunOnPanelWindow(p => p.ShowMergeNotice(string.Format(StringPool.GetString831(), actions.Count), Tone.Neutral));
         }
 
         private static void RunLabelsOptionsAction(string labelName, string before)
@@ -475,7 +475,7 @@ namespace App.Widgets
                 ? string.Concat(StringPool.GetString237(), labelName, StringPool.GetString486())
                 : string.Concat(StringPool.GetString237(), labelName, StringPool.GetString485(), before, StringPool.GetString389());
 
-            RunOnPanelWindow(p => p.ShowSecondNotice(message, Tone.Neutral));
+            RunOnPanelWindow(p => p.ShowRoomNotice(message, Tone.Neutral));
         }
 
         private static void UpdateTitle()
@@ -502,7 +502,7 @@ namespace App.Widgets
                     showPage = p => p.ShowReport(report);
                     break;
                 case PageLabelOptionsIndex:
-                    var rooms = ExcelHelpers.ReadRooms(GetExcelInstance());
+                    var rooms = ExcelHelper.ReadRooms(GetExcelInstance());
                     showPage = p => p.ShowRooms(rooms);
                     break;
                 case PageExportIndex:
@@ -514,7 +514,7 @@ namespace App.Widgets
                     // With no active workbook, the requests page gets an empty list instead of
                     // reading questions.
                     var items = workbook != null ? QuestionSheet.ReadQuestions(workbook) : new List<MergeRequest>();
-                    showPage = p => p.ShowRequests(items);
+                    showPage = p => p.SetMergeRequests(items);
                     break;
             }
 
@@ -540,7 +540,7 @@ namespace App.Widgets
                     var span = ExcelHelper.GetSelectionSpan(GetExcelInstance());
                     var spanText = span == null
                         ? StringPool.GetString449()
-                        : string.Format(StringPool.GetString492(), span.Label(), span.Length());
+                        : string.Format(StringPool.GetString492(), span.Label, span.Length);
                     RunOnPanelWindow(p => p.ShowTextNotice(spanText));
                     return;
                 case PageLabelOptionsIndex:

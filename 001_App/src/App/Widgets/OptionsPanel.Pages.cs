@@ -1,0 +1,115 @@
+/*
+ * The other half of OptionsPanel: the room events, what the host pushes into the pages (the
+ * sheet report, the rooms, the document) and the small readers the host and the handlers use.
+ * Like the first half, it only shows data and raises events; it never touches the workbook.
+ */
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using App.Excel;
+using App.Text;
+
+namespace App.Widgets
+{
+    public partial class OptionsPanel
+    {
+        internal event Action<ColumnSpan> RoomOpened;
+        internal event Action<ColumnSpan> RoomActivated;
+        internal event Action<IReadOnlyList<Room>> RoomsGroupRequested;
+        internal event Action<IReadOnlyList<Room>> RoomsDeleteRequested;
+
+        /// <summary>
+        /// The host reads the typed title and the chosen kind through GetQuickName and
+        /// GetQuickMode; an empty title is still raised.
+        /// </summary>
+        private void SubmitQuickCreate()
+        {
+            CreateRequested?.Invoke();
+        }
+
+        internal string GetQuickName()
+        {
+            return _quickInput.Text.Trim();
+        }
+
+        internal int GetQuickMode()
+        {
+            return Math.Max(0, _quickModeTabs.SelectedIndex);
+        }
+
+        internal void ShowReport(ErrorReport report)
+        {
+            _statusText = report.Message;
+            _quickHeader.UpdateSubtitle(_statusText);
+        }
+
+        internal void ShowRooms(RoomGroup group)
+        {
+            // Selected rows are kept by room key, as SetMergeRequests keeps them by index.
+            HashSet<string> selected = new HashSet<string>(GetSelectedRooms().Select(room => room.GetEntry().GetKey()));
+            _roomGroup = group;
+            _rooms = group.GetRooms();
+            _roomList.SetItems(_rooms.Select(CreateRoomItem), index => selected.Contains(_rooms[index].GetEntry().GetKey()));
+            _roomListSection.UpdateSubtitle(_rooms.Count.ToString());
+        }
+
+        internal void ShowDocument(DocumentModel document)
+        {
+            _document = document;
+            _entries = document.GetSections();
+            RenderDocument(document);
+        }
+
+        private static BadgedItem CreateRoomItem(Room room)
+        {
+            ColumnSpan rows = room.GetEntry();
+            return new BadgedItem(rows.GetKey(), rows.StartColumn() + StringPool.GetString225() + rows.EndColumn(), Array.Empty<(string, Color)>());
+        }
+
+        private void UpdateRoomPreview()
+        {
+            int count = _roomCountSpinner.GetValue();
+            _roomPreviewLabel.Text = string.Concat(count, " ", GetCountWord(count), " ", _roomNameInput.Text.Trim());
+        }
+
+        private IReadOnlyList<Room> GetSelectedRooms()
+        {
+            return _roomList.SelectedIndices.Cast<int>().Where(index => index < _rooms.Count).Select(index => _rooms[index]).ToList();
+        }
+
+        /// <summary>
+        /// Lists the entries under one header row per group, in the order the groups first
+        /// appear; a collapsed group shows only its header.
+        /// </summary>
+        private void RenderDocument(DocumentModel document)
+        {
+            List<object> rows = new List<object>();
+            foreach (IGrouping<string, ReadOnlyStringList> group in document.GetSections().GroupBy(entry => entry.GetEntry().GetName().Trim(), StringComparer.OrdinalIgnoreCase))
+            {
+                rows.Add(group.Key);
+                if (!_collapsedGroups.Contains(group.Key))
+                {
+                    rows.AddRange(group);
+                }
+            }
+
+            _entryRows = rows;
+            _entryList.SetItems(rows.Select(row => row is ReadOnlyStringList entry
+                ? new BadgedItem(entry.GetEntry().GetKey(), string.Join(StringPool.GetString218(), entry.GetNames()), Array.Empty<(string, Color)>())
+                : new BadgedItem((string)row, StringPool.GetString18(), Array.Empty<(string, Color)>())), index => false);
+            _entryListSection.UpdateSubtitle(document.GetSections().Count.ToString());
+            UpdateSelectionSummary();
+        }
+    }
+
+    /// <summary>
+    /// How the export page writes the chosen entries: one file, one file per sheet, or a zip.
+    /// </summary>
+    internal enum ExportMode
+    {
+        Single,
+        PerSheet,
+        Zip,
+    }
+}
