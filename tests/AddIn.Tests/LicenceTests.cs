@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Windows.Forms;
+using App.Dialogs;
 using App.Excel;
 using App.Text;
+using ExcelDna.Integration;
 using Expiration;
 using fennoVan.Licensing;
 using LicenseServerStub;
@@ -53,6 +57,29 @@ public class LicenceTests : IDisposable
         server.Start();
         Setting("LicenseServerUrl", server.BaseUrl);
         return server;
+    }
+
+    [Fact]
+    public void GateRefusesWithoutALicenceAndThePaidCommandDoesNotRun()
+    {
+        var shown = new List<Type>();
+        ExcelDnaUtil.Application = ExcelDnaUtil.Application ?? new Microsoft.Office.Interop.Excel.Application();
+        using (var timer = new Timer { Interval = 150 })
+        {
+            // Answers No to whatever box is open, as a person would.
+            timer.Tick += (s, e) =>
+            {
+                Form box = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible);
+                if (box == null) return;
+                shown.Add(box.GetType());
+                box.DialogResult = DialogResult.No;
+            };
+            timer.Start();
+            new fennoVan.AddIn.Ribbon().OnExpand(null);
+        }
+        // Only the gate's Yes/No box: the formula-notes command, which reports a missing
+        // selection, did not run.
+        Assert.Equal(new[] { typeof(DialogForm) }, shown);
     }
 
     [Fact]
@@ -108,7 +135,7 @@ public class LicenceTests : IDisposable
         try
         {
             Setting("LicenseToken", TokenCodec.Sign(token, signer));
-            Assert.False(LicenseState.CheckKept(null).IsValid());
+            Assert.False(LicenseGate.HasLicense());
             Assert.Equal(fault != "forged", LicenseState.CheckKept(null).Token != null);
         }
         finally

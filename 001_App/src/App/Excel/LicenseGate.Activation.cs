@@ -3,7 +3,7 @@
  * dialog shows that status, this device's code and a key field; a typed key goes to the licence
  * server under the wait cursor and the outcome is shown in a box. A refused key brings the dialog
  * back with the key still typed; Retry asks the server to refresh the licence; Yes opens the
- * purchase page.
+ * purchase page. Only these choices and the ribbon's licence button reach the server, never the gate.
  */
 using System;
 using System.Windows.Forms;
@@ -23,21 +23,22 @@ internal static partial class LicenseGate
     /// </summary>
     private const int RenewalDays = 14;
 
-    /// <summary>
-    /// Whether the kept licence covers planOrFeature (any plan when null). When it doesn't, the
-    /// server is asked again, at most once every ten minutes.
-    /// </summary>
-    public static bool HasLicense(string planOrFeature = null)
-    {
-        return GetLicenseStatus(planOrFeature).IsValid()
-            || LicenseState.ShouldRecheck() && GetLicenseStatus(planOrFeature).IsValid();
-    }
+    /// <summary>Whether the kept licence covers planOrFeature (any plan when null).</summary>
+    public static bool HasLicense(string planOrFeature = null) => GetLicenseStatus(planOrFeature).IsValid();
 
     public static CheckResult GetLicenseStatus(string planId) => LicenseState.CheckKept(planId);
 
     public static string DescribeLicenseStatus(CheckResult status) => status.Message();
 
-    public static void ManageLicense(Excel.Application app) => ShowActivation(app);
+    /// <summary>
+    /// The ribbon's licence button: asks the server to refresh the licence, at most once every ten
+    /// minutes, then shows the activation dialog.
+    /// </summary>
+    public static void ManageLicense(Excel.Application app)
+    {
+        RunWithWaitCursor(() => (LicenseState.ShouldRecheck(), null));
+        ShowActivation(app);
+    }
 
     public static void ShowActivation(Excel.Application app)
     {
