@@ -86,8 +86,11 @@ internal static class Host
         Console.WriteLine("ribbon " + ribbonType.FullName + (markup.Attribute("onLoad") is XAttribute load ? " onLoad=" + load.Value : ""));
         foreach (XElement control in markup.Descendants().Where(e => Id(e) != null))
         {
-            Console.WriteLine("  " + control.Name.LocalName + " " + Id(control) + ": " + string.Join(" ", control.Attributes()
-                .Where(a => a.Name.LocalName.StartsWith("on") || a.Name.LocalName.StartsWith("get")).Select(a => a.Name + "=" + a.Value)));
+            var callbacks = control.Attributes().Where(a => a.Name.LocalName.StartsWith("on") || a.Name.LocalName.StartsWith("get")).ToList();
+            if (callbacks.Count > 0)
+            {
+                Console.WriteLine("  " + control.Name.LocalName + " " + Id(control) + ": " + string.Join(" ", callbacks.Select(a => a.Name + "=" + a.Value)));
+            }
         }
         Call(markup, "onLoad", new RibbonUI());
     }

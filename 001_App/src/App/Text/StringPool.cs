@@ -20,20 +20,21 @@ internal static class StringPool
     // Ribbon markup that Ribbon.GetCustomUI returns: the control ids are the getters Ribbon.cs looks up, the callbacks its methods; labels stay placeholders
     public static string GetString0() =>
         "<customUI xmlns=\"http://schemas.microsoft.com/office/2009/07/customui\" onLoad=\"OnRibbonLoad\">" +
-        "<commands><command idMso=\"Paste\" onAction=\"OnPasteCommand\"/></commands>" +
-        $"<ribbon><tabs><tab id=\"{GetString6()}\" label=\"{GetString6()}\"><group id=\"{GetString4()}\" label=\"{GetString4()}\" getImage=\"GetImage\">" +
+        "<commands><command idMso=\"Paste\" onAction=\"OnPasteCommand\"/></commands><ribbon><tabs><tab idMso=\"TabAddIns\">" +
+        $"<group id=\"{GetString4()}\" label=\"{GetString4()}\" getImage=\"GetImage\">" +
         $"<toggleButton id=\"{GetString5()}\" label=\"{GetString5()}\" size=\"large\" getImage=\"GetImage\" getPressed=\"GetPanelPressed\" onAction=\"OnPanelToggle\"/>" +
         $"<button id=\"{GetString12()}\" label=\"{GetString12()}\" size=\"large\" getImage=\"GetImage\" onAction=\"OnWorkspace\"/>" +
         $"<button id=\"{GetString13()}\" label=\"{GetString13()}\" getImage=\"GetImage\" onAction=\"OnNoteAdd\"/>" +
         $"<button id=\"{GetString7()}\" label=\"{GetString7()}\" getImage=\"GetImage\" onAction=\"OnNoteDelete\"/>" +
         $"<button id=\"{GetString9()}\" label=\"{GetString9()}\" getImage=\"GetImage\" onAction=\"OnExpand\"/>" +
         $"<button id=\"{GetString8()}\" label=\"{GetString8()}\" getImage=\"GetImage\" onAction=\"OnSettings\"/>" +
-        $"<button id=\"{GetString11()}\" label=\"{GetString11()}\" getImage=\"GetImage\" onAction=\"OnLicense\"/>" +
-        $"<button id=\"{GetString14()}\" label=\"{GetString14()}\" getImage=\"GetImage\" onAction=\"OnAbout\"/>" +
         $"<toggleButton id=\"{GetString10()}\" label=\"{GetString10()}\" getImage=\"GetImage\" getPressed=\"GetToolsPressed\" onAction=\"OnToolsToggle\"/>" +
         $"<separator id=\"{GetString15()}\" getVisible=\"GetToolsVisible\"/>" +
         $"<button id=\"{GetString16()}\" label=\"{GetString16()}\" getImage=\"GetImage\" getVisible=\"GetToolsVisible\" onAction=\"OnNoteToggle\"/>" +
-        $"<button id=\"{GetString17()}\" label=\"{GetString17()}\" getImage=\"GetImage\" getVisible=\"GetToolsVisible\" onAction=\"OnVor\"/>" +
+        $"<button id=\"{GetString17()}\" label=\"{GetString17()}\" getImage=\"GetImage\" getVisible=\"GetToolsVisible\" onAction=\"OnVor\"/></group>" +
+        $"<group id=\"{GetString11()}\" label=\"{GetString11()}\" getImage=\"GetImage\">" +
+        $"<button id=\"{GetString6()}\" label=\"{GetString6()}\" size=\"large\" getImage=\"GetImage\" onAction=\"OnLicense\"/>" +
+        $"<button id=\"{GetString14()}\" label=\"{GetString14()}\" size=\"large\" getImage=\"GetImage\" onAction=\"OnAbout\"/>" +
         "</group></tab></tabs></ribbon></customUI>";
     public static string GetString1() => nameof(GetString1);
     public static string GetString2() => nameof(GetString2);
@@ -527,7 +528,8 @@ internal static class StringPool
     public static string GetString831() => nameof(GetString831);
     public static string GetString835() => nameof(GetString835);
     public static string GetString836() => nameof(GetString836);
-    public static string GetString837() => nameof(GetString837);
+    // Macro that Excel's undo list runs: UndoCommand's [ExcelCommand] name
+    public static string GetString837() => fennoVan.AddIn.Commands.UndoCommand.UndoCommandName;
     public static string GetString844() => nameof(GetString844);
     public static string GetString847() => nameof(GetString847);
     public static string GetString848() => nameof(GetString848);
