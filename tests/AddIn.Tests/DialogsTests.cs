@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Windows.Forms;
+using App.Dialogs;
 using App.Widgets;
 using PtoPro.Dialogs;
 using Xunit;
@@ -53,5 +54,22 @@ public class DialogsTests
             form => ((PromptDialog)form).CancelButton.PerformClick());
         Assert.Null(result);
         Assert.Equal(0, asked);
+    }
+
+    [Fact]
+    public void LicenceKeyDialogKeepsAnEmptyKeyOut()
+    {
+        int clicks = 0;
+        using (var dialog = new InputDialog(0, 14, "status", "code"))
+        {
+            DialogResult result = Drive(() => dialog.ShowCentered(null), form =>
+            {
+                // First the untouched empty key, then only spaces, then a key.
+                Box(form).Text = new[] { "", "  ", "AB-1" }[Math.Min(clicks, 2)];
+                clicks++;
+                form.AcceptButton.PerformClick();
+            });
+            Assert.Equal((DialogResult.OK, 3, "AB-1"), (result, clicks, dialog.IsSizable()));
+        }
     }
 }
