@@ -36,6 +36,8 @@ internal static class Host
             return 2;
         }
         ExcelDnaUtil.Application = App;
+        // Excel's main window: the owner the add-in's message boxes and panel are given.
+        App.Hwnd = new Form { ShowInTaskbar = false, Bounds = Screen.PrimaryScreen.Bounds }.Handle.ToInt32();
         Excel.Workbook book = App.Workbooks.Open(args[0]);
         book.Activate();
         LoadAddIn();
