@@ -1,13 +1,18 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using System.Text;
+using System.Windows.Forms;
 using System.Xml.Linq;
 using App.Excel;
 using App.Text;
+using App.Widgets;
 using PdfSharp.Drawing;
+using PtoPro.Dialogs;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
 using Xunit;
@@ -18,7 +23,7 @@ public class ExportTests
     const string Rels = "http://schemas.openxmlformats.org/package/2006/relationships";
     const string Words = "one two three four five six seven eight nine ten eleven twelve thirteen fourteen fifteen";
 
-    static string Temp(string name) => Path.Combine(Path.GetTempPath(), "export-" + System.Guid.NewGuid().ToString("N") + name);
+    internal static string Temp(string name) => Path.Combine(Path.GetTempPath(), "export-" + System.Guid.NewGuid().ToString("N") + name);
 
     static string Para(params string[] runs) =>
         "<w:p>" + string.Concat(runs.Select(r => "<w:r><w:rPr><w:rFonts w:ascii=\"DejaVu Sans\"/><w:sz w:val=\"24\"/></w:rPr><w:t xml:space=\"preserve\">" + r + "</w:t></w:r>")) + "</w:p>";
@@ -186,4 +191,97 @@ public class ExportTests
         PdfMerger.MergeToPdf(MakePdf(1), new[] { (MakePdf(3), "Annex 1") }, unpadded, false);
         using (PdfDocument merged = PdfReader.Open(unpadded, PdfDocumentOpenMode.Import)) Assert.Equal(4, merged.PageCount);
     }
+
+    // A saved workbook whose act sheet holds one entry in row 3, and whose template settings give the first signer.
+    internal static Microsoft.Office.Interop.Excel.Workbook ActWorkbook()
+    {
+        var workbook = new Microsoft.Office.Interop.Excel.Application().Workbooks.Add();
+        workbook.SaveAs(Path.Combine(Directory.CreateDirectory(Temp("")).FullName, "book.xlsx"));
+        ExcelReportHelper.ActivateSheet(workbook, StringPool.GetString635());
+        var sheet = (Microsoft.Office.Interop.Excel.Worksheet)workbook.Worksheets[StringPool.GetString635()];
+        ((Microsoft.Office.Interop.Excel.Range)sheet.Cells[3, 2]).Value2 = "Act 7";
+        Citations.Worksheet settings = ExcelReportHelper.ReadSettings(workbook);
+        settings.SetCell(Citations.Worksheet.AllNames.First(), "Ivanov");
+        ExcelReportHelper.SaveSettings(workbook, settings);
+        return workbook;
+    }
+
+    [Fact]
+    public void ExportOfAnEntryWritesItsFilledDocxAndReportsThatWordIsMissing()
+    {
+        var workbook = ActWorkbook();
+
+        (string text, Tone tone) = ActExport.Run(workbook, new[] { 3 }, ExportMode.PerSheet, true);
+
+        string acts = Path.Combine(ExcelReportHelper.GetBlankFilePath(workbook), StringPool.GetString350());
+        string docx = Path.Combine(acts, Citations.CitationFormatter.SanitizeFileName("Act 7") + ".docx");
+        string filled = Text(ReadPart(docx, "word/document.xml").Root);
+        Assert.Contains("Act 7", filled);
+        Assert.Contains("Ivanov", filled);
+        Assert.DoesNotContain("{", filled);
+        Assert.Empty(Directory.GetFiles(acts, "*.pdf"));
+        Assert.Equal(Tone.Danger, tone);
+        Assert.Contains(Path.GetFileName(docx), text);
+    }
 }
+
+// The template setup dialog as the program opens it; it shares PanelController's Excel with the panel tests.
+[Collection("Panel")]
+public class ExportDialogTests
+{
+    // Clicks the preview where it shows the key, as a person would.
+    static void Press(PreviewView view, string key, MouseButtons button)
+    {
+        MethodInfo keyAt = typeof(PreviewView).GetMethod("KeyAt", BindingFlags.NonPublic | BindingFlags.Instance);
+        System.Drawing.Point at = Enumerable.Range(0, view.ClientSize.Height).Select(y => new System.Drawing.Point(view.ClientSize.Width * 3 / 4, y))
+            .First(p => (string)keyAt.Invoke(view, new object[] { p }) == key);
+        typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { new MouseEventArgs(button, 1, at.X, at.Y, 0) });
+    }
+
+    // Opens the dialog, picks the cell for the key on the first tick and closes with result on the next.
+    static void SetUp(Microsoft.Office.Interop.Excel.Range cell, string key, DialogResult result)
+    {
+        cell.Application.InputBoxResult = cell;
+        int ticks = 0;
+        using (var timer = new Timer { Interval = 200 })
+        {
+            timer.Tick += (s, e) =>
+            {
+                if (!(Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible) is SettingsForm form)) return;
+                if (ticks++ == 0) Press(form.IsSizable, key, MouseButtons.Right);
+                else form.DialogResult = result;
+            };
+            timer.Start();
+            WorkbookExporter.ShowExportDialog();
+        }
+    }
+
+    [Fact]
+    public void TemplateSetupSavesThePickedCellOnOkAndNothingOnCancel()
+    {
+        var workbook = ExportTests.ActWorkbook();
+        var sheet = (Microsoft.Office.Interop.Excel.Worksheet)workbook.Worksheets[1];
+        sheet.Range["B2"].Value2 = "Sidorov";
+        sheet.Range["B3"].Value2 = "Kuznetsov";
+        string key = Citations.Worksheet.AllNames.ElementAt(1);
+        FieldInfo excel = typeof(PanelController).GetField("_application", BindingFlags.NonPublic | BindingFlags.Static);
+        object before = excel.GetValue(null);
+        excel.SetValue(null, workbook.Application);
+        try
+        {
+            SetUp(sheet.Range["B2"], key, DialogResult.OK);
+            SetUp(sheet.Range["B3"], key, DialogResult.Cancel);
+        }
+        finally
+        {
+            excel.SetValue(null, before);
+        }
+
+        Citations.Worksheet saved = ExcelReportHelper.ReadSettings(workbook);
+        Assert.Equal("Sidorov", saved.GetCell(key));
+        Assert.Equal(ExcelReportHelper.GetCellReference(sheet.Range["B2"]), saved.Metadata[key]);
+        Assert.Equal("Ivanov", saved.GetCell(Citations.Worksheet.AllNames.First()));
+        Assert.Matches(StringPool.GetString299(), ExcelReportHelper.ReadDefinedNameTarget(workbook, StringPool.GetString298()));
+    }
+}
+

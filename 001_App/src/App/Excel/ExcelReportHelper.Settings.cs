@@ -81,7 +81,7 @@ internal static partial class ExcelReportHelper
         Excel.Worksheet? sheet = GetSheet(workbook, StringPool.GetString635());
         if (sheet is null)
             return entries;
-        int last = Math.Max(LastUsedRow(sheet, 1), LastUsedRow(sheet, 3));
+        int last = new[] { 1, 2, 3 }.Max(column => LastUsedRow(sheet, column));
         for (int row = RegisterBodyFirstRow; row <= last; row++)
         {
             var cells = Enumerable.Range(1, RegisterColumnCount).Select(column => (Excel.Range)sheet.Cells[row, column]).ToList();

@@ -170,6 +170,10 @@ internal static class StringPool
     public static string GetString304() => nameof(GetString304);
     public static string GetString307() => nameof(GetString307);
     public static string GetString308() => nameof(GetString308);
+    public static string GetString309() => nameof(GetString309);
+    public static string GetString310() => nameof(GetString310);
+    public static string GetString311() => nameof(GetString311);
+    public static string GetString312() => nameof(GetString312);
     public static string GetString313() => nameof(GetString313);
     public static string GetString326() => nameof(GetString326);
     public static string GetString328() => nameof(GetString328);

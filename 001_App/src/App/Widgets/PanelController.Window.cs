@@ -79,6 +79,7 @@ namespace App.Widgets
             panel.MergesDeleteRequested += requests => RunForPage(PageActionsIndex, () => RemoveActions(requests));
             panel.MergeRefreshRequested += OnRefreshRequested;
             panel.DocumentReloadRequested += OnRefreshRequested;
+            panel.ExportRequested += (ids, mode, padding) => RunForPage(PageExportIndex, () => ActExport.Export(ids, mode, padding));
         }
 
         /// <summary>

@@ -74,8 +74,9 @@ namespace App.Widgets {
         private static ValueItem PromptRange(Workbook workbook, string prompt) {
             var hwnd = new IntPtr(ExcelApp.Hwnd);
             // Excel's window is enabled so the user can click cells while the settings dialog is
-            // open, and the finally block disables it again.
-            EnableWindow(hwnd, true);
+            // open, and the finally block disables it again; user32 is there on Windows only.
+            bool windows = Environment.OSVersion.Platform == PlatformID.Win32NT;
+            if (windows) EnableWindow(hwnd, true);
             try {
                 // Type 8 asks Excel for a range, so a cancelled prompt gives a non-Range value
                 // that the as cast turns into null.
@@ -94,7 +95,7 @@ namespace App.Widgets {
                     System.Convert.ToString(((Range)range.Cells[1, 1]).Text, System.Globalization.CultureInfo.CurrentCulture) ?? StringPool.GetString18()
                 );
             } finally {
-                EnableWindow(hwnd, false);
+                if (windows) EnableWindow(hwnd, false);
             }
         }
 
