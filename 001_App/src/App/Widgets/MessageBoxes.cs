@@ -18,7 +18,9 @@ namespace App.Widgets
         {
             if (buttonLabels == null || buttonLabels.Length == 0)
             {
-                return MessageBox.Show(owner, text, caption, buttons, icon, defaultButton);
+                // Mono's box takes its owner from the owner's control, so a window that is no
+                // control of ours (Excel's) leaves the box unowned.
+                return MessageBox.Show(owner != null && Control.FromHandle(owner.Handle) == null ? null : owner, text, caption, buttons, icon, defaultButton);
             }
             DialogResult[] results = GetResults(buttons);
             using (DialogForm box = new DialogForm(caption, 420))
