@@ -27,7 +27,8 @@ namespace App.Excel
 
         /// <summary>
         /// The rooms of the active sheet; the group's note is the key of the room that holds the
-        /// sheet's toggle-room name. Anything but a worksheet gives an empty group.
+        /// sheet's toggle-room name, and its options are the sheet's labels that the rooms page
+        /// offers. Anything but a worksheet gives an empty group.
         /// </summary>
         public static RoomGroup ReadRooms(Application application)
         {
@@ -47,7 +48,8 @@ namespace App.Excel
             }
 
             return new RoomGroup(blocks.Select(block => new Room(block)).ToList(),
-                blocks.FirstOrDefault(block => block.StartColumn() <= markedRow && markedRow <= block.EndColumn())?.GetKey());
+                blocks.FirstOrDefault(block => block.StartColumn() <= markedRow && markedRow <= block.EndColumn())?.GetKey(),
+                RoomGroup.Options.ToDictionary(label => label, label => SheetHelpers.GetLabel(sheet, label)));
         }
 
         private static IEnumerable<(int first, int last)> EnumerateBlocks(Worksheet sheet)
@@ -109,24 +111,50 @@ namespace App.Excel
         }
 
         public ColumnSpan GetEntry() => entry;
+
+        /// <summary>
+        /// The room's title: its key unescaped, or the key itself when it was not written escaped.
+        /// </summary>
+        public string GetTitle() => Citations.NameEscaper.Unescape(entry.GetKey()) ?? entry.GetKey();
     }
 
     /// <summary>
-    /// The rooms of one sheet in sheet order, and the key of its marked room (null for none).
+    /// The rooms of one sheet in sheet order, the key of its marked room (null for none) and the
+    /// values of the sheet's option labels (null for a label that is not set).
     /// </summary>
     internal sealed class RoomGroup
     {
+        /// <summary>
+        /// The sheet labels that the rooms page shows as options.
+        /// </summary>
+        public static readonly string[] Options = { SheetHelpers.TemplateClearNumbersName };
+
         private readonly IReadOnlyList<Room> rooms;
         private readonly string note;
+        private readonly IReadOnlyDictionary<string, string> labels;
 
-        public RoomGroup(IReadOnlyList<Room> rooms, string note)
+        public RoomGroup(IReadOnlyList<Room> rooms, string note, IReadOnlyDictionary<string, string> labels = null)
         {
             this.rooms = rooms;
             this.note = note;
+            this.labels = labels ?? new Dictionary<string, string>();
         }
 
         public IReadOnlyList<Room> GetRooms() => rooms;
 
         public string GetNote() => note;
+
+        public string GetLabel(string name) => labels.TryGetValue(name, out string value) ? value : null;
+
+        /// <summary>
+        /// The titles that adding count rooms called name gives: the name numbered on, or without
+        /// a name the title after the greatest one on the sheet numbered on ("4" and 3 give "4",
+        /// "5", "6").
+        /// </summary>
+        public IReadOnlyList<string> NewTitles(int count, string name)
+        {
+            string first = name.Length > 0 ? name : Citations.Numbering.NextName(rooms.Select(room => room.GetTitle()));
+            return Enumerable.Range(1, count).Select(step => Citations.Numbering.WithSequence(first, step)).ToList();
+        }
     }
 }

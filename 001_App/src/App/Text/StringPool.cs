@@ -118,7 +118,8 @@ internal static class StringPool
     public static string GetString228() => nameof(GetString228);
     public static string GetString229() => nameof(GetString229);
     public static string GetString231() => nameof(GetString231);
-    public static string GetString233() => nameof(GetString233);
+    // Whole-rows address of a room's first to last row, which RoomNavigator and SheetHelpers look up in Worksheet.Rows
+    public static string GetString233() => "{0}:{1}";
     public static string GetString234() => nameof(GetString234);
     public static string GetString235() => nameof(GetString235);
     // Space that joins words when LayoutEngine wraps text and separates numbers in PDF operators

@@ -18,6 +18,10 @@ namespace App.Widgets
         internal event Action<ColumnSpan> RoomActivated;
         internal event Action<IReadOnlyList<Room>> RoomsGroupRequested;
         internal event Action<IReadOnlyList<Room>> RoomsDeleteRequested;
+        /// <summary>
+        /// An option toggle of the rooms page: the sheet label and its new value, null to clear it.
+        /// </summary>
+        internal event Action<string, string> LabelOptionChanged;
 
         /// <summary>
         /// The host reads the typed title and the chosen kind through GetQuickName and
@@ -52,6 +56,27 @@ namespace App.Widgets
             _rooms = group.GetRooms();
             _roomList.SetItems(_rooms.Select(CreateRoomItem), index => selected.Contains(_rooms[index].GetEntry().GetKey()));
             _roomListSection.UpdateSubtitle(_rooms.Count.ToString());
+            // The marked room, which new rooms are copied from; without one, the first room.
+            Room marked = _rooms.FirstOrDefault(room => room.GetEntry().GetKey() == group.GetNote());
+            _groupStatusBadge.Configure(marked?.GetTitle() ?? StringPool.GetString18(), Tone.Success);
+            _roomsStatusBadge.Configure((marked ?? _rooms.FirstOrDefault())?.GetTitle() ?? StringPool.GetString18(), Tone.Success);
+            foreach (KeyValuePair<string, LabeledToggle> toggle in _toggles)
+            {
+                toggle.Value.SetChecked(group.GetLabel(toggle.Key) != null);
+            }
+            UpdateRoomPreview();
+        }
+
+        /// <summary>
+        /// A toggle for one sheet label, shown under its own name; switching it on sets the label,
+        /// switching it off clears it.
+        /// </summary>
+        private LabeledToggle CreateLabelToggle(string label)
+        {
+            LabeledToggle toggle = new LabeledToggle(label, false, true, false);
+            toggle.AddToggled(value => LabelOptionChanged?.Invoke(label, value ? bool.TrueString : null));
+            _toggles[label] = toggle;
+            return toggle;
         }
 
         internal void ShowDocument(DocumentModel document)
@@ -61,19 +86,33 @@ namespace App.Widgets
             RenderDocument(document);
         }
 
-        private static BadgedItem CreateRoomItem(Room room)
+        /// <summary>
+        /// The room's title over its rows; its tag, the number of rows below its header, is green
+        /// for the marked room.
+        /// </summary>
+        private BadgedItem CreateRoomItem(Room room)
         {
             ColumnSpan rows = room.GetEntry();
-            return new BadgedItem(rows.GetKey(), rows.StartColumn() + StringPool.GetString225() + rows.EndColumn(), Array.Empty<(string, Color)>());
+            Color color = rows.GetKey() == _roomGroup?.GetNote() ? Theme.BrandGreen : Theme.InkMuted;
+            return new BadgedItem(room.GetTitle(), rows.StartColumn() + StringPool.GetString225() + rows.EndColumn(), ((rows.EndColumn() - rows.StartColumn()).ToString(), color));
         }
 
+        /// <summary>
+        /// Shows the count and the first and last of the titles that adding would give.
+        /// </summary>
         private void UpdateRoomPreview()
         {
             int count = _roomCountSpinner.GetValue();
-            _roomPreviewLabel.Text = string.Concat(count, " ", GetCountWord(count), " ", _roomNameInput.Text.Trim());
+            IReadOnlyList<string> titles = (_roomGroup ?? new RoomGroup(_rooms, null)).NewTitles(count, GetRoomName());
+            _roomPreviewLabel.Text = string.Concat(count, " ", GetCountWord(count), " ", titles[0], count > 1 ? StringPool.GetString225() + titles[count - 1] : StringPool.GetString18());
         }
 
-        private IReadOnlyList<Room> GetSelectedRooms()
+        internal string GetRoomName()
+        {
+            return _roomNameInput.Text.Trim();
+        }
+
+        internal IReadOnlyList<Room> GetSelectedRooms()
         {
             return _roomList.SelectedIndices.Cast<int>().Where(index => index < _rooms.Count).Select(index => _rooms[index]).ToList();
         }

@@ -314,6 +314,7 @@ namespace App.Widgets
             _roomNameInput.Margin = new Padding(0, 0, 0, Theme.ScaleInt(4));
             createSection.AddControl(new WrapPanel(new Control[] { countLabel, _roomCountSpinner, nameLabel, _roomNameInput }));
             createSection.AddControl(_roomPreviewLabel);
+            Array.ForEach(RoomGroup.Options, label => createSection.AddControl(CreateLabelToggle(label)));
             _addRoomsButton.Click += OnAddRoomsClicked;
             _addRoomsButton.Margin = new Padding(0, Theme.ScaleInt(4), 0, Theme.ScaleInt(8));
             createSection.AddControl(_addRoomsButton);

@@ -80,6 +80,7 @@ namespace App.Widgets
             panel.MergeRefreshRequested += OnRefreshRequested;
             panel.DocumentReloadRequested += OnRefreshRequested;
             panel.ExportRequested += (ids, mode, padding) => RunForPage(PageExportIndex, () => ActExport.Export(ids, mode, padding));
+            ConnectRooms(panel);
         }
 
         /// <summary>

@@ -6,6 +6,8 @@
  * a name suffix. The class holds no state, and every call reads the sheet afresh.
  */
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 using App.Excel;
 using App.Text;
@@ -80,15 +82,117 @@ namespace App.Widgets
                 int first = room.Row, last = room.Row + room.Rows.Count - 1;
                 if (cell.Row < first || cell.Row > last)
                     continue;
-                // The header row keeps the marker shape, so it stays visible and can be clicked again.
-                if (last == first)
-                    return null;
-                string rows = "$" + (first + 1) + StringPool.GetString225() + "$" + last;
-                SetName(ws, StringPool.GetString228(), StringPool.GetString22() + StringPool.GetString19() + EscapeQuotes(ws.Name) + StringPool.GetString21() + rows);
-                ToggleRowHidden(ws, StringPool.GetString228());
-                return StringPool.GetString228();
+                return MarkRooms(ws, new[] { new RowBlock(first, last, null) });
             }
             return null;
+        }
+
+        /// <summary>
+        /// Marks several rooms at once: the toggle-room name is pointed at the rows below each
+        /// header, and those rows are hidden or shown together. Returns that name, or null when no
+        /// room has rows below its header.
+        /// </summary>
+        public static string MarkRooms(Excel.Worksheet ws, IEnumerable<RowBlock> rooms)
+        {
+            // The header row keeps the marker shape, so it stays visible and can be clicked again.
+            string rows = string.Join(",", rooms.Where(room => room.End > room.Start).Select(room => RowsReference(ws, room.Start + 1, room.End)));
+            if (rows.Length == 0)
+                return null;
+            SetName(ws, StringPool.GetString228(), StringPool.GetString22() + rows);
+            ToggleRowHidden(ws, StringPool.GetString228());
+            return StringPool.GetString228();
+        }
+
+        /// <summary>
+        /// Drops the mark: the marked rows are shown and the toggle names removed. False when the
+        /// sheet has no marked room.
+        /// </summary>
+        public static bool UnmarkRooms(Excel.Worksheet ws)
+        {
+            Excel.Range marked = GetNamedRange(ws, StringPool.GetString228());
+            if (marked is null)
+                return false;
+            marked.EntireRow.Hidden = false;
+            DeleteToggleNames(ws);
+            return true;
+        }
+
+        /// <summary>
+        /// Copies the template room's rows in above row, shows them, writes the title into the
+        /// header cell under the room's marker and names the rows as the room key. The copy's
+        /// numbers are set to 0 when clearNumbers is set, and its marker shape takes the key.
+        /// </summary>
+        public static void AddRoom(Excel.Worksheet ws, string templateKey, int row, string key, string title, bool clearNumbers)
+        {
+            int height = GetNamedRange(ws, RoomNamePrefix + templateKey).Rows.Count;
+            Excel.Range rows = RowsOf(ws, row, row + height - 1);
+            rows.Insert();
+            // Read again after the insert, which moves a template that lay below the new rows.
+            Excel.Range template = GetNamedRange(ws, RoomNamePrefix + templateKey);
+            template.EntireRow.Copy(rows);
+            rows.EntireRow.Hidden = false;
+            ((Excel.Range)ws.Cells[row, GetShapeColumn(ws, template.Row, template.Row + height - 1)]).Value2 = title;
+            if (clearNumbers)
+                ClearNumbers(rows);
+            Excel.Shape marker = FindShapeInRows(ws, row, row + height - 1);
+            if (marker is object)
+                PrefixShapeName(marker, key);
+            SetName(ws, RoomNamePrefix + key, StringPool.GetString22() + RowsReference(ws, row, row + height - 1));
+        }
+
+        /// <summary>
+        /// Moves a room's rows in front of the room nextKey, or below the last room when nextKey is
+        /// null. A marked room loses its mark, its rows shown.
+        /// </summary>
+        public static void MoveRoom(Excel.Worksheet ws, string key, string nextKey)
+        {
+            Excel.Range room = GetNamedRange(ws, RoomNamePrefix + key);
+            int height = room.Rows.Count;
+            int target = nextKey is null
+                ? GetRegions(ws).Max(region => region.Row + region.Rows.Count)
+                : GetNamedRange(ws, RoomNamePrefix + nextKey).Row;
+            if (target == room.Row || target == room.Row + height)
+                return;
+            DropMarkIn(ws, room.Row, room.Row + height - 1);
+            Excel.Range rows = RowsOf(ws, target, target + height - 1);
+            rows.Insert();
+            room = GetNamedRange(ws, RoomNamePrefix + key);
+            room.EntireRow.Copy(rows);
+            int old = room.Row;
+            SetName(ws, RoomNamePrefix + key, StringPool.GetString22() + RowsReference(ws, target, target + height - 1));
+            RowsOf(ws, old, old + height - 1).Delete();
+        }
+
+        /// <summary>
+        /// Deletes a room's rows and its name; a marked room loses its mark first.
+        /// </summary>
+        public static void DeleteRoom(Excel.Worksheet ws, string key)
+        {
+            Excel.Range room = GetNamedRange(ws, RoomNamePrefix + key);
+            if (room is null)
+                return;
+            int first = room.Row, last = room.Row + room.Rows.Count - 1;
+            DropMarkIn(ws, first, last);
+            ws.Names.Item(RoomNamePrefix + key).Delete();
+            FindShapeInRows(ws, first, last)?.Delete();
+            RowsOf(ws, first, last).Delete();
+        }
+
+        /// <summary>
+        /// Gives rooms new keys and writes their new titles into the header cells under their
+        /// markers. All old names go before the new ones are made, so rooms can trade keys.
+        /// </summary>
+        public static void RenameRooms(Excel.Worksheet ws, IReadOnlyList<(string key, string newKey, string title)> rooms)
+        {
+            List<Excel.Range> rows = rooms.Select(room => GetNamedRange(ws, RoomNamePrefix + room.key)).ToList();
+            foreach (var room in rooms)
+                ws.Names.Item(RoomNamePrefix + room.key).Delete();
+            for (int i = 0; i < rooms.Count; i++)
+            {
+                int first = rows[i].Row, last = rows[i].Row + rows[i].Rows.Count - 1;
+                SetName(ws, RoomNamePrefix + rooms[i].newKey, StringPool.GetString22() + RowsReference(ws, first, last));
+                ((Excel.Range)ws.Cells[first, GetShapeColumn(ws, first, last)]).Value2 = rooms[i].title;
+            }
         }
 
         /// <summary>
@@ -221,6 +325,32 @@ namespace App.Widgets
         }
 
         private static string EscapeQuotes(string v) => v.Replace(StringPool.GetString19(), StringPool.GetString20());
+
+        /// <summary>
+        /// The whole rows first to last of this sheet as a name refers to them: 'Sheet'!$5:$9.
+        /// </summary>
+        private static string RowsReference(Excel.Worksheet ws, int first, int last) =>
+            StringPool.GetString19() + EscapeQuotes(ws.Name) + StringPool.GetString21() + "$" + first + StringPool.GetString225() + "$" + last;
+
+        private static Excel.Range RowsOf(Excel.Worksheet ws, int first, int last) => ws.Rows[string.Format(StringPool.GetString233(), first, last)];
+
+        /// <summary>
+        /// Unmarks the sheet when its marked rows meet rows first to last, which are about to go.
+        /// </summary>
+        private static void DropMarkIn(Excel.Worksheet ws, int first, int last)
+        {
+            Excel.Range marked = GetNamedRange(ws, StringPool.GetString228());
+            if (marked is null)
+                return;
+            foreach (Excel.Range area in marked.Areas)
+            {
+                if (Citations.SheetNames.InRange(area.Row, area.Row + area.Rows.Count - 1, first, last))
+                {
+                    UnmarkRooms(ws);
+                    return;
+                }
+            }
+        }
 
         internal static string GetShapeText(Excel.Shape shape)
         {
