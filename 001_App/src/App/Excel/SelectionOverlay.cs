@@ -25,6 +25,8 @@ internal sealed class SelectionOverlay
   private const uint SwpNoActivate = 0x0010;
   private readonly List<Form> forms = [];
 
+  private static bool IsWindows => Environment.OSVersion.Platform == PlatformID.Win32NT;
+
   [DllImport("user32.dll", EntryPoint = "SetWindowPos")]
   private static extern bool SetWindowPos(IntPtr hWnd, IntPtr insertAfter, int x, int y, int width, int height, uint flags);
 
@@ -105,8 +107,11 @@ internal sealed class SelectionOverlay
       form.SetOwnerHandle(owner);
       form.Show();
       // With no move, size or activation, this call only places the new form after insertAfter in
-      // z-order.
-      _ = SetWindowPos(form.Handle, insertAfter, 0, 0, 0, 0, SwpNoActivate | SwpNoMove | SwpNoSize);
+      // z-order. user32 exists only on Windows; elsewhere (Mono) the form keeps its own place.
+      if (IsWindows)
+      {
+        _ = SetWindowPos(form.Handle, insertAfter, 0, 0, 0, 0, SwpNoActivate | SwpNoMove | SwpNoSize);
+      }
       this.forms.Add(form);
     }
   }
@@ -137,7 +142,12 @@ internal sealed class SelectionOverlay
     public void SetOwnerHandle(IntPtr owner)
     {
       // GWLP_HWNDPARENT sets the owner of a top-level window; SetWindowLongPtr is exported only by
-      // 64-bit user32, so 32-bit processes use SetWindowLong.
+      // 64-bit user32, so 32-bit processes use SetWindowLong. Off Windows the form stays unowned.
+      if (!IsWindows)
+      {
+        return;
+      }
+
       if (IntPtr.Size == 8)
       {
         _ = SetWindowLongPtr(this.Handle, GwlpHwndParent, owner);

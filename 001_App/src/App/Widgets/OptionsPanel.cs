@@ -112,6 +112,7 @@ namespace App.Widgets
         internal event Action<MergeRequest> MergeOpened;
         internal event Action<IReadOnlyList<MergeRequest>> MergesDeleteRequested;
         internal event Action MergeRefreshRequested;
+        internal event Action MergeSheetRequested;
         internal event Action DocumentReloadRequested;
         internal event Action EntryAddRequested;
         internal event Action<int> EntryOpened;
@@ -355,6 +356,8 @@ namespace App.Widgets
         private void BuildMergePage()
         {
             SectionPanel section = new SectionPanel(StringPool.GetString396(), IconKind.Add);
+            // The header's trailing button opens the questions sheet itself.
+            section.SetTrailingControl(CreateButton(StringPool.GetString287(), ButtonVariant.Ghost, IconKind.Open, () => MergeSheetRequested?.Invoke()));
             section.AddControl(_mergeStatusBadge);
             section.AddControl(_mergeInput);
             // The merge input is trimmed before it is raised, and an empty or whitespace input is

@@ -81,6 +81,7 @@ namespace App.Widgets
             panel.DocumentReloadRequested += OnRefreshRequested;
             panel.ExportRequested += (ids, mode, padding) => RunForPage(PageExportIndex, () => ActExport.Export(ids, mode, padding));
             ConnectRooms(panel);
+            ConnectQuestions(panel);
         }
 
         /// <summary>
