@@ -19,6 +19,7 @@ using App.Excel;
 using App.Text;
 using App.Widgets;
 using PtoPro.Dialogs;
+using SourceKind = App.Widgets.ValueState;
 
 namespace Views {
     internal sealed partial class MainForm : Dialogs.BaseDialog {
@@ -29,9 +30,9 @@ namespace Views {
             StringPool.GetString115(), StringPool.GetString1021(), StringPool.GetString1022(), StringPool.GetString1023(), StringPool.GetString1024(), StringPool.GetString1025(), StringPool.GetString1026(), StringPool.GetString1027(), StringPool.GetString1028(), StringPool.GetString1029(), StringPool.GetString1030()
         };
 
-        private const string Page3FileNameKey = "АОСР.П3.ИмяФайла";
+        internal const string Page3FileNameKey = "АОСР.П3.ИмяФайла";
 
-        private const string Page4FileNameKey = "АОСР.П4.ИмяФайла";
+        internal const string Page4FileNameKey = "АОСР.П4.ИмяФайла";
 
         /// <summary>
         /// The click is forwarded to onClick without the sender or the event arguments.

@@ -73,7 +73,8 @@ internal static partial class ExcelReportHelper
 
     /// <summary>
     /// Each non-blank row of the act sheet below the header with its row number, which is the id
-    /// the document page gives an entry; no act sheet gives none.
+    /// the document page gives an entry; no act sheet gives none. A field linked to a cell keeps that
+    /// cell's reference among the report's named fields, under the field's name.
     /// </summary>
     public static List<(int Row, Report Report)> ReadEntryRows(Excel.Workbook workbook)
     {
@@ -94,6 +95,12 @@ internal static partial class ExcelReportHelper
             report.SetStartDate(ReadDate(cells[10]));
             report.SetEndDate(ReadDate(cells[11]));
             report.SetDueDate(ReadDate(cells[12]));
+            foreach (var (name, column) in GetEntryLinks())
+            {
+                string reference = ExtractExternalReference(cells[column - 1].Formula);
+                if (reference.Length > 0)
+                    report.GetFields()[name] = reference;
+            }
             entries.Add((row, report));
         }
         return entries;

@@ -67,7 +67,8 @@ internal static class StringPool
     public static string GetString27() => nameof(GetString27);
     public static string GetString28() => nameof(GetString28);
     public static string GetString29() => nameof(GetString29);
-    public static string GetString30() => nameof(GetString30);
+    // Date format the date input writes and parses back, as CitationFormatter.ParseDate reads the act dates
+    public static string GetString30() => "dd.MM.yyyy";
     public static string GetString31() => nameof(GetString31);
     public static string GetString32() => nameof(GetString32);
     public static string GetString33() => nameof(GetString33);
@@ -216,7 +217,8 @@ internal static class StringPool
     public static string GetString384() => nameof(GetString384);
     public static string GetString385() => nameof(GetString385);
     public static string GetString386() => nameof(GetString386);
-    public static string GetString389() => nameof(GetString389);
+    // Separator the date input puts between day, month and year, one that CitationFormatter.ParseDate splits on
+    public static string GetString389() => ".";
     public static string GetString396() => nameof(GetString396);
     public static string GetString397() => nameof(GetString397);
     public static string GetString398() => nameof(GetString398);
@@ -333,7 +335,8 @@ internal static class StringPool
     public static string GetString637() => nameof(GetString637);
     public static string GetString638() => nameof(GetString638);
     public static string GetString640() => nameof(GetString640);
-    public static string GetString642() => nameof(GetString642);
+    // A formula that is a reference to one cell of a sheet, quoted as GetCellReference writes it or as Excel shows it unquoted, read back by ExtractExternalReference
+    public static string GetString642() => @"^=(?:'(?:[^']|'')+'|[\w.]+)!\$?[A-Z]{1,3}\$?\d+$";
     // Reads the text back out of the constant that SetDefinedName writes (GetString644 + value + GetString352)
     public static string GetString643() => "^=\"(.*)\"$";
     // Opens the text constant that SetDefinedName writes as a hidden name's formula
@@ -589,7 +592,25 @@ internal static class StringPool
     public static string GetString933() => nameof(GetString933);
     public static string GetString934() => nameof(GetString934);
     public static string GetString935() => nameof(GetString935);
+    public static string GetString936() => nameof(GetString936);
+    public static string GetString937() => nameof(GetString937);
+    public static string GetString938() => nameof(GetString938);
+    public static string GetString940() => nameof(GetString940);
+    public static string GetString941() => nameof(GetString941);
+    public static string GetString942() => nameof(GetString942);
+    public static string GetString943() => nameof(GetString943);
+    public static string GetString944() => nameof(GetString944);
+    public static string GetString945() => nameof(GetString945);
+    public static string GetString946() => nameof(GetString946);
+    public static string GetString947() => nameof(GetString947);
+    public static string GetString948() => nameof(GetString948);
+    public static string GetString950() => nameof(GetString950);
+    public static string GetString951() => nameof(GetString951);
+    public static string GetString952() => nameof(GetString952);
+    public static string GetString953() => nameof(GetString953);
+    public static string GetString955() => nameof(GetString955);
     public static string GetString956() => nameof(GetString956);
+    public static string GetString957() => nameof(GetString957);
     public static string GetString985() => nameof(GetString985);
     public static string GetString987() => nameof(GetString987);
     public static string GetString988() => nameof(GetString988);
@@ -607,6 +628,7 @@ internal static class StringPool
     public static string GetString1013() => nameof(GetString1013);
     public static string GetString1014() => nameof(GetString1014);
     public static string GetString1015() => nameof(GetString1015);
+    public static string GetString1016() => nameof(GetString1016);
     public static string GetString1020() => nameof(GetString1020);
     public static string GetString1021() => nameof(GetString1021);
     public static string GetString1022() => nameof(GetString1022);

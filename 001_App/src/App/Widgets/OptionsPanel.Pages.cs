@@ -83,6 +83,7 @@ namespace App.Widgets
         {
             _document = document;
             _entries = document.GetSections();
+            _documentStatusBadge.Configure(document.Description ?? StringPool.GetString18(), Tone.Danger);
             RenderDocument(document);
         }
 

@@ -82,6 +82,7 @@ namespace App.Widgets
             panel.ExportRequested += (ids, mode, padding) => RunForPage(PageExportIndex, () => ActExport.Export(ids, mode, padding));
             ConnectRooms(panel);
             ConnectQuestions(panel);
+            ConnectDocuments(panel);
         }
 
         /// <summary>

@@ -71,7 +71,7 @@ namespace App.Widgets {
             }
         }
 
-        private static ValueItem PromptRange(Workbook workbook, string prompt) {
+        internal static ValueItem PromptRange(Workbook workbook, string prompt) {
             var hwnd = new IntPtr(ExcelApp.Hwnd);
             // Excel's window is enabled so the user can click cells while the settings dialog is
             // open, and the finally block disables it again; user32 is there on Windows only.

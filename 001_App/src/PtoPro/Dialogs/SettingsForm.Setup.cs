@@ -152,9 +152,15 @@ namespace PtoPro.Dialogs
                 return IsSettingKey(key) ? ValueState.Empty : ValueState.Invalid;
             if (value.Trim().Length == 0 || value == Localization.StringTable.GetString197())
                 return ValueState.Empty;
-            if (!IsSettingKey(key) || overrides.GetCell(key).Trim().Length == 0)
+            return GetSourceKind(key, overrides);
+        }
+
+        /// <summary>Where the settings leave a key's value: to the act entry, typed in them, or picked from a cell.</summary>
+        internal static ValueState GetSourceKind(string key, Worksheet settings)
+        {
+            if (!IsSettingKey(key) || settings.GetCell(key).Trim().Length == 0)
                 return ValueState.Entry;
-            return overrides.Metadata.ContainsKey(key) ? ValueState.Picked : ValueState.Typed;
+            return settings.Metadata.ContainsKey(key) ? ValueState.Picked : ValueState.Typed;
         }
     }
 
