@@ -55,7 +55,7 @@ namespace LicenseServerStub
                 context.Response.ContentType = "application/json; charset=utf-8";
                 context.Response.ContentLength64 = body.Length;
                 context.Response.OutputStream.Write(body, 0, body.Length);
-                Console.WriteLine("{0} {1} -> {2}", context.Request.HttpMethod, context.Request.Url.AbsolutePath, context.Response.StatusCode);
+                Console.WriteLine("{0} -> {1}", context.Request.HttpMethod, context.Response.StatusCode);
             }
             catch (Exception ex) when (ex is HttpListenerException || ex is IOException) { }
             finally { context.Response.Close(); }
