@@ -70,9 +70,13 @@ public class CellCommandsTests
         form.DialogResult = DialogResult.OK;
     };
 
+    /// <summary>
+    /// A new picture under a short new name: a name the file dialog lists among its recent files,
+    /// or one wider than its name box, makes Mono scroll the box, which can hang under Xvfb.
+    /// </summary>
     private static string Picture(int width, int height)
     {
-        string path = Path.Combine(Path.GetTempPath(), "cell-" + Guid.NewGuid().ToString("N") + ".png");
+        string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N").Substring(0, 8) + ".png");
         using (var image = new Bitmap(width, height)) image.Save(path);
         return path;
     }
@@ -96,7 +100,7 @@ public class CellCommandsTests
         Undo();
         Assert.Null(cell.Comment);
 
-        Answering(() => CellCommands.RelinkCell(app), Pick(path), Press(DialogResult.OK));
+        Answering(() => CellCommands.RelinkCell(app), Pick(Picture(800, 400)), Press(DialogResult.OK));
         CellCommands.UnlinkCell(app);
         Assert.True(cell.Comment.Visible);
         Undo();
