@@ -37,7 +37,7 @@ namespace App.Excel
                 return new RoomGroup(Array.Empty<Room>(), null);
             }
 
-            List<ColumnSpan> blocks = ReadBlocks(sheet);
+            List<RowBlock> blocks = ReadBlocks(sheet);
             int? markedRow = null;
             try
             {
@@ -57,9 +57,9 @@ namespace App.Excel
             return ReadBlocks(sheet).Select(block => (block.StartColumn(), block.EndColumn()));
         }
 
-        private static List<ColumnSpan> ReadBlocks(Worksheet sheet)
+        private static List<RowBlock> ReadBlocks(Worksheet sheet)
         {
-            List<ColumnSpan> blocks = new List<ColumnSpan>();
+            List<RowBlock> blocks = new List<RowBlock>();
             foreach (Name name in sheet.Names)
             {
                 // Sheet names read as "Sheet!name", so the part after '!' is compared.
@@ -70,47 +70,23 @@ namespace App.Excel
                     continue;
                 }
 
-                blocks.Add(new ColumnSpan(key.Substring(SheetHelpers.RoomNamePrefix.Length), rows.Row, rows.Row + rows.Rows.Count - asp));
+                blocks.Add(new RowBlock(rows.Row, rows.Row + rows.Rows.Count - asp, key.Substring(SheetHelpers.RoomNamePrefix.Length)));
             }
 
             return blocks.OrderBy(block => block.StartColumn()).ToList();
         }
     }
 
-    /// <summary>
-    /// The rows of one room block, both ends inclusive, and the key of its name. The accessor
-    /// names are the ones RoomNavigator calls.
-    /// </summary>
-    internal sealed class ColumnSpan
-    {
-        private readonly string key;
-        private readonly int start;
-        private readonly int end;
-
-        public ColumnSpan(string key, int start, int end)
-        {
-            this.key = key;
-            this.start = start;
-            this.end = end;
-        }
-
-        public string GetKey() => key;
-
-        public int StartColumn() => start;
-
-        public int EndColumn() => end;
-    }
-
     internal sealed class Room
     {
-        private readonly ColumnSpan entry;
+        private readonly RowBlock entry;
 
-        public Room(ColumnSpan entry)
+        public Room(RowBlock entry)
         {
             this.entry = entry;
         }
 
-        public ColumnSpan GetEntry() => entry;
+        public RowBlock GetEntry() => entry;
 
         /// <summary>
         /// The room's title: its key unescaped, or the key itself when it was not written escaped.

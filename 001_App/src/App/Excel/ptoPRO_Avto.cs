@@ -165,6 +165,11 @@ namespace App.Excel
 
         public int Length => End - Start + 1;
 
+        // The names RoomNavigator and the rooms page read a room's rows and the key of its name by.
+        public int StartColumn() => Start;
+        public int EndColumn() => End;
+        public string GetKey() => Label;
+
         private readonly int start;
         private readonly int end;
         private readonly string label;

@@ -14,8 +14,8 @@ namespace App.Widgets
 {
     public partial class OptionsPanel
     {
-        internal event Action<ColumnSpan> RoomOpened;
-        internal event Action<ColumnSpan> RoomActivated;
+        internal event Action<RowBlock> RoomOpened;
+        internal event Action<RowBlock> RoomActivated;
         internal event Action<IReadOnlyList<Room>> RoomsGroupRequested;
         internal event Action<IReadOnlyList<Room>> RoomsDeleteRequested;
         /// <summary>
@@ -93,7 +93,7 @@ namespace App.Widgets
         /// </summary>
         private BadgedItem CreateRoomItem(Room room)
         {
-            ColumnSpan rows = room.GetEntry();
+            RowBlock rows = room.GetEntry();
             Color color = rows.GetKey() == _roomGroup?.GetNote() ? Theme.BrandGreen : Theme.InkMuted;
             return new BadgedItem(room.GetTitle(), rows.StartColumn() + StringPool.GetString225() + rows.EndColumn(), ((rows.EndColumn() - rows.StartColumn()).ToString(), color));
         }

@@ -42,8 +42,7 @@ namespace App.Widgets
         /// </summary>
         private static List<RowBlock> FindRooms(IEnumerable<string> keys) =>
             ExcelHelper.ReadRooms(GetExcelInstance()).GetRooms().Select(room => room.GetEntry())
-                .Where(span => keys.Contains(span.GetKey()))
-                .Select(span => new RowBlock(span.StartColumn(), span.EndColumn(), span.GetKey())).ToList();
+                .Where(span => keys.Contains(span.GetKey())).ToList();
 
         /// <summary>
         /// Adds count rooms with the titles the page's preview shows, copied from the marked room,

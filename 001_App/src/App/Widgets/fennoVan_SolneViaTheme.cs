@@ -172,7 +172,7 @@ namespace App.Widgets
     {
         private const int ViewMargin = 12;
 
-        public static void NavigateToRoom(Excel.Application app, Excel.Worksheet sheet, ColumnSpan span)
+        public static void NavigateToRoom(Excel.Application app, Excel.Worksheet sheet, RowBlock span)
         {
             // The pool format receives span.StartColumn() and span.EndColumn(), and the resulting
             // address selects whole rows.
