@@ -34,9 +34,9 @@ public class RoomsTests : IDisposable
 
     /// <summary>Each room as title:first-last, in sheet order.</summary>
     private static string Rooms() => string.Join(" ", ExcelHelper.ReadRooms(App).GetRooms()
-        .Select(room => room.GetTitle() + ":" + room.GetEntry().StartColumn() + "-" + room.GetEntry().EndColumn()));
+        .Select(room => room.GetTitle() + ":" + room.GetEntry().Start + "-" + room.GetEntry().End));
 
-    private string Key(string title) => ExcelHelper.ReadRooms(App).GetRooms().Single(room => room.GetTitle() == title).GetEntry().GetKey();
+    private string Key(string title) => ExcelHelper.ReadRooms(App).GetRooms().Single(room => room.GetTitle() == title).GetEntry().Label;
 
     [Fact]
     public void AddingCopiesTheRoomUnderNumberedTitlesInNaturalOrder()

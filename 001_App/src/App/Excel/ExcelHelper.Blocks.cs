@@ -48,13 +48,13 @@ namespace App.Excel
             }
 
             return new RoomGroup(blocks.Select(block => new Room(block)).ToList(),
-                blocks.FirstOrDefault(block => block.StartColumn() <= markedRow && markedRow <= block.EndColumn())?.GetKey(),
+                blocks.FirstOrDefault(block => block.Start <= markedRow && markedRow <= block.End)?.Label,
                 RoomGroup.Options.ToDictionary(label => label, label => SheetHelpers.GetLabel(sheet, label)));
         }
 
         private static IEnumerable<(int first, int last)> EnumerateBlocks(Worksheet sheet)
         {
-            return ReadBlocks(sheet).Select(block => (block.StartColumn(), block.EndColumn()));
+            return ReadBlocks(sheet).Select(block => (block.Start, block.End));
         }
 
         private static List<RowBlock> ReadBlocks(Worksheet sheet)
@@ -73,7 +73,7 @@ namespace App.Excel
                 blocks.Add(new RowBlock(rows.Row, rows.Row + rows.Rows.Count - asp, key.Substring(SheetHelpers.RoomNamePrefix.Length)));
             }
 
-            return blocks.OrderBy(block => block.StartColumn()).ToList();
+            return blocks.OrderBy(block => block.Start).ToList();
         }
     }
 
@@ -91,7 +91,7 @@ namespace App.Excel
         /// <summary>
         /// The room's title: its key unescaped, or the key itself when it was not written escaped.
         /// </summary>
-        public string GetTitle() => Citations.NameEscaper.Unescape(entry.GetKey()) ?? entry.GetKey();
+        public string GetTitle() => Citations.NameEscaper.Unescape(entry.Label) ?? entry.Label;
     }
 
     /// <summary>

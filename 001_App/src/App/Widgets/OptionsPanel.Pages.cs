@@ -51,13 +51,13 @@ namespace App.Widgets
         internal void ShowRooms(RoomGroup group)
         {
             // Selected rows are kept by room key, as SetMergeRequests keeps them by index.
-            HashSet<string> selected = new HashSet<string>(GetSelectedRooms().Select(room => room.GetEntry().GetKey()));
+            HashSet<string> selected = new HashSet<string>(GetSelectedRooms().Select(room => room.GetEntry().Label));
             _roomGroup = group;
             _rooms = group.GetRooms();
-            _roomList.SetItems(_rooms.Select(CreateRoomItem), index => selected.Contains(_rooms[index].GetEntry().GetKey()));
+            _roomList.SetItems(_rooms.Select(CreateRoomItem), index => selected.Contains(_rooms[index].GetEntry().Label));
             _roomListSection.UpdateSubtitle(_rooms.Count.ToString());
             // The marked room, which new rooms are copied from; without one, the first room.
-            Room marked = _rooms.FirstOrDefault(room => room.GetEntry().GetKey() == group.GetNote());
+            Room marked = _rooms.FirstOrDefault(room => room.GetEntry().Label == group.GetNote());
             _groupStatusBadge.Configure(marked?.GetTitle() ?? StringPool.GetString18(), Tone.Success);
             _roomsStatusBadge.Configure((marked ?? _rooms.FirstOrDefault())?.GetTitle() ?? StringPool.GetString18(), Tone.Success);
             foreach (KeyValuePair<string, LabeledToggle> toggle in _toggles)
@@ -94,8 +94,8 @@ namespace App.Widgets
         private BadgedItem CreateRoomItem(Room room)
         {
             RowBlock rows = room.GetEntry();
-            Color color = rows.GetKey() == _roomGroup?.GetNote() ? Theme.BrandGreen : Theme.InkMuted;
-            return new BadgedItem(room.GetTitle(), rows.StartColumn() + StringPool.GetString225() + rows.EndColumn(), ((rows.EndColumn() - rows.StartColumn()).ToString(), color));
+            Color color = rows.Label == _roomGroup?.GetNote() ? Theme.BrandGreen : Theme.InkMuted;
+            return new BadgedItem(room.GetTitle(), rows.Start + StringPool.GetString225() + rows.End, ((rows.End - rows.Start).ToString(), color));
         }
 
         /// <summary>

@@ -20,19 +20,19 @@ namespace App.Widgets
         private static void ConnectRooms(OptionsPanel panel)
         {
             panel.RoomsAddRequested += (count, name) => RunForPage(PageLabelOptionsIndex, () => AddRooms(count, name));
-            panel.RoomOpened += span => RunForPage(PageLabelOptionsIndex, () => OpenRoom(span.GetKey()));
+            panel.RoomOpened += span => RunForPage(PageLabelOptionsIndex, () => OpenRoom(span.Label));
             panel.RoomMoved += (key, nextKey) => RunForPage(PageLabelOptionsIndex, () => MoveRoom(key, nextKey));
             // The selection and the typed name are read here, on the panel's thread.
             panel.RoomsEditRequested += () =>
             {
-                var keys = panel.GetSelectedRooms().Select(room => room.GetEntry().GetKey()).ToList();
+                var keys = panel.GetSelectedRooms().Select(room => room.GetEntry().Label).ToList();
                 var name = panel.GetRoomName();
                 RunForPage(PageLabelOptionsIndex, () => RenameRooms(keys, name));
             };
-            panel.RoomsGroupRequested += rooms => RunForPage(PageLabelOptionsIndex, () => MarkRooms(rooms.Select(room => room.GetEntry().GetKey()).ToList()));
-            panel.RoomActivated += span => RunForPage(PageLabelOptionsIndex, () => MarkRooms(new[] { span.GetKey() }));
+            panel.RoomsGroupRequested += rooms => RunForPage(PageLabelOptionsIndex, () => MarkRooms(rooms.Select(room => room.GetEntry().Label).ToList()));
+            panel.RoomActivated += span => RunForPage(PageLabelOptionsIndex, () => MarkRooms(new[] { span.Label }));
             panel.GroupActionRequested += () => RunForPage(PageLabelOptionsIndex, UnmarkRooms);
-            panel.RoomsDeleteRequested += rooms => RunForPage(PageLabelOptionsIndex, () => DeleteRooms(rooms.Select(room => room.GetEntry().GetKey()).ToList()));
+            panel.RoomsDeleteRequested += rooms => RunForPage(PageLabelOptionsIndex, () => DeleteRooms(rooms.Select(room => room.GetEntry().Label).ToList()));
             panel.LabelOptionChanged += (label, value) => RunForPage(PageLabelOptionsIndex, () => RunLabelsOptionsAction(label, value));
         }
 
@@ -42,7 +42,7 @@ namespace App.Widgets
         /// </summary>
         private static List<RowBlock> FindRooms(IEnumerable<string> keys) =>
             ExcelHelper.ReadRooms(GetExcelInstance()).GetRooms().Select(room => room.GetEntry())
-                .Where(span => keys.Contains(span.GetKey())).ToList();
+                .Where(span => keys.Contains(span.Label)).ToList();
 
         /// <summary>
         /// Adds count rooms with the titles the page's preview shows, copied from the marked room,
@@ -56,7 +56,7 @@ namespace App.Widgets
             var worksheet = GetExcelInstance().ActiveSheet as Worksheet;
             var group = ExcelHelper.ReadRooms(GetExcelInstance());
             var rooms = group.GetRooms();
-            var template = rooms.FirstOrDefault(room => room.GetEntry().GetKey() == group.GetNote()) ?? rooms.FirstOrDefault();
+            var template = rooms.FirstOrDefault(room => room.GetEntry().Label == group.GetNote()) ?? rooms.FirstOrDefault();
 
             if (worksheet == null || template == null)
             {
@@ -72,9 +72,9 @@ namespace App.Widgets
                 return;
             }
 
-            var sections = rooms.Select(room => new Section(room.GetTitle(), room.GetEntry().StartColumn(), room.GetEntry().EndColumn())).ToList();
+            var sections = rooms.Select(room => new Section(room.GetTitle(), room.GetEntry().Start, room.GetEntry().End)).ToList();
             var top = (SectionBoundary.FromSections(sections)?.Row() ?? 0) + 1;
-            var height = template.GetEntry().EndColumn() - template.GetEntry().StartColumn() + 1;
+            var height = template.GetEntry().Length;
             var clearNumbers = group.GetLabel(SheetHelpers.TemplateClearNumbersName) != null;
 
             // The ranges come furthest down the sheet first, so each insert leaves the rows of the
@@ -85,7 +85,7 @@ namespace App.Widgets
 
                 for (var i = 0; i < range.Numbers.Count; i++)
                 {
-                    SheetHelpers.AddRoom(worksheet, template.GetEntry().GetKey(), row + i * height,
+                    SheetHelpers.AddRoom(worksheet, template.GetEntry().Label, row + i * height,
                         NameEscaper.Escape(range.Numbers[i]), range.Numbers[i], clearNumbers);
                 }
             }
@@ -101,7 +101,7 @@ namespace App.Widgets
         internal static void OpenRoom(string key)
         {
             var worksheet = GetExcelInstance().ActiveSheet as Worksheet;
-            var room = ExcelHelper.ReadRooms(GetExcelInstance()).GetRooms().FirstOrDefault(p => p.GetEntry().GetKey() == key);
+            var room = ExcelHelper.ReadRooms(GetExcelInstance()).GetRooms().FirstOrDefault(p => p.GetEntry().Label == key);
 
             if (worksheet == null || room == null)
             {
@@ -136,7 +136,7 @@ namespace App.Widgets
         {
             var worksheet = GetExcelInstance().ActiveSheet as Worksheet;
             var group = ExcelHelper.ReadRooms(GetExcelInstance());
-            var chosen = group.GetRooms().Where(room => keys.Contains(room.GetEntry().GetKey())).ToList();
+            var chosen = group.GetRooms().Where(room => keys.Contains(room.GetEntry().Label)).ToList();
 
             if (worksheet == null || chosen.Count == 0)
             {
@@ -152,7 +152,7 @@ namespace App.Widgets
                 return;
             }
 
-            SheetHelpers.RenameRooms(worksheet, chosen.Select((room, i) => (room.GetEntry().GetKey(), NameEscaper.Escape(titles[i]), titles[i])).ToList());
+            SheetHelpers.RenameRooms(worksheet, chosen.Select((room, i) => (room.GetEntry().Label, NameEscaper.Escape(titles[i]), titles[i])).ToList());
 
             UpdateTitle();
         }
