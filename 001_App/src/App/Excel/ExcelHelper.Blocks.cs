@@ -57,7 +57,7 @@ namespace App.Excel
             return ReadBlocks(sheet).Select(block => (block.Start, block.End));
         }
 
-        private static List<RowBlock> ReadBlocks(Worksheet sheet)
+        internal static List<RowBlock> ReadBlocks(Worksheet sheet)
         {
             List<RowBlock> blocks = new List<RowBlock>();
             foreach (Name name in sheet.Names)

@@ -50,21 +50,11 @@ namespace App.Widgets
         }
 
         /// <summary>
-        /// The sheet's marked regions: the ranges of its sheet names that carry the room prefix,
-        /// one per room, its header row first. Names that no longer resolve are left out.
+        /// The sheet's marked regions: the rows of each room block ExcelHelper reads, one per room,
+        /// its header row first, top-down.
         /// </summary>
-        public static System.Collections.Generic.IReadOnlyList<Excel.Range> GetRegions(Excel.Worksheet ws)
-        {
-            var regions = new System.Collections.Generic.List<Excel.Range>();
-            foreach (Excel.Name name in ws.Names)
-            {
-                string bare = name.Name.Substring(name.Name.IndexOf('!') + 1);
-                Excel.Range range = bare.StartsWith(RoomNamePrefix, StringComparison.Ordinal) ? GetNamedRange(ws, bare) : null;
-                if (range is object)
-                    regions.Add(range);
-            }
-            return regions;
-        }
+        public static IReadOnlyList<Excel.Range> GetRegions(Excel.Worksheet ws) =>
+            ExcelHelper.ReadBlocks(ws).Select(block => RowsOf(ws, block.Start, block.End)).ToList();
 
         /// <summary>
         /// Marks the room whose marker shape is named shapeName: the sheet's toggle-room name is
