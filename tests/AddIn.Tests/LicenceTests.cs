@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Windows.Forms;
 using App.Dialogs;
 using App.Excel;
 using App.Text;
+using App.Widgets;
 using ExcelDna.Integration;
 using Expiration;
 using fennoVan.Licensing;
@@ -40,6 +42,63 @@ public class LicenceTests : IDisposable
     {
         using (var key = Registry.CurrentUser.CreateSubKey(StringPool.SettingsKeyPath()))
             foreach (string name in Written) key.DeleteValue(name, false);
+        ((IDictionary<string, string>)EcdsaKeys.ProductKeys).Remove("test");
+    }
+
+    /// <summary>
+    /// Keeps a token of these modules for this device, valid 30 days unless expired, signed by a key
+    /// pair made here. The product's key table is empty; unless forged, it trusts that key until the
+    /// test ends, so the token fails only at its own fault.
+    /// </summary>
+    private static void KeepToken(string[] modules, string fault = null)
+    {
+        var generator = new ECKeyPairGenerator();
+        generator.Init(new ECKeyGenerationParameters(SecObjectIdentifiers.SecP256r1, new SecureRandom()));
+        var pair = generator.GenerateKeyPair();
+        var signer = new BouncyEcdsa((ECPublicKeyParameters)pair.Public, (ECPrivateKeyParameters)pair.Private);
+        var now = DateTimeOffset.UtcNow;
+        var token = new LicenseToken
+        {
+            KeyId = "test", LicenseId = "L-1", Plan = modules[0], Modules = modules,
+            DeviceHash = fault == "other device" ? "0000" : LicenseKey.Current().GetNormalizedKey(),
+            IssuedAt = now.AddDays(-2).ToUnixTimeSeconds(), ExpiresAt = now.AddDays(fault == "expired" ? -1 : 30).ToUnixTimeSeconds(),
+        };
+        if (fault != "forged")
+            ((IDictionary<string, string>)EcdsaKeys.ProductKeys)["test"] =
+                Convert.ToBase64String(SubjectPublicKeyInfoFactory.CreateSubjectPublicKeyInfo(pair.Public).GetEncoded());
+        Setting("LicenseToken", TokenCodec.Sign(token, signer));
+    }
+
+    /// <summary>Runs act while a timer answers No to each box it opens, as a person would; returns the boxes' types.</summary>
+    private static List<Type> Declining(Action act)
+    {
+        var shown = new List<Type>();
+        using (var timer = new Timer { Interval = 150 })
+        {
+            timer.Tick += (s, e) =>
+            {
+                Form box = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible);
+                if (box == null) return;
+                shown.Add(box.GetType());
+                box.DialogResult = DialogResult.No;
+            };
+            timer.Start();
+            act();
+        }
+        return shown;
+    }
+
+    private static bool RunsForPage(int page)
+    {
+        const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Static;
+        Type panel = typeof(PanelController);
+        // The page shows the sheet it acts on, so the request passes the stale-page check.
+        ((string[])panel.GetField("_pageContexts", hidden).GetValue(null))[page] =
+            (string)panel.GetMethod("GetSheetContext", hidden).Invoke(null, null);
+        bool ran = false;
+        panel.GetMethod("RunForPage", hidden).Invoke(null, new object[] { page, (Action)(() => ran = true) });
+        ExcelAsyncUtil.RunQueuedMacros();
+        return ran;
     }
 
     private static string ClosedPortUrl()
@@ -60,26 +119,25 @@ public class LicenceTests : IDisposable
     }
 
     [Fact]
-    public void GateRefusesWithoutALicenceAndThePaidCommandDoesNotRun()
+    public void PaidCommandsRunWithTheBasePlanAndTheExportPageNeedsTheActsModule()
     {
-        var shown = new List<Type>();
-        ExcelDnaUtil.Application = ExcelDnaUtil.Application ?? new Microsoft.Office.Interop.Excel.Application();
-        using (var timer = new Timer { Interval = 150 })
-        {
-            // Answers No to whatever box is open, as a person would.
-            timer.Tick += (s, e) =>
-            {
-                Form box = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible);
-                if (box == null) return;
-                shown.Add(box.GetType());
-                box.DialogResult = DialogResult.No;
-            };
-            timer.Start();
-            new fennoVan.AddIn.Ribbon().OnExpand(null);
-        }
-        // Only the gate's Yes/No box: the formula-notes command, which reports a missing
-        // selection, did not run.
-        Assert.Equal(new[] { typeof(DialogForm) }, shown);
+        var app = new Microsoft.Office.Interop.Excel.Application();
+        ExcelDnaUtil.Application = app;
+        var ws = (Microsoft.Office.Interop.Excel.Worksheet)app.Workbooks.Add().Worksheets[1];
+        ws.Range["A1"].Value2 = 2;
+        ws.Range["B1"].Formula = "=A1*3";
+        ws.Range["B1"].Select();
+
+        // Without a licence only the gate's Yes/No box shows, and the formula-notes command does not run.
+        Assert.Equal(new[] { typeof(DialogForm) }, Declining(() => new fennoVan.AddIn.Ribbon().OnExpand(null)));
+        Assert.Null(ws.Range["B1"].Comment);
+
+        KeepToken(new[] { LicenseGate.BasePlanId });
+        Assert.Empty(Declining(() => new fennoVan.AddIn.Ribbon().OnExpand(null)));
+        Assert.EndsWith("\n=2*3", ws.Range["B1"].Comment.Text());
+
+        Assert.True(RunsForPage(0));
+        Assert.Equal(new[] { typeof(DialogForm) }, Declining(() => Assert.False(RunsForPage(3))));
     }
 
     [Fact]
@@ -110,37 +168,14 @@ public class LicenceTests : IDisposable
         Assert.Null(Setting("LicenseToken"));
     }
 
-    // The product's key table is empty; for the device and expiry cases it trusts a test key for
-    // the length of the test, so those tokens fail only at their own check.
     [Theory]
     [InlineData("forged")]
     [InlineData("other device")]
     [InlineData("expired")]
     public void KeptTokenThatFailsValidationIsNoLicence(string fault)
     {
-        var generator = new ECKeyPairGenerator();
-        generator.Init(new ECKeyGenerationParameters(SecObjectIdentifiers.SecP256r1, new SecureRandom()));
-        var pair = generator.GenerateKeyPair();
-        var signer = new BouncyEcdsa((ECPublicKeyParameters)pair.Public, (ECPrivateKeyParameters)pair.Private);
-        var now = DateTimeOffset.UtcNow;
-        var token = new LicenseToken
-        {
-            KeyId = "test", LicenseId = "L-1", Plan = LicensePlans.AllPlans[0], Modules = LicensePlans.AllPlans,
-            DeviceHash = fault == "other device" ? "0000" : LicenseKey.Current().GetNormalizedKey(),
-            IssuedAt = now.AddDays(-2).ToUnixTimeSeconds(), ExpiresAt = now.AddDays(fault == "expired" ? -1 : 30).ToUnixTimeSeconds(),
-        };
-        var keys = (IDictionary<string, string>)EcdsaKeys.ProductKeys;
-        if (fault != "forged")
-            keys["test"] = Convert.ToBase64String(SubjectPublicKeyInfoFactory.CreateSubjectPublicKeyInfo(pair.Public).GetEncoded());
-        try
-        {
-            Setting("LicenseToken", TokenCodec.Sign(token, signer));
-            Assert.False(LicenseGate.HasLicense());
-            Assert.Equal(fault != "forged", LicenseState.CheckKept(null).Token != null);
-        }
-        finally
-        {
-            keys.Remove("test");
-        }
+        KeepToken(LicensePlans.AllPlans, fault);
+        Assert.False(LicenseGate.HasLicense());
+        Assert.Equal(fault != "forged", LicenseState.CheckKept(null).Token != null);
     }
 }

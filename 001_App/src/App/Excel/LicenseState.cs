@@ -16,7 +16,7 @@ namespace App.Excel;
 
 internal static partial class LicenseState
 {
-    private const string LastSyncValueName = "LastSync";
+    internal const string LastSyncValueName = "LastSync";
     private static int _syncRunning;
     private static DateTimeOffset _lastCheck = DateTimeOffset.MinValue;
 

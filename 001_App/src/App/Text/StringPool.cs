@@ -16,7 +16,8 @@ internal static class StringPool
     public static string Fl() => nameof(Fl);
     public static string Fm() => nameof(Fm);
     public static string Fn() => nameof(Fn);
-    public static string GetPaidFeatureKey() => nameof(GetPaidFeatureKey);
+    // Plan that Ribbon.PaidCommand asks the licence gate for: the base product
+    public static string GetPaidFeatureKey() => App.Excel.LicenseGate.BasePlanId;
     // Ribbon markup that Ribbon.GetCustomUI returns: the control ids are the getters Ribbon.cs looks up, the callbacks its methods; labels stay placeholders
     public static string GetString0() =>
         "<customUI xmlns=\"http://schemas.microsoft.com/office/2009/07/customui\" onLoad=\"OnRibbonLoad\">" +
@@ -295,7 +296,8 @@ internal static class StringPool
     public static string GetString539() => nameof(GetString539);
     public static string GetString540() => nameof(GetString540);
     public static string GetString541() => nameof(GetString541);
-    public static string GetString573() => nameof(GetString573);
+    // Plan that PanelController.RunForPage asks the licence gate for on the pages other than export: the base product
+    public static string GetString573() => App.Excel.LicenseGate.BasePlanId;
     public static string GetString602() => nameof(GetString602);
     public static string GetString603() => nameof(GetString603);
     public static string GetString604() => nameof(GetString604);
@@ -534,7 +536,8 @@ internal static class StringPool
     public static string GetString820() => nameof(GetString820);
     public static string GetString822() => nameof(GetString822);
     public static string GetString825() => nameof(GetString825);
-    public static string GetString829() => nameof(GetString829);
+    // Plan that PanelController.RunForPage asks the licence gate for on the export page: the acts module
+    public static string GetString829() => App.Excel.LicenseGate.SecondaryPlanId;
     public static string GetString831() => nameof(GetString831);
     public static string GetString835() => nameof(GetString835);
     public static string GetString836() => nameof(GetString836);
@@ -643,7 +646,8 @@ internal static class StringPool
     public static string GetString1032() => nameof(GetString1032);
     public static string GetString1034() => nameof(GetString1034);
     public static string GetString1035() => nameof(GetString1035);
-    public static string LastSyncValue() => nameof(LastSyncValue);
+    // Registry value of the last licence sync, declared in LicenseState
+    public static string LastSyncValue() => App.Excel.LicenseState.LastSyncValueName;
     public static string PlanSeparator() => nameof(PlanSeparator);
     public static string PurchaseUrlPrefix() => nameof(PurchaseUrlPrefix);
     public static string SettingsKeyPath() => nameof(SettingsKeyPath);
