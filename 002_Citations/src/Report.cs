@@ -104,8 +104,9 @@ public sealed class Report {
         var result = new Dictionary<string, int>(StringComparer.Ordinal);
         foreach (string part in (text ?? StringTable.GetString6()).Split(';')) {
             int separator = part.LastIndexOf('=');
-            if (separator > 0 && int.TryParse(part.Substring(separator + 1).Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out int value) && value > 0) {
-                result[part.Substring(0, separator).Trim()] = Math.Max(Worksheet.MinHeight, Math.Min(Worksheet.MaxHeight, value));
+            string key = part.Substring(0, Math.Max(separator, 0)).Trim();
+            if (key.Length > 0 && int.TryParse(part.Substring(separator + 1).Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out int value) && value > 0) {
+                result[key] = Math.Max(Worksheet.MinHeight, Math.Min(Worksheet.MaxHeight, value));
             }
         }
         return result;

@@ -22,17 +22,25 @@ public class CitationsFormulaTests
         public void Set(string address, string formula, double value) => Cells[address] = new Cell(this, address, formula, CellValue.FromNumber(value));
         public void Set(string address, CellValue value) => Cells[address] = new Cell(this, address, null, value);
         public override string A() => name;
-        public override CellRange A(string address) => Cells.TryGetValue(address.Replace("$", ""), out var cell) ? new Range(cell) : null;
+        // A cell, or a range down one column ("A1:A3").
+        public override CellRange A(string address)
+        {
+            string[] ends = address.Replace("$", "").Split(':');
+            int first = int.Parse(ends[0].Substring(1)), last = int.Parse(ends[ends.Length - 1].Substring(1));
+            var cells = Enumerable.Range(first, last - first + 1).Select(row => ends[0].Substring(0, 1) + row)
+                .Where(Cells.ContainsKey).Select(key => (FormulaCell)Cells[key]).ToList();
+            return cells.Count == 0 ? null : new Range(cells);
+        }
         public override Book a() => grid;
         public override CellValue a(string formula) => throw new NotSupportedException();
     }
 
     class Range : CellRange
     {
-        readonly FormulaCell cell;
-        public Range(FormulaCell cell) { this.cell = cell; }
-        public override int A() => 1;
-        public override IEnumerable<FormulaCell> a() { yield return cell; }
+        readonly List<FormulaCell> cells;
+        public Range(List<FormulaCell> cells) { this.cells = cells; }
+        public override int A() => cells.Count;
+        public override IEnumerable<FormulaCell> a() => cells;
     }
 
     class Cell : FormulaCell
@@ -57,6 +65,18 @@ public class CitationsFormulaTests
         grid["My Data"].Set("A2", CellValue.FromNumber(1 / 3d));
 
         Assert.Equal("=2.5+0.33*2", new FormulaFormatter().Format(grid["Main"].Cells["A1"]));
+
+        var data = grid["Data"];
+        data.Set("A1", CellValue.FromNumber(2));
+        data.Set("A2", CellValue.FromNumber(3));
+        data.Set("A3", CellValue.FromNumber(4));
+        data.Set("B1", "=SUM(A1:A3)", 9);
+        data.Set("B2", "=A1*A2+1", 7);
+        data.Set("B3", "=AVERAGE(A1:A3)", 3);
+        data.Set("B4", "=B2*(A1+A3)", 42);
+        Assert.Equal("=(2+3+4)", new FormulaFormatter().Format(data.Cells["B1"]));
+        Assert.Equal("=(2+3+4)/3", new FormulaFormatter().Format(data.Cells["B3"]));
+        Assert.Equal("=(2*3+1)*(2+4)", new FormulaFormatter().Format(data.Cells["B4"]));
     }
 
     [Fact]

@@ -59,7 +59,7 @@ public class CitationsReportTests
     [Fact]
     public void ParseQuantitiesSkipsBadPairsClampsAndReadsFormatQuantitiesBack()
     {
-        var parsed = Report.ParseQuantities("a=10;b=500;c=x;=5;d=0;k=v=70;a=40");
+        var parsed = Report.ParseQuantities("a=10;b=500;c=x;=5; =6;d=0;k=v=70;a=40");
         Assert.Equal(new Dictionary<string, int> { ["a"] = 40, ["b"] = 200, ["k=v"] = 70 }, parsed);
 
         var report = new Report();

@@ -54,7 +54,8 @@ namespace Localization
         public static string GetString31() => nameof(GetString31);
         public static string GetString32() => nameof(GetString32);
         public static string GetString33() => nameof(GetString33);
-        public static string GetString34() => nameof(GetString34);
+        // quote around text values in an expanded formula, which Normalize's TransformOutsideLiterals skips
+        public static string GetString34() => "\"";
         public static string GetString35() => nameof(GetString35);
         public static string GetString36() => nameof(GetString36);
         public static string GetString37() => nameof(GetString37);
@@ -67,7 +68,8 @@ namespace Localization
         public static string GetString43() => nameof(GetString43);
         // trailing number that WithSequence raises and keeps the text before (same as GenerateUniqueKey)
         public static string GetString44() => @"(\d+)$";
-        public static string GetString45() => nameof(GetString45);
+        // a true value in an expanded formula; the first number NextName and GenerateUniqueKey give
+        public static string GetString45() => "1";
         public static string GetString46() => nameof(GetString46);
         public static string GetString47() => nameof(GetString47);
         public static string GetString48() => nameof(GetString48);
@@ -109,14 +111,22 @@ namespace Localization
         // function FormatIf resolves
         public static string GetString74() => "IF";
         public static string GetString75() => nameof(GetString75);
-        public static string GetString76() => nameof(GetString76);
-        public static string GetString77() => nameof(GetString77);
-        public static string GetString78() => nameof(GetString78);
-        public static string GetString79() => nameof(GetString79);
-        public static string GetString80() => nameof(GetString80);
-        public static string GetString81() => nameof(GetString81);
-        public static string GetString82() => nameof(GetString82);
-        public static string GetString83() => nameof(GetString83);
+        // opens a group or a call's arguments in an expanded formula (Parenthesize, every rebuilt call)
+        public static string GetString76() => "(";
+        // closes that group or call
+        public static string GetString77() => ")";
+        // argument separator of a rebuilt call and of the text Sheet.a evaluates
+        public static string GetString78() => Citations.FormulaFormatter.ArgumentSeparator;
+        // a blank or false value, and an empty sum, in an expanded formula
+        public static string GetString79() => "0";
+        // joins the terms of an expanded sum or average
+        public static string GetString80() => "+";
+        // joins the factors of an expanded product
+        public static string GetString81() => "*";
+        // closes an average's terms before its count (FormatAverage writes no GetString77)
+        public static string GetString82() => ")/";
+        // opens an undecided IF, closed by GetString77
+        public static string GetString83() => "IF(";
         public static string GetString84() => nameof(GetString84);
         // number format of expanded values, down to the 10 places FormatNumber rounds to
         public static string GetString85() => "0.##########";
@@ -232,7 +242,8 @@ namespace Localization
         public static string GetString214() => nameof(GetString214);
         public static string GetString215() => nameof(GetString215);
         public static string GetString216() => nameof(GetString216);
-        public static string GetString217() => nameof(GetString217);
+        // displayed argument separator that Normalize swaps GetString78 for: the same one
+        public static string GetString217() => Citations.FormulaFormatter.ArgumentSeparator;
         public static string GetString218() => nameof(GetString218);
         public static string GetString219() => nameof(GetString219);
         public static string GetString220() => nameof(GetString220);
