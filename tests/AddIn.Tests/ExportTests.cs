@@ -210,10 +210,18 @@ public class ExportTests
     public void ExportOfAnEntryWritesItsFilledDocxAndReportsThatWordIsMissing()
     {
         var workbook = ActWorkbook();
+        string folder = ExcelReportHelper.GetBlankFilePath(workbook);
+        FieldInfo excel = typeof(PanelController).GetField("_application", BindingFlags.NonPublic | BindingFlags.Static);
+        object before = excel.GetValue(null);
+        excel.SetValue(null, workbook.Application);
+        // The folders tool; the folder window it opens last can't start off Windows.
+        try { Record.Exception(WorkbookExporter.InitializeWorkbookFolders); }
+        finally { excel.SetValue(null, before); }
+        Assert.True(Directory.Exists(Path.Combine(folder, ExcelReportHelper.DocumentsFolderName)));
 
         (string text, Tone tone) = ActExport.Run(workbook, new[] { 3 }, ExportMode.PerSheet, true);
 
-        string acts = Path.Combine(ExcelReportHelper.GetBlankFilePath(workbook), StringPool.GetString350());
+        string acts = Path.Combine(folder, ExcelReportHelper.ActsFolderName);
         string docx = Path.Combine(acts, Citations.CitationFormatter.SanitizeFileName("Act 7") + ".docx");
         string filled = Text(ReadPart(docx, "word/document.xml").Root);
         Assert.Contains("Act 7", filled);

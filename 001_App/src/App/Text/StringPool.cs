@@ -183,9 +183,10 @@ internal static class StringPool
     public static string GetString326() => nameof(GetString326);
     public static string GetString328() => nameof(GetString328);
     public static string GetString336() => nameof(GetString336);
-    public static string GetString348() => nameof(GetString348);
-    public static string GetString349() => nameof(GetString349);
-    public static string GetString350() => nameof(GetString350);
+    // Package folders the folders tool makes: the attachments the act form copies, the schemes, and the acts the export writes
+    public static string GetString348() => App.Excel.ExcelReportHelper.DocumentsFolderName;
+    public static string GetString349() => App.Excel.ExcelReportHelper.SchemesFolderName;
+    public static string GetString350() => App.Excel.ExcelReportHelper.ActsFolderName;
     // Program that OpenFolderWindow starts from the Windows folder to show the package folder
     public static string GetString351() => "explorer.exe";
     // Quote: around the folder argument of explorer.exe, and closing the text constant SetDefinedName writes
@@ -484,7 +485,8 @@ internal static class StringPool
     // PDF operator that restores the graphics state before the stamp is drawn
     public static string GetString761() => "\nQ\n";
     public static string GetString762() => nameof(GetString762);
-    public static string GetString763() => nameof(GetString763);
+    // ProgID that WorkbookPackager creates Word by
+    public static string GetString763() => "Word.Application";
     public static string GetString764() => nameof(GetString764);
     public static string GetString765() => nameof(GetString765);
     public static string GetString766() => nameof(GetString766);
