@@ -98,7 +98,8 @@ public class RoomsTests : IDisposable
         Assert.Equal(bool.TrueString, SheetHelpers.GetLabel(sheet, SheetHelpers.TemplateClearNumbersName));
 
         PanelController.AddRooms(1, "");
-        Assert.Equal(0d, sheet.Range["B6"].Value2);
+        // The copy's numbers read 0; its numeric title stays.
+        Assert.Equal(new object[] { 2d, 0d }, new[] { "A5", "B6" }.Select(cell => sheet.Range[cell].Value2));
 
         ExcelAsyncUtil.RunQueuedMacros();
         UndoCommand.RunUndo();

@@ -72,7 +72,8 @@ internal static class StringPool
     public static string GetString30() => "dd.MM.yyyy";
     public static string GetString31() => nameof(GetString31);
     public static string GetString32() => nameof(GetString32);
-    public static string GetString33() => nameof(GetString33);
+    // Opening text of NumberSpinner's box, parsed back as its count: its first value, 1
+    public static string GetString33() => "1";
     public static string GetString34() => nameof(GetString34);
     public static string GetString35() => nameof(GetString35);
     public static string GetString36() => nameof(GetString36);

@@ -121,9 +121,10 @@ namespace App.Widgets
             Excel.Range template = GetNamedRange(ws, RoomNamePrefix + templateKey);
             template.EntireRow.Copy(rows);
             rows.EntireRow.Hidden = false;
-            ((Excel.Range)ws.Cells[row, GetShapeColumn(ws, template.Row, template.Row + height - 1)]).Value2 = title;
+            // Before the title, which a numeric title would otherwise lose to the clearing.
             if (clearNumbers)
                 ClearNumbers(rows);
+            ((Excel.Range)ws.Cells[row, GetShapeColumn(ws, template.Row, template.Row + height - 1)]).Value2 = title;
             Excel.Shape marker = FindShapeInRows(ws, row, row + height - 1);
             if (marker is object)
                 PrefixShapeName(marker, key);
