@@ -557,7 +557,7 @@ namespace Microsoft.Office.Interop.Excel
             return true;
         }
 
-        /// <summary>Copies values, formulas and formats to Destination's top-left cell, in this or another workbook; with no Destination it marks the range as copied.</summary>
+        /// <summary>Copies values, formulas, formats and the shapes that lie in the range to Destination's top-left cell, in this or another workbook; with no Destination it marks the range as copied.</summary>
         public object Copy(object Destination = null)
         {
             if (!(Destination is Range target))
@@ -572,6 +572,7 @@ namespace Microsoft.Office.Interop.Excel
             else if (a.WholeColumns)
                 for (int i = 0; i <= a.C2 - a.C1; i++) Xl.Column(a.C1 + i).CopyTo(target.Xl.Column(d.C1 + i));
             else Xl.Range(a.R1, a.C1, a.R2, a.C2).CopyTo(target.Xl.Cell(d.R1, d.C1));
+            Sheet.Shapes.CopyTo(a, target.Sheet, d.R1, d.C1);
             return true;
         }
 

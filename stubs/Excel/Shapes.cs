@@ -3,13 +3,19 @@
  * TextFrame2, Characters, FillFormat). ClosedXML keeps no shapes, so they live in memory with the
  * sheet: name, text, OnAction macro, position and size in points. TopLeftCell is worked out from
  * the column widths and row heights. A comment's shape is one of these too, with the comment's
- * text. Shapes are not saved with the workbook.
+ * text. A sheet's text boxes are read from the file's drawing part when a workbook is opened and
+ * written back when it is saved (Open XML SDK), and a copied range takes the shapes that lie in it.
  */
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using DocumentFormat.OpenXml;
+using DocumentFormat.OpenXml.Packaging;
 using Microsoft.Office.Core;
+using A = DocumentFormat.OpenXml.Drawing;
+using S = DocumentFormat.OpenXml.Spreadsheet;
+using Xdr = DocumentFormat.OpenXml.Drawing.Spreadsheet;
 
 namespace Microsoft.Office.Interop.Excel
 {
@@ -30,6 +36,16 @@ namespace Microsoft.Office.Interop.Excel
             var shape = new Shape(sheet, "TextBox " + (List.Count + 1), null) { Left = Left, Top = Top, Width = Width, Height = Height };
             List.Add(shape);
             return shape;
+        }
+
+        /// <summary>Copies the shapes that lie in area, with their text and macro, to the same place from the target sheet's cell (row, column).</summary>
+        internal void CopyTo(Area area, Worksheet target, int row, int column)
+        {
+            float dx = (float)((double)target.Cells[row, column].Left - (double)sheet.Cells[area.R1, area.C1].Left);
+            float dy = (float)((double)target.Cells[row, column].Top - (double)sheet.Cells[area.R1, area.C1].Top);
+            foreach (var shape in List.Where(s => s.LiesIn(area)).ToList())
+                target.Shapes.List.Add(new Shape(target, shape.Name, null)
+                    { OnAction = shape.OnAction, Left = shape.Left + dx, Top = shape.Top + dy, Width = shape.Width, Height = shape.Height, Text = shape.Text });
         }
     }
 
@@ -75,16 +91,19 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>The cell under the shape's top-left corner.</summary>
-        public Range TopLeftCell
+        public Range TopLeftCell => CellAt(Left, Top);
+
+        /// <summary>The cell under a point given in points from the sheet's top-left corner.</summary>
+        internal Range CellAt(double left, double top)
         {
-            get
-            {
-                int column = 1, row = 1;
-                for (double x = 0; column < Area.MaxColumns && (x += CellPoints(column, true)) <= Left;) column++;
-                for (double y = 0; row < Area.MaxRows && (y += CellPoints(row, false)) <= Top;) row++;
-                return new Range(sheet, new[] { new Area(row, column, row, column) });
-            }
+            int column = 1, row = 1;
+            for (double x = 0; column < Area.MaxColumns && (x += CellPoints(column, true)) <= left;) column++;
+            for (double y = 0; row < Area.MaxRows && (y += CellPoints(row, false)) <= top;) row++;
+            return new Range(sheet, new[] { new Area(row, column, row, column) });
         }
+
+        /// <summary>True when both corners of the shape lie in the area's cells.</summary>
+        internal bool LiesIn(Area area) => new[] { CellAt(Left, Top), CellAt(Left + Width, Top + Height) }.All(c => area.Contains(c.Row, c.Column));
 
         private double CellPoints(int index, bool column)
         {
@@ -146,5 +165,85 @@ namespace Microsoft.Office.Interop.Excel
         /// <summary>The picture file last given to UserPicture.</summary>
         public string PictureFile { get; private set; }
         public void UserPicture(string PictureFile) => this.PictureFile = PictureFile;
+    }
+
+    /// <summary>
+    /// The text boxes of a file's drawing parts: a two-cell anchor each, holding a shape with its
+    /// name, macro and text (a paragraph a line). The anchor's cell markers and offsets go to and
+    /// from points through the sheet's column widths and row heights.
+    /// </summary>
+    internal static class Drawings
+    {
+        private const double EmuPerPoint = 12700;
+
+        internal static void Read(Workbook book, string path)
+        {
+            using (var file = SpreadsheetDocument.Open(path, false))
+                foreach (var (sheet, part) in Parts(book, file))
+                    foreach (var anchor in part.DrawingsPart?.WorksheetDrawing.Elements<Xdr.TwoCellAnchor>() ?? Enumerable.Empty<Xdr.TwoCellAnchor>())
+                    {
+                        if (!(anchor.GetFirstChild<Xdr.Shape>() is Xdr.Shape sp)) continue;
+                        var (left, top) = Point(sheet, anchor.FromMarker);
+                        var (right, bottom) = Point(sheet, anchor.ToMarker);
+                        sheet.Shapes.List.Add(new Shape(sheet, sp.NonVisualShapeProperties.NonVisualDrawingProperties.Name, null)
+                        {
+                            OnAction = sp.Macro?.Value ?? "", Left = left, Top = top, Width = right - left, Height = bottom - top,
+                            Text = string.Join("\n", sp.TextBody?.Elements<A.Paragraph>().Select(p => p.InnerText) ?? Enumerable.Empty<string>()),
+                        });
+                    }
+        }
+
+        /// <summary>Replaces the shapes of each sheet's drawing part in the saved file with the sheet's shapes.</summary>
+        internal static void Write(Workbook book, string path)
+        {
+            using (var file = SpreadsheetDocument.Open(path, true))
+                foreach (var (sheet, part) in Parts(book, file))
+                {
+                    var drawing = part.DrawingsPart?.WorksheetDrawing;
+                    drawing?.Elements<Xdr.TwoCellAnchor>().Where(a => a.GetFirstChild<Xdr.Shape>() != null).ToList().ForEach(a => a.Remove());
+                    if (sheet.Shapes.Count == 0) continue;
+                    if (drawing == null)
+                    {
+                        var drawings = part.AddNewPart<DrawingsPart>();
+                        drawings.WorksheetDrawing = drawing = new Xdr.WorksheetDrawing();
+                        part.Worksheet.AddChild(new S.Drawing { Id = part.GetIdOfPart(drawings) });
+                    }
+                    uint id = drawing.Descendants<Xdr.NonVisualDrawingProperties>().Select(p => p.Id.Value).DefaultIfEmpty(1u).Max();
+                    foreach (var shape in sheet.Shapes.List)
+                        drawing.Append(new Xdr.TwoCellAnchor(
+                            Marker(new Xdr.FromMarker(), shape, shape.Left, shape.Top),
+                            Marker(new Xdr.ToMarker(), shape, shape.Left + shape.Width, shape.Top + shape.Height),
+                            new Xdr.Shape(
+                                new Xdr.NonVisualShapeProperties(
+                                    new Xdr.NonVisualDrawingProperties { Id = ++id, Name = shape.Name },
+                                    new Xdr.NonVisualShapeDrawingProperties { TextBox = true }),
+                                new Xdr.ShapeProperties(new A.PresetGeometry(new A.AdjustValueList()) { Preset = A.ShapeTypeValues.Rectangle }),
+                                new Xdr.TextBody(new OpenXmlElement[] { new A.BodyProperties() }
+                                    .Concat(shape.Text.Split('\n').Select(line => new A.Paragraph(new A.Run(new A.Text(line))))))) { Macro = shape.OnAction },
+                            new Xdr.ClientData()));
+                }
+        }
+
+        private static IEnumerable<(Worksheet, WorksheetPart)> Parts(Workbook book, SpreadsheetDocument file) =>
+            file.WorkbookPart.Workbook.Sheets.Elements<S.Sheet>()
+                .Select(s => (book.Worksheets[s.Name.Value], file.WorkbookPart.GetPartById(s.Id) as WorksheetPart))
+                .Where(p => p.Item2 != null).ToList();
+
+        private static (float, float) Point(Worksheet sheet, Xdr.MarkerType marker)
+        {
+            var cell = sheet.Cells[int.Parse(marker.RowId.Text) + 1, int.Parse(marker.ColumnId.Text) + 1];
+            return ((float)((double)cell.Left + long.Parse(marker.ColumnOffset.Text) / EmuPerPoint),
+                (float)((double)cell.Top + long.Parse(marker.RowOffset.Text) / EmuPerPoint));
+        }
+
+        private static T Marker<T>(T marker, Shape shape, double left, double top) where T : Xdr.MarkerType
+        {
+            var cell = shape.CellAt(left, top);
+            marker.Append(new Xdr.ColumnId((cell.Column - 1).ToString()), new Xdr.ColumnOffset(Emu(left - (double)cell.Left)),
+                new Xdr.RowId((cell.Row - 1).ToString()), new Xdr.RowOffset(Emu(top - (double)cell.Top)));
+            return marker;
+        }
+
+        private static string Emu(double points) => ((long)Math.Round(points * EmuPerPoint)).ToString();
     }
 }

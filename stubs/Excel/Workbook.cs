@@ -1,9 +1,10 @@
 /*
  * Stand-in for Excel's workbook objects (Microsoft.Office.Interop.Excel: Workbooks, Workbook,
  * Sheets, Worksheet, Tab, Names and Name). ClosedXML holds each workbook: its sheets, cells,
- * defined names, sheet visibility and the .xlsx file it opens and saves. The stand-in adds what
- * Excel keeps beside the file: which sheet is active, each sheet's selection and shapes, ignored
- * error checks. A missing sheet or name throws a COMException, as Excel does.
+ * defined names, sheet visibility and the .xlsx file it opens and saves; each sheet's text boxes
+ * go between the file and the sheet's shapes through Drawings. The stand-in adds what Excel keeps
+ * beside the file: which sheet is active, each sheet's selection, ignored error checks. A missing
+ * sheet or name throws a COMException, as Excel does.
  */
 using System;
 using System.Collections;
@@ -45,7 +46,9 @@ namespace Microsoft.Office.Interop.Excel
                 open.Activate();
                 return open;
             }
-            return Opened(new Workbook(app, Load(full), System.IO.Path.GetFileName(full), System.IO.Path.GetDirectoryName(full)));
+            var book = new Workbook(app, Load(full), System.IO.Path.GetFileName(full), System.IO.Path.GetDirectoryName(full));
+            Drawings.Read(book, full);
+            return Opened(book);
         }
 
         public void Close()
@@ -108,7 +111,11 @@ namespace Microsoft.Office.Interop.Excel
         public void Save()
         {
             if (folder.Length == 0) SaveAs(System.IO.Path.Combine(Environment.CurrentDirectory, name));
-            else Xl.Save();
+            else
+            {
+                Xl.Save();
+                Drawings.Write(this, FullName);
+            }
             Saved = true;
         }
 
@@ -118,7 +125,11 @@ namespace Microsoft.Office.Interop.Excel
         {
             string full = System.IO.Path.GetFullPath((string)Filename);
             if (System.IO.Path.GetExtension(full).Length == 0) full += ".xlsx";
-            try { Xl.SaveAs(full); }
+            try
+            {
+                Xl.SaveAs(full);
+                Drawings.Write(this, full);
+            }
             catch (Exception e) { throw Com.Error("Cannot save '" + full + "': " + e.Message); }
             name = System.IO.Path.GetFileName(full);
             folder = System.IO.Path.GetDirectoryName(full);
