@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using App.Text;
 using App.Widgets;
@@ -104,12 +105,18 @@ public class SheetCommandsTests : IDisposable
         sheet = (Excel.Worksheet)book.Worksheets[1];
         System.IO.File.Delete(path);
         Assert.Null(sheet.Range["B3"].Value2);
-        Assert.Equal(0, sheet.Shapes.Count);
+        var marker = sheet.Shapes.Cast<Excel.Shape>().Single();
+        Assert.Equal(new[] { marker }, SheetHelpers.GetToggleShapes(sheet));
         Assert.Equal("$2:$4", SheetHelpers.GetRegions(sheet).Single().Address[true, true, Excel.XlReferenceStyle.xlA1]);
         // The workspace's default fills, painted over with the user's colours, which the sheet keeps.
         Assert.Equal(new object[] { room, detail }, new[] { Fill(sheet, "A2"), Fill(sheet, "D4") });
         Assert.Equal((room, detail), ThemeManager.GetThemeColors(sheet));
         Assert.Equal(Excel.XlSheetVisibility.xlSheetVeryHidden, book.Worksheets[StringPool.GetString267()].Visible);
+
+        // The marker's macro is the room mark, which (below its licence gate) hides the room's rows under its header.
+        Assert.Equal(typeof(RoomLabelCommand).GetMethod(nameof(RoomLabelCommand.ToggleRoomLabel)).GetCustomAttribute<ExcelCommandAttribute>().Name, marker.OnAction);
+        RoomLabelCommand.ApplyRoomLabel(App, sheet, marker.Name);
+        Assert.Equal(new object[] { false, true, true }, new[] { "2:2", "3:3", "4:4" }.Select(r => sheet.Range[r].EntireRow.Hidden));
     }
 
     [Fact]
