@@ -531,11 +531,16 @@ namespace Microsoft.Office.Interop.Excel
         public object Width => Enumerable.Range(Column, First.C2 - First.C1 + 1).Sum(ColumnPoints);
         public object Height => Enumerable.Range(Row, First.R2 - First.R1 + 1).Sum(RowPoints);
 
-        /// <summary>Inserts cells the size of the range, shifting down or right; whole rows and columns insert rows and columns.</summary>
+        /// <summary>Inserts cells the size of the range, shifting down or right; whole rows and columns insert rows and columns, whole rows moving the shapes below down.</summary>
         public object Insert(object Shift = null, object CopyOrigin = null)
         {
             var a = First;
-            if (a.WholeRows) Xl.Row(a.R1).InsertRowsAbove(a.R2 - a.R1 + 1);
+            if (a.WholeRows)
+            {
+                double top = (double)Top;
+                Xl.Row(a.R1).InsertRowsAbove(a.R2 - a.R1 + 1);
+                Sheet.Shapes.ShiftRows(top, (double)Height);
+            }
             else if (a.WholeColumns) Xl.Column(a.C1).InsertColumnsBefore(a.C2 - a.C1 + 1);
             else if (Com.Given(Shift) ? Convert.ToInt32(Shift) == (int)XlInsertShiftDirection.xlShiftDown : a.C2 - a.C1 >= a.R2 - a.R1)
                 Xl.Range(a.R1, a.C1, a.R2, a.C2).InsertRowsAbove(a.R2 - a.R1 + 1);
@@ -543,12 +548,18 @@ namespace Microsoft.Office.Interop.Excel
             return true;
         }
 
-        /// <summary>Deletes the cells, shifting up or left; whole rows and columns delete rows and columns.</summary>
+        /// <summary>Deletes the cells, shifting up or left; whole rows and columns delete rows and columns, whole rows with their shapes, moving the shapes below up.</summary>
         public object Delete(object Shift = null)
         {
             foreach (var a in Parts.OrderByDescending(p => p.R1).ThenByDescending(p => p.C1))
             {
-                if (a.WholeRows) Xl.Rows(a.R1, a.R2).Delete();
+                if (a.WholeRows)
+                {
+                    var rows = new Range(Sheet, new[] { a });
+                    double top = (double)rows.Top, height = (double)rows.Height;
+                    Xl.Rows(a.R1, a.R2).Delete();
+                    Sheet.Shapes.ShiftRows(top, -height);
+                }
                 else if (a.WholeColumns) Xl.Columns(a.C1, a.C2).Delete();
                 else Xl.Range(a.R1, a.C1, a.R2, a.C2).Delete(
                     (Com.Given(Shift) ? Convert.ToInt32(Shift) == (int)XlDeleteShiftDirection.xlShiftUp : a.R2 - a.R1 <= a.C2 - a.C1)

@@ -4,7 +4,8 @@
  * sheet: name, text, OnAction macro, position and size in points. TopLeftCell is worked out from
  * the column widths and row heights. A comment's shape is one of these too, with the comment's
  * text. A sheet's text boxes are read from the file's drawing part when a workbook is opened and
- * written back when it is saved (Open XML SDK), and a copied range takes the shapes that lie in it.
+ * written back when it is saved (Open XML SDK), a copied range takes the shapes that lie in it, and
+ * inserted or deleted rows move the shapes below them (deleted rows take their own).
  */
 using System;
 using System.Collections;
@@ -36,6 +37,13 @@ namespace Microsoft.Office.Interop.Excel
             var shape = new Shape(sheet, "TextBox " + (List.Count + 1), null) { Left = Left, Top = Top, Width = Width, Height = Height };
             List.Add(shape);
             return shape;
+        }
+
+        /// <summary>Moves the shapes from top on by points, as Excel moves them with inserted rows (points above 0) or deleted ones (below 0), whose shapes go with them.</summary>
+        internal void ShiftRows(double top, double points)
+        {
+            List.RemoveAll(s => s.Top >= top && s.Top + s.Height <= top - points);
+            foreach (var shape in List.Where(s => s.Top >= top)) shape.Top += (float)points;
         }
 
         /// <summary>Copies the shapes that lie in area, with their text and macro, to the same place from the target sheet's cell (row, column).</summary>

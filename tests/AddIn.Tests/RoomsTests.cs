@@ -49,6 +49,8 @@ public class RoomsTests : IDisposable
         PanelController.AddRooms(1, "0");
         PanelController.AddRooms(2, "3");
         Assert.Equal("0:2-4 1:5-7 2:8-10 3:11-13", Rooms());
+        // Each room has its marker on its title row; rows inserted above a marker move it down.
+        Assert.Equal(new[] { 2, 5, 8, 11 }, SheetHelpers.GetToggleShapes(sheet).Select(shape => shape.TopLeftCell.Row).OrderBy(row => row));
     }
 
     [Fact]
