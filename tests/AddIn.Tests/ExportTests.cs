@@ -206,17 +206,23 @@ public class ExportTests
         return workbook;
     }
 
+    /// <summary>Runs act with app as the Excel the panel's commands work on, then puts the previous one back.</summary>
+    internal static void WithPanelExcel(Microsoft.Office.Interop.Excel.Application app, Action act)
+    {
+        FieldInfo excel = typeof(PanelController).GetField("_application", BindingFlags.NonPublic | BindingFlags.Static);
+        object before = excel.GetValue(null);
+        excel.SetValue(null, app);
+        try { act(); }
+        finally { excel.SetValue(null, before); }
+    }
+
     [Fact]
     public void ExportOfAnEntryWritesItsFilledDocxAndReportsThatWordIsMissing()
     {
         var workbook = ActWorkbook();
         string folder = ExcelReportHelper.GetBlankFilePath(workbook);
-        FieldInfo excel = typeof(PanelController).GetField("_application", BindingFlags.NonPublic | BindingFlags.Static);
-        object before = excel.GetValue(null);
-        excel.SetValue(null, workbook.Application);
         // The folders tool; the folder window it opens last can't start off Windows.
-        try { Record.Exception(WorkbookExporter.InitializeWorkbookFolders); }
-        finally { excel.SetValue(null, before); }
+        WithPanelExcel(workbook.Application, () => Record.Exception(WorkbookExporter.InitializeWorkbookFolders));
         Assert.True(Directory.Exists(Path.Combine(folder, ExcelReportHelper.DocumentsFolderName)));
 
         (string text, Tone tone) = ActExport.Run(workbook, new[] { 3 }, ExportMode.PerSheet, true);
@@ -272,18 +278,11 @@ public class ExportDialogTests
         sheet.Range["B2"].Value2 = "Sidorov";
         sheet.Range["B3"].Value2 = "Kuznetsov";
         string key = Citations.Worksheet.AllNames.ElementAt(1);
-        FieldInfo excel = typeof(PanelController).GetField("_application", BindingFlags.NonPublic | BindingFlags.Static);
-        object before = excel.GetValue(null);
-        excel.SetValue(null, workbook.Application);
-        try
+        ExportTests.WithPanelExcel(workbook.Application, () =>
         {
             SetUp(sheet.Range["B2"], key, DialogResult.OK);
             SetUp(sheet.Range["B3"], key, DialogResult.Cancel);
-        }
-        finally
-        {
-            excel.SetValue(null, before);
-        }
+        });
 
         Citations.Worksheet saved = ExcelReportHelper.ReadSettings(workbook);
         Assert.Equal("Sidorov", saved.GetCell(key));
