@@ -28,10 +28,10 @@ public class ExportTests
     static string Para(params string[] runs) =>
         "<w:p>" + string.Concat(runs.Select(r => "<w:r><w:rPr><w:rFonts w:ascii=\"DejaVu Sans\"/><w:sz w:val=\"24\"/></w:rPr><w:t xml:space=\"preserve\">" + r + "</w:t></w:r>")) + "</w:p>";
 
-    // A table of two columns (2000 and 4000 wide) whose second cell holds the given paragraph.
-    static string Table(string paragraph) =>
-        "<w:tbl><w:tblPr/><w:tblGrid><w:gridCol w:w=\"2000\"/><w:gridCol w:w=\"4000\"/></w:tblGrid><w:tr><w:tc>" + Para("Label")
-        + "</w:tc><w:tc>" + paragraph + "</w:tc></w:tr></w:tbl>";
+    // A table of two columns (2000 and 4000 wide) whose second cell, or first, holds the given paragraph.
+    static string Table(string paragraph, bool inFirstCell = false) =>
+        "<w:tbl><w:tblPr/><w:tblGrid><w:gridCol w:w=\"2000\"/><w:gridCol w:w=\"4000\"/></w:tblGrid><w:tr><w:tc>" + (inFirstCell ? paragraph : Para("Label"))
+        + "</w:tc><w:tc>" + (inFirstCell ? Para("Label") : paragraph) + "</w:tc></w:tr></w:tbl>";
 
     static string Document(string body, string extra = "") =>
         "<w:document xmlns:w=\"" + W.NamespaceName + "\" xmlns:r=\"http://schemas.openxmlformats.org/officeDocument/2006/relationships\"><w:body>"
@@ -105,11 +105,20 @@ public class ExportTests
         var missing = new List<string>();
 
         XDocument filled = OfficePackageTools.FillTemplateDocument(template, new Dictionary<string, string> { ["Works"] = Words }, missing);
+        // In the first of two cells the added rows keep that cell, so every line fits it, and the
+        // paragraph setting that the chain drops stays on the last row only.
+        string setting = "<w:pPr><w:" + StringPool.gg() + "/></w:pPr>";
+        XDocument inFirst = OfficePackageTools.FillTemplateDocument(XDocument.Parse(Document(Table(Para("{Works}").Replace("<w:p>", "<w:p>" + setting), true))),
+            new Dictionary<string, string> { ["Works"] = Words }, missing);
 
         List<XElement> rows = filled.Descendants(W + "tr").ToList();
         Assert.True(rows.Count > 2);
         List<string> lines = rows.Select(r => Text(r.Elements(W + "tc").Last())).ToList();
         Assert.Equal(Words, string.Join(" ", lines));
+        List<XElement> firstRows = inFirst.Descendants(W + "tr").ToList();
+        List<string> firstLines = firstRows.Select(r => Text(r.Elements(W + "tc").First())).ToList();
+        Assert.Equal(Words, string.Join(" ", firstLines));
+        Assert.Equal(firstRows.Select((r, i) => i == firstRows.Count - 1), firstRows.Select(r => r.Descendants(W + StringPool.gg()).Any()));
         // The first line fits the cell (4000 less the default margins), the others the whole
         // table row (6000 less the margins), which the added rows' single cell spans.
         using (var bitmap = new Bitmap(1, 1)) using (var g = Graphics.FromImage(bitmap)) using (var font = new Font("DejaVu Sans", 12f, GraphicsUnit.Point))
@@ -119,6 +128,7 @@ public class ExportTests
             Assert.True(Twips(lines[0]) <= (4000 - 216) * 0.94);
             Assert.All(lines.Skip(1), l => Assert.True(Twips(l) <= (6000 - 216) * 0.94));
             Assert.True(Twips(lines[0] + " " + lines[1].Split(' ')[0]) > (4000 - 216) * 0.94);
+            Assert.All(firstLines, l => Assert.True(Twips(l) <= (2000 - 216) * 0.94));
         }
         XElement added = rows[1].Element(W + "tc");
         Assert.Single(rows[1].Elements(W + "tc"));

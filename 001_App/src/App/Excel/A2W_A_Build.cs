@@ -95,14 +95,18 @@ namespace App.Excel
             // are 0 or less, so every line passes through unwrapped.
             int cellWidth = columnWidths.Count == 0 ? 0 : columnWidths.Skip(start).Take(span).Sum() - margins;
             int tableWidth = columnWidths.Sum() - margins;
+            // The first of several cells keeps its own width in the overflow rows
+            // (CloneRowForOverflow), so its later lines are sized for that cell.
+            List<XElement> rowCells = row.Elements(Ns + StringPool.ge()).ToList();
+            int overflowWidth = rowCells.Count > 1 && rowCells[0] == cell ? cellWidth : tableWidth;
             RunFormat format = GetRunFormat(paragraph);
             List<string> wrapped = new List<string>();
             foreach (string line in lines)
             {
                 // Only the first wrapped line is fitted to the cell. Once the list holds anything,
-                // every later line is sized for a full-width row, even after an empty first input
+                // every later line is sized for an overflow row, even after an empty first input
                 // line.
-                wrapped.AddRange(measurer.WrapText(line, format, wrapped.Count == 0 ? cellWidth : tableWidth, tableWidth));
+                wrapped.AddRange(measurer.WrapText(line, format, wrapped.Count == 0 ? cellWidth : overflowWidth, overflowWidth));
             }
             if (wrapped.Count == 0)
             {
@@ -111,11 +115,13 @@ namespace App.Excel
             SetParagraphText(paragraph, wrapped[0]);
             XElement previousRow = row;
             XElement previousParagraph = paragraph;
+            // Made from the original row before any of its settings is removed below.
+            XElement overflowRow = CloneRowForOverflow(row, cell, columnWidths);
             foreach (string text in wrapped.Skip(1))
             {
-                // Each overflow row is copied from the original row and inserted after the last
-                // one, so the lines stay in order.
-                XElement newRow = CloneRowForOverflow(row, cell, columnWidths);
+                // Each overflow row is a copy of the original row's overflow form, inserted after
+                // the last one, so the lines stay in order.
+                XElement newRow = new XElement(overflowRow);
                 XElement newParagraph = newRow.Descendants(Ns + StringPool.GetString208()).First();
                 SetParagraphText(newParagraph, text);
                 LayoutAnnotation.AttachLayoutMarker(newParagraph, marker);
