@@ -131,5 +131,9 @@ public class QuestionsTests : IDisposable
         Assert.Equal(new[] { "1 Plan C5 moved? False", "2 Plan F6 gone? True" },
             list.Select(q => $"{q.Order()} {q.Name()} {q.Path()} {q.Label()} {q.IsEnabled()}"));
         Assert.Equal(Environment.UserName, list[0].Suffix);
+
+        // A binding formula whose terms wrap the cells in ПРОСТР( ) reads as their sheet and cells.
+        Log.Cells[3, 7].Formula = "=ПРОСТР(Plan!F6)+ПРОСТР(Plan!G7)";
+        Assert.Equal("2 Plan F6;G7 False", QuestionSheet.ReadQuestions(book).Select(q => $"{q.Order()} {q.Name()} {q.Path()} {q.IsEnabled()}").Last());
     }
 }

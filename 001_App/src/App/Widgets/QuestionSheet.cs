@@ -217,7 +217,7 @@ namespace App.Widgets
             {
                 string part = term.Trim();
                 if (part.StartsWith("ПРОСТР", StringComparison.OrdinalIgnoreCase))
-                    part = part.Substring(4).TrimEnd(')');
+                    part = part.Substring("ПРОСТР(".Length).TrimEnd(')');
                 int bang = part.LastIndexOf('!');
                 if (bang < 0) continue;
                 string book = part.Substring(0, bang);
