@@ -172,6 +172,26 @@ public class DocumentsTests : IDisposable
     }
 
     [Fact]
+    public void AnAttachmentIsCopiedUnderAFreeNameUnlessTheSameFileIsThere()
+    {
+        string root = Path.Combine(Path.GetTempPath(), "docs-" + Guid.NewGuid().ToString("N"));
+        string first = Path.Combine(root, "a", "plan.pdf"), second = Path.Combine(root, "b", "plan.pdf");
+        Directory.CreateDirectory(Path.GetDirectoryName(first));
+        Directory.CreateDirectory(Path.GetDirectoryName(second));
+        File.WriteAllText(first, "one");
+        File.WriteAllText(second, "two");
+        string docs = ExcelReportHelper.DocumentsFolderName, kept = Path.Combine(docs, "plan.pdf");
+
+        Assert.Equal(kept, FileHelper.CopyIntoFolder(root, docs, first));
+        Assert.Equal(kept, FileHelper.CopyIntoFolder(root, docs, first));
+        string copied = FileHelper.CopyIntoFolder(root, docs, second);
+
+        Assert.NotEqual(kept, copied);
+        Assert.Equal("two", File.ReadAllText(Path.Combine(root, copied)));
+        Assert.Equal("one", File.ReadAllText(Path.Combine(root, kept)));
+    }
+
+    [Fact]
     public void TheObjectDataDialogKeepsWhatIsConfirmed()
     {
         string approver = Citations.Worksheet.Approvers[1].Name, recipient = Citations.Worksheet.Recipients[0].SecondaryPath;

@@ -4,6 +4,7 @@
  */
 using System;
 using System.IO;
+using System.Linq;
 using App.Text;
 
 namespace App.Excel {
@@ -40,11 +41,10 @@ namespace App.Excel {
             string extension = Path.GetExtension(fullSource);
             string target = Path.Combine(folder, name + extension);
             int counter = 2;
-            // Names are probed from counter 2 upward. An existing candidate with the same byte
-            // length as the source is reused instead of copied, because only the lengths are
-            // compared.
+            // Names are probed from counter 2 upward. An existing candidate with the same bytes as
+            // the source is reused instead of copied.
             while (File.Exists(target)) {
-                if (new FileInfo(target).Length == new FileInfo(fullSource).Length) {
+                if (File.ReadAllBytes(target).SequenceEqual(File.ReadAllBytes(fullSource))) {
                     return Path.Combine(subfolder, Path.GetFileName(target));
                 }
                 target = Path.Combine(folder, string.Format(StringPool.GetString681(), name, counter, extension));
