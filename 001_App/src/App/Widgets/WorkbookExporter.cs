@@ -103,7 +103,8 @@ namespace App.Widgets {
             var workbook = ExcelApp.ActiveWorkbook;
             var folder = workbook != null ? GetWorkbookFolder(workbook) : null; if (folder is null) return;
 
-            Process.Start(new ProcessStartInfo(FileHelper.EnsureDefaultFile(folder)) { UseShellExecute = true });
+            FileHelper.EnsureDefaultFile(folder);
+            Process.Start(new ProcessStartInfo(folder) { UseShellExecute = true });
             PanelController.ShowStatus(StringPool.GetString326(), Tone.Primary);
         }
 
