@@ -173,6 +173,7 @@ namespace App.Widgets
 
                 if (!skip)
                 {
+                    embeddedStageNames.Add(stageName);
                     embeddedLastRow++;
                     currentSheet.Rows[row].Copy(embeddedSheet.Rows[embeddedLastRow]);
                 }
