@@ -54,6 +54,14 @@ internal sealed class SplitterHandle : Control
         Invalidate();
     }
     
+    protected override void OnMouseCaptureChanged(EventArgs e)
+    {
+        base.OnMouseCaptureChanged(e);
+        // Capture lost during a drag, for example to another window, brings no mouse-up, so the
+        // drag ends here.
+        if (!Capture) { _dragStartX = null; Invalidate(); }
+    }
+    
     protected override void OnMouseEnter(EventArgs e)
     {
         base.OnMouseEnter(e);
