@@ -48,7 +48,7 @@ namespace Citations
 
         /// <summary>
         /// Each inner list is one row of cells. A row is skipped when its first cell is blank,
-        /// repeats an earlier code, or has an unrecognised kind in the fourth cell.
+        /// repeats the code of an earlier kept row, or has an unrecognised kind in the fourth cell.
         /// </summary>
         public static IReadOnlyList<EstimateRow> FirstNegated(IEnumerable<IReadOnlyList<string>> sheets)
         {
@@ -72,10 +72,9 @@ namespace Citations
                 }
 
                 string text = Cell(0);
-                // The code is recorded before the kind is checked. A code whose first row has an
-                // unknown kind still blocks later rows with the same code, even when those rows
-                // have a valid kind.
-                if (text.Length == 0 || !hashSet.Add(text))
+                // The code is recorded only with a row that is kept, so a row with an unknown kind
+                // leaves a later row with the same code and a valid kind to be read.
+                if (text.Length == 0 || hashSet.Contains(text))
                 {
                     continue;
                 }
@@ -99,6 +98,7 @@ namespace Citations
                 {
                     continue;
                 }
+                hashSet.Add(text);
                 list.Add(new EstimateRow(text, Cell(1), Cell(2), kind));
             }
             return list;

@@ -47,6 +47,6 @@ public class CitationsCoreTests
             new[] { "D4", "Floor", null, SheetNames.LabelForKind(WorkKind.Installation) },
         });
 
-        Assert.Equal(new[] { "A1:Wall:Demolition", "D4:Floor:Installation" }, rows.Select(r => r.Code() + ":" + r.Name() + ":" + r.Kind()));
+        Assert.Equal(new[] { "A1:Wall:Demolition", "B2:Late:General", "D4:Floor:Installation" }, rows.Select(r => r.Code() + ":" + r.Name() + ":" + r.Kind()));
     }
 }
