@@ -95,10 +95,11 @@ namespace App.Excel
             // are 0 or less, so every line passes through unwrapped.
             int cellWidth = columnWidths.Count == 0 ? 0 : columnWidths.Skip(start).Take(span).Sum() - margins;
             int tableWidth = columnWidths.Sum() - margins;
-            // The first of several cells keeps its own width in the overflow rows
-            // (CloneRowForOverflow), so its later lines are sized for that cell.
-            List<XElement> rowCells = row.Elements(Ns + StringPool.ge()).ToList();
-            int overflowWidth = rowCells.Count > 1 && rowCells[0] == cell ? cellWidth : tableWidth;
+            // Made from the original row before any of its settings is removed below. An overflow
+            // row that keeps several cells keeps the text's cell at its own width, so the later
+            // lines are sized for that cell; a lone cell spans the table.
+            XElement overflowRow = CloneRowForOverflow(row, cell, columnWidths);
+            int overflowWidth = overflowRow.Elements(Ns + StringPool.ge()).Count() > 1 ? cellWidth : tableWidth;
             RunFormat format = GetRunFormat(paragraph);
             List<string> wrapped = new List<string>();
             foreach (string line in lines)
@@ -115,8 +116,6 @@ namespace App.Excel
             SetParagraphText(paragraph, wrapped[0]);
             XElement previousRow = row;
             XElement previousParagraph = paragraph;
-            // Made from the original row before any of its settings is removed below.
-            XElement overflowRow = CloneRowForOverflow(row, cell, columnWidths);
             foreach (string text in wrapped.Skip(1))
             {
                 // Each overflow row is a copy of the original row's overflow form, inserted after
