@@ -101,7 +101,7 @@ public class QuestionsTests : IDisposable
     public void DeletingAfterYesRemovesRowsAndNamesAndRenumbers()
     {
         foreach (var cell in new[] { "A1", "A2", "A3" }) Ask(cell, cell);
-        var picked = QuestionSheet.ReadQuestions(book).Where(q => q.Order() != 3).ToList();
+        var picked = QuestionSheet.ReadQuestions(book).Where(q => q.Number() != 3).ToList();
 
         Answering(DialogResult.No, () => Call("RemoveActions", picked));
         Assert.Equal(3, QuestionSheet.ReadQuestions(book).Count);
@@ -129,11 +129,11 @@ public class QuestionsTests : IDisposable
         Assert.Equal(2, book.Worksheets.Count);
         var list = QuestionSheet.ReadQuestions(book);
         Assert.Equal(new[] { "1 Plan C5 moved? False", "2 Plan F6 gone? True" },
-            list.Select(q => $"{q.Order()} {q.Name()} {q.Path()} {q.Label()} {q.IsEnabled()}"));
-        Assert.Equal(Environment.UserName, list[0].Suffix);
+            list.Select(q => $"{q.Number()} {q.Sheet()} {q.Address()} {q.Text()} {q.IsHidden()}"));
+        Assert.Equal(Environment.UserName, list[0].Author);
 
         // A binding formula whose terms wrap the cells in ПРОСТР( ) reads as their sheet and cells.
         Log.Cells[3, 7].Formula = "=ПРОСТР(Plan!F6)+ПРОСТР(Plan!G7)";
-        Assert.Equal("2 Plan F6;G7 False", QuestionSheet.ReadQuestions(book).Select(q => $"{q.Order()} {q.Name()} {q.Path()} {q.IsEnabled()}").Last());
+        Assert.Equal("2 Plan F6;G7 False", QuestionSheet.ReadQuestions(book).Select(q => $"{q.Number()} {q.Sheet()} {q.Address()} {q.IsHidden()}").Last());
     }
 }

@@ -61,7 +61,7 @@ namespace App.Widgets
         /// Merge requests in display order, aligned with _mergeList rows; SetMergeRequests replaces
         /// it and the selection and delete handlers index into it.
         /// </summary>
-        private IReadOnlyList<MergeRequest> _mergeRequests;
+        private IReadOnlyList<Question> _mergeRequests;
         private readonly ScrollPanel _documentPage;
         private readonly ToneBadge _documentStatusBadge;
         private readonly SectionPanel _entryListSection;
@@ -109,8 +109,8 @@ namespace App.Widgets
         internal event Action<string, string> RoomMoved;
         internal event Action GroupActionRequested;
         internal event Action<string> MergeAddRequested;
-        internal event Action<MergeRequest> MergeOpened;
-        internal event Action<IReadOnlyList<MergeRequest>> MergesDeleteRequested;
+        internal event Action<Question> MergeOpened;
+        internal event Action<IReadOnlyList<Question>> MergesDeleteRequested;
         internal event Action MergeRefreshRequested;
         internal event Action MergeSheetRequested;
         internal event Action DocumentReloadRequested;
@@ -166,7 +166,7 @@ namespace App.Widgets
             _mergeNoticeBadge = new ToneBadge(Tone.Neutral) { Visible = false };
             _mergeListSection = new SectionPanel(StringPool.GetString363(), IconKind.Merge);
             _mergeList = new OwnerDrawListBox { Height = Theme.ScaleInt(230) };
-            _mergeRequests = Array.Empty<MergeRequest>();
+            _mergeRequests = Array.Empty<Question>();
             _documentPage = new ScrollPanel();
             _documentStatusBadge = new ToneBadge(Tone.Danger);
             _entryListSection = new SectionPanel(StringPool.GetString364(), IconKind.Document);
@@ -377,16 +377,16 @@ namespace App.Widgets
             _mergePage.Controls.Add(_mergeListSection);
         }
 
-        internal void SetMergeRequests(IReadOnlyList<MergeRequest> requests)
+        internal void SetMergeRequests(IReadOnlyList<Question> requests)
         {
-            // Records the selection by each request's Index() rather than by row position, so a
+            // Records the selection by each request's Row() rather than by list position, so a
             // refresh that reorders or inserts requests keeps the same requests selected; indices
             // beyond the old list are dropped.
-            HashSet<int> selected = new HashSet<int>(_mergeList.SelectedIndices.Cast<int>().Where(index => index < _mergeRequests.Count).Select(index => _mergeRequests[index].Index()));
+            HashSet<int> selected = new HashSet<int>(_mergeList.SelectedIndices.Cast<int>().Where(index => index < _mergeRequests.Count).Select(index => _mergeRequests[index].Row()));
             _mergeRequests = requests;
             // Rows are rebuilt from the new list, and a row is preselected when its request's
-            // Index() was selected before the refresh.
-            _mergeList.SetItems(requests.Select(CreateMergeItem), index => selected.Contains(requests[index].Index()));
+            // Row() was selected before the refresh.
+            _mergeList.SetItems(requests.Select(CreateMergeItem), index => selected.Contains(requests[index].Row()));
             // The section subtitle shows the number of requests as a plain number.
             _mergeListSection.UpdateSubtitle(requests.Count.ToString());
         }
@@ -589,16 +589,16 @@ namespace App.Widgets
             return button;
         }
 
-        private static BadgedItem CreateMergeItem(MergeRequest request)
+        private static BadgedItem CreateMergeItem(Question request)
         {
             // Two pooled substrings in the label are each replaced by a third before display. A
-            // request for which IsEnabled() is true gets a single red badge; otherwise the row has
+            // request for which IsHidden() is true gets a single red badge; otherwise the row has
             // no badges.
-            string label = request.Label().Replace(StringPool.GetString818(), StringPool.GetString236()).Replace(StringPool.GetString218(), StringPool.GetString236());
-            (string, Color)[] badges = request.IsEnabled() ? new[] { (StringPool.GetString819(), Theme.DangerRed) } : Array.Empty<(string, Color)>();
-            // The main line formats Order, Name and Path in that order; the second line is the
-            // prefix, a pooled separator and the cleaned label.
-            return new BadgedItem(string.Format(StringPool.GetString820(), request.Order(), request.Name(), request.Path()), request.Prefix() + StringPool.GetString471() + label, badges);
+            string label = request.Text().Replace(StringPool.GetString818(), StringPool.GetString236()).Replace(StringPool.GetString218(), StringPool.GetString236());
+            (string, Color)[] badges = request.IsHidden() ? new[] { (StringPool.GetString819(), Theme.DangerRed) } : Array.Empty<(string, Color)>();
+            // The main line formats Number, Sheet and Address in that order; the second line is the
+            // date, a pooled separator and the cleaned label.
+            return new BadgedItem(string.Format(StringPool.GetString820(), request.Number(), request.Sheet(), request.Address()), request.Date() + StringPool.GetString471() + label, badges);
         }
 
         /// <summary>
@@ -694,7 +694,7 @@ namespace App.Widgets
         {
             // Selected indices at or beyond the cached count are skipped; the selection is raised
             // only when at least one request remains.
-            List<MergeRequest> selected = _mergeList.SelectedIndices.Cast<int>().Where(index => index < _mergeRequests.Count).Select(index => _mergeRequests[index]).ToList();
+            List<Question> selected = _mergeList.SelectedIndices.Cast<int>().Where(index => index < _mergeRequests.Count).Select(index => _mergeRequests[index]).ToList();
             if (selected.Count > 0)
             {
                 MergesDeleteRequested?.Invoke(selected);

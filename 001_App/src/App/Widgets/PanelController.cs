@@ -398,19 +398,19 @@ namespace App.Widgets
 
             QuestionSheet.AddQuestionRow(workbook, selection, name);
 
-            // Takes the question with the highest Order as the one just added.
-            var action = QuestionSheet.ReadQuestions(workbook).OrderByDescending(p => p.Order()).FirstOrDefault();
+            // Takes the question with the highest Number as the one just added.
+            var action = QuestionSheet.ReadQuestions(workbook).OrderByDescending(p => p.Number()).FirstOrDefault();
 
             UpdateTitle();
 
             if (action != null)
             {
-                UndoCommand.QueueUndo(GetExcelInstance(), string.Format(StringPool.GetString463(), action.Order()),
+                UndoCommand.QueueUndo(GetExcelInstance(), string.Format(StringPool.GetString463(), action.Number()),
                     () =>
                     {
-                        // Looks the question up again by Order when the undo runs, because the
+                        // Looks the question up again by Number when the undo runs, because the
                         // list may have changed since; if it is gone, the undo does nothing.
-                        var lastAction = QuestionSheet.ReadQuestions(workbook).FirstOrDefault(p => p.Order() == action.Order());
+                        var lastAction = QuestionSheet.ReadQuestions(workbook).FirstOrDefault(p => p.Number() == action.Number());
 
                         if (lastAction != null)
                         {
@@ -426,14 +426,14 @@ namespace App.Widgets
             });
         }
 
-        private static void RemoveActions(IReadOnlyList<MergeRequest> actions)
+        private static void RemoveActions(IReadOnlyList<Question> actions)
         {
             // The prompt lists at most ten orders and adds a suffix beyond that, so 12 actions
             // show ten entries plus the suffix. Button2 is the default, so pressing Enter
             // declines, and only Yes goes on to renumber.
             if (MessageBoxes.ShowMessage(
                     new WindowHandleAdapter(GetExcelInstance()),
-                    string.Concat(string.Format(StringPool.GetString464(), actions.Count, string.Join(StringPool.GetString313(), actions.Take(10).Select(p => StringPool.GetString237() + p.Order().ToString())), actions.Count > 10 ? StringPool.GetString328() : StringPool.GetString18()), StringPool.GetString465()),
+                    string.Concat(string.Format(StringPool.GetString464(), actions.Count, string.Join(StringPool.GetString313(), actions.Take(10).Select(p => StringPool.GetString237() + p.Number().ToString())), actions.Count > 10 ? StringPool.GetString328() : StringPool.GetString18()), StringPool.GetString465()),
                     StringPool.GetString466(), MessageBoxButtons.YesNo,
                     MessageBoxIcon.Question, MessageBoxDefaultButton.Button2, Array.Empty<string>()) != DialogResult.Yes)
                 return;
@@ -513,7 +513,7 @@ namespace App.Widgets
                     var workbook = GetExcelInstance().ActiveWorkbook;
                     // With no active workbook, the requests page gets an empty list instead of
                     // reading questions.
-                    var items = workbook != null ? QuestionSheet.ReadQuestions(workbook) : new List<MergeRequest>();
+                    var items = workbook != null ? QuestionSheet.ReadQuestions(workbook) : new List<Question>();
                     showPage = p => p.SetMergeRequests(items);
                     break;
             }

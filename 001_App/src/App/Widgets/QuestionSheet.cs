@@ -1,7 +1,7 @@
 /*
  * Keeps a question log on its own worksheet, where row 1 holds headers and each later row is one
  * question. Adding a question creates the sheet on demand, binds the cells to a new hidden
- * workbook name and appends a row. Reading turns rows back into MergeRequest objects and prefers
+ * workbook name and appends a row. Reading turns rows back into Question objects and prefers
  * the live binding over the stored address text. Deleting removes rows together with their names
  * and closes the gaps in numbering. Selecting merges the stored addresses, activates and selects
  * them, and centres them in the window.
@@ -41,9 +41,9 @@ namespace App.Widgets
         };
 
         /// <summary>Читает вопросы из листа вопросов; пустой список, если листа нет.</summary>
-        public static List<MergeRequest> ReadQuestions(Excel.Workbook workbook)
+        public static List<Question> ReadQuestions(Excel.Workbook workbook)
         {
-            var list = new List<MergeRequest>();
+            var list = new List<Question>();
             var ws = GetExisting(workbook);
             if (ws == null) return list;
             // LastRow looks only at column 1, so on a sheet with just headers it returns 1 and the
@@ -62,7 +62,7 @@ namespace App.Widgets
                 var (sheet, cell, hidden) = ReadReference(workbook, ws, row);
                 // The live binding wins: the sheet and address text from columns 2 and 3 are used
                 // only when ReadReference returns null for them.
-                list.Add(new MergeRequest(row, number,
+                list.Add(new Question(row, number,
                     sheet ?? listed, cell ?? Cell(ws, row, 3),
                     Cell(ws, row, 4), Cell(ws, row, 5), Cell(ws, row, 6), hidden));
             }
@@ -77,7 +77,7 @@ namespace App.Widgets
             int row = Math.Max(2, LastRow(ws) + 1);
             // Taking the maximum plus one rather than the count keeps numbers unique when there
             // are gaps; with no questions DefaultIfEmpty gives 0, so the first number is 1.
-            int number = ReadQuestions(workbook).Select(q => q.Order()).DefaultIfEmpty(0).Max() + 1;
+            int number = ReadQuestions(workbook).Select(q => q.Number()).DefaultIfEmpty(0).Max() + 1;
             // Twelve hex digits of a fresh GUID make a distinct name, and the false argument
             // creates it as an invisible name.
             string name = RangeNamePrefix + Guid.NewGuid().ToString("N").Substring(0, 12);
@@ -99,15 +99,15 @@ namespace App.Widgets
         }
 
         /// <summary>Удаляет переданные вопросы с листа вместе с их скрытыми именами и перенумеровывает оставшиеся.</summary>
-        public static void RenumberQuestions(Excel.Workbook workbook, IEnumerable<MergeRequest> questions)
+        public static void RenumberQuestions(Excel.Workbook workbook, IEnumerable<Question> questions)
         {
             var ws = GetExisting(workbook);
             if (ws == null) return;
             // Rows are deleted from the bottom up, so each deletion shifts only rows already
-            // handled and the remaining Index() values still point at their rows.
-            foreach (var question in questions.OrderByDescending(q => q.Index()))
+            // handled and the remaining Row() values still point at their rows.
+            foreach (var question in questions.OrderByDescending(q => q.Row()))
             {
-                string name = Cell(ws, question.Index(), 7);
+                string name = Cell(ws, question.Row(), 7);
                 if (name.StartsWith(RangeNamePrefix, StringComparison.Ordinal))
                 {
                     // A name that is already gone makes Item throw; this is ignored so that the
@@ -115,7 +115,7 @@ namespace App.Widgets
                     try { workbook.Names.Item(name).Delete(); }
                     catch (System.Runtime.InteropServices.COMException) { }
                 }
-                ws.Rows[question.Index()].Delete(Excel.XlDeleteShiftDirection.xlShiftUp);
+                ws.Rows[question.Row()].Delete(Excel.XlDeleteShiftDirection.xlShiftUp);
             }
             int number = 1;
             // LastRow is recomputed on each pass, and numbers run 1, 2, 3 over rows with a sheet
@@ -125,17 +125,17 @@ namespace App.Widgets
         }
 
         /// <summary>Фокус на ячейку вопроса: указанный лист, выделение и перевод на экран.</summary>
-        public static void SelectQuestion(Excel.Application app, Excel.Workbook workbook, MergeRequest question)
+        public static void SelectQuestion(Excel.Application app, Excel.Workbook workbook, Question question)
         {
-            if (question.IsEnabled())
+            if (question.IsHidden())
                 throw new InvalidOperationException("Ячейки из скрытого диапазона на экран не выносятся.");
 
             // Indexing by a sheet name that no longer exists throws a COMException, which reaches
             // the caller.
-            Excel.Worksheet ws = workbook.Worksheets[question.Name()];
+            Excel.Worksheet ws = workbook.Worksheets[question.Sheet()];
             // Each trimmed piece is an address on this one sheet, and Union merges the pieces into
             // one multi-area range.
-            var areas = question.Path().Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
+            var areas = question.Address().Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
                 .Select(address => address.Trim()).ToList();
             // With no addresses nothing is selected and the screen is left as it was.
             if (areas.Count == 0) return;

@@ -273,35 +273,35 @@ namespace App.Widgets
     /// <summary>
     /// Holds eight values that are set only in the constructor and cannot change afterwards.
     /// </summary>
-    internal sealed class MergeRequest
+    internal sealed class Question
     {
-        private readonly int index;
-        private readonly int order;
-        private readonly string name;
-        private readonly string path;
-        private readonly string label;
-        private readonly string prefix;
-        public string Suffix { get; }
-        private readonly bool isEnabled;
+        private readonly int row;
+        private readonly int number;
+        private readonly string sheet;
+        private readonly string address;
+        private readonly string text;
+        private readonly string date;
+        public string Author { get; }
+        private readonly bool isHidden;
 
-        public MergeRequest(int index, int order, string name, string path, string label, string prefix, string suffix, bool isEnabled)
+        public Question(int row, int number, string sheet, string address, string text, string date, string author, bool isHidden)
         {
-            this.index = index;
-            this.order = order;
-            this.name = name;
-            this.path = path;
-            this.label = label;
-            this.prefix = prefix;
-            Suffix = suffix;
-            this.isEnabled = isEnabled;
+            this.row = row;
+            this.number = number;
+            this.sheet = sheet;
+            this.address = address;
+            this.text = text;
+            this.date = date;
+            Author = author;
+            this.isHidden = isHidden;
         }
 
-        public int Index() => index;
-        public int Order() => order;
-        public string Name() => name;
-        public string Path() => path;
-        public string Label() => label;
-        public string Prefix() => prefix;
-        public bool IsEnabled() => isEnabled;
+        public int Row() => row;
+        public int Number() => number;
+        public string Sheet() => sheet;
+        public string Address() => address;
+        public string Text() => text;
+        public string Date() => date;
+        public bool IsHidden() => isHidden;
     }
 }
