@@ -123,11 +123,11 @@ namespace App.Widgets
         /// the end of the list), and the target group name.
         /// </summary>
         internal event Action<int, int?, string> EntryMoved;
-        internal event Action ThirdToolRequested;
+        internal event Action EntriesCheckRequested;
         internal event Action<IReadOnlyList<int>, ExportMode, bool> ExportRequested;
-        internal event Action SecondToolRequested;
-        internal event Action FirstToolRequested;
-        internal event Action FourthToolRequested;
+        internal event Action FoldersRequested;
+        internal event Action ActSheetRequested;
+        internal event Action TemplateSetupRequested;
 
         /// <summary>
         /// Every control is created once here and every page is built before the first ShowTab, so
@@ -219,17 +219,17 @@ namespace App.Widgets
         /// Sets tab index 1, the rooms page; the selection change then goes through OnTabChanged
         /// and raises TabChanged.
         /// </summary>
-        internal void SelectFirst()
+        internal void SelectRoomsPage()
         {
             _tabs.SelectedIndex = 1;
         }
 
-        internal void SelectSecond()
+        internal void SelectQuestionsPage()
         {
             _tabs.SelectedIndex = 2;
         }
 
-        internal void SelectThird()
+        internal void SelectDocumentPage()
         {
             _tabs.SelectedIndex = 3;
         }
@@ -289,7 +289,7 @@ namespace App.Widgets
             };
         }
 
-        internal void ShowTextNotice(string text)
+        internal void ShowQuickStatus(string text)
         {
             // The badge tone is chosen from the text itself: Danger when the text begins with the
             // pooled prefix, otherwise Success.
@@ -301,7 +301,7 @@ namespace App.Widgets
             _quickNoticeBadge.Configure(text, tone);
         }
 
-        internal void ResetText()
+        internal void ClearQuickInput()
         {
             _quickInput.Text = StringPool.GetString18();
         }
@@ -391,9 +391,9 @@ namespace App.Widgets
             _mergeListSection.UpdateSubtitle(requests.Count.ToString());
         }
 
-        internal void SetTitle(string text)
+        internal void ShowMergeStatus(string text)
         {
-            // Same rule as ShowTextNotice but with a different pooled prefix: a matching start
+            // Same rule as ShowQuickStatus but with a different pooled prefix: a matching start
             // gives Danger, anything else gives Success.
             _mergeStatusBadge.Configure(text, text.StartsWith(StringPool.GetString401(), StringComparison.Ordinal) ? Tone.Danger : Tone.Success);
         }
@@ -403,7 +403,7 @@ namespace App.Widgets
             _mergeNoticeBadge.Configure(text, tone);
         }
 
-        internal void ResetLabel()
+        internal void ClearMergeInput()
         {
             _mergeInput.Text = StringPool.GetString18();
         }
@@ -452,10 +452,10 @@ namespace App.Widgets
             SectionPanel toolsSection = new SectionPanel(StringPool.GetString417(), IconKind.Tools);
             toolsSection.AddControl(new WrapPanel(new Control[]
             {
-                CreateButton(StringPool.GetString418(), ButtonVariant.Ghost, IconKind.List, () => FirstToolRequested?.Invoke()),
-                CreateButton(StringPool.GetString419(), ButtonVariant.Ghost, IconKind.Clean, () => SecondToolRequested?.Invoke()),
-                CreateButton(StringPool.GetString420(), ButtonVariant.Ghost, IconKind.Check, () => ThirdToolRequested?.Invoke()),
-                CreateButton(StringPool.GetString421(), ButtonVariant.Ghost, IconKind.Reset, () => FourthToolRequested?.Invoke())
+                CreateButton(StringPool.GetString418(), ButtonVariant.Ghost, IconKind.List, () => ActSheetRequested?.Invoke()),
+                CreateButton(StringPool.GetString419(), ButtonVariant.Ghost, IconKind.Clean, () => FoldersRequested?.Invoke()),
+                CreateButton(StringPool.GetString420(), ButtonVariant.Ghost, IconKind.Check, () => EntriesCheckRequested?.Invoke()),
+                CreateButton(StringPool.GetString421(), ButtonVariant.Ghost, IconKind.Reset, () => TemplateSetupRequested?.Invoke())
             }));
             toolsSection.AddControl(new StyledLabel(StringPool.GetString422(), true));
             _documentPage.Controls.Add(toolsSection);

@@ -25,10 +25,10 @@ namespace App.Widgets
             panel.EntriesEditRequested += rows => RunForPage(PageExportIndex, () => rows.All(EditEntry));
             panel.EntriesDeleteRequested += rows => RunForPage(PageExportIndex, () => DeleteEntries(rows));
             panel.EntryMoved += (row, beforeRow, group) => RunForPage(PageExportIndex, () => MoveEntry(row, beforeRow, group));
-            panel.FirstToolRequested += () => RunForPage(PageExportIndex, OpenActSheet);
-            panel.SecondToolRequested += () => RunForPage(PageExportIndex, WorkbookExporter.InitializeWorkbookFolders);
-            panel.ThirdToolRequested += () => RunForPage(PageExportIndex, CheckEntries);
-            panel.FourthToolRequested += () => RunForPage(PageExportIndex, WorkbookExporter.ShowExportDialog);
+            panel.ActSheetRequested += () => RunForPage(PageExportIndex, OpenActSheet);
+            panel.FoldersRequested += () => RunForPage(PageExportIndex, WorkbookExporter.InitializeWorkbookFolders);
+            panel.EntriesCheckRequested += () => RunForPage(PageExportIndex, CheckEntries);
+            panel.TemplateSetupRequested += () => RunForPage(PageExportIndex, WorkbookExporter.ShowExportDialog);
         }
 
         /// <summary>

@@ -122,7 +122,7 @@ namespace App.Widgets
 
             RunOnPanelWindow(p =>
             {
-                p.ResetText();
+                p.ClearQuickInput();
                 p.ShowQuickNotice(title, Tone.Neutral);
             });
         }

@@ -229,7 +229,7 @@ namespace App.Widgets
 
         /// <summary>
         /// On a mismatch, refreshes the panel and shows the notice in the slot of the requesting
-        /// page; the actions page and any other index use ShowThirdNotice. Returning false makes
+        /// page; the actions page and any other index use ShowMergeNotice. Returning false makes
         /// RunForPage skip the action.
         /// </summary>
         private static bool IsSameContext(string context, int page)
@@ -421,7 +421,7 @@ namespace App.Widgets
 
             RunOnPanelWindow(p =>
             {
-                p.ResetLabel();
+                p.ClearMergeInput();
                 p.ShowMergeNotice(StringPool.GetString825(), Tone.Neutral);
             });
         }
@@ -541,7 +541,7 @@ namespace App.Widgets
                     var spanText = span == null
                         ? StringPool.GetString449()
                         : string.Format(StringPool.GetString492(), span.Label, span.Length);
-                    RunOnPanelWindow(p => p.ShowTextNotice(spanText));
+                    RunOnPanelWindow(p => p.ShowQuickStatus(spanText));
                     return;
                 case PageLabelOptionsIndex:
                     break;
@@ -567,7 +567,7 @@ namespace App.Widgets
 
                     // For the requests page this replaces the sheet title that UpdateTitle set
                     // just before.
-                    RunOnPanelWindow(p => p.SetTitle(selectionText));
+                    RunOnPanelWindow(p => p.ShowMergeStatus(selectionText));
                     break;
             }
         }
