@@ -1,6 +1,6 @@
 /*
  * What FormulaFormatter reads a formula through: a cell, its sheet, the sheet's workbook and a range
- * of cells. The member names are the ones D.cs calls. The add-in implements them over Excel cells;
+ * of cells. The member names are the ones FormulaFormatter calls. The add-in implements them over Excel cells;
  * tests implement them over an in-memory grid.
  */
 using System.Collections.Generic;
