@@ -20,48 +20,48 @@ namespace Citations
     public abstract class FormulaCell
     {
         /// <summary>The sheet that holds the cell.</summary>
-        public abstract Sheet A();
+        public abstract Sheet GetSheet();
 
         /// <summary>The cell's address, unique within its sheet.</summary>
-        public abstract string a();
+        public abstract string GetAddress();
 
         /// <summary>True when the cell holds a formula.</summary>
-        public abstract bool B();
+        public abstract bool HasFormula();
 
         /// <summary>The formula in A1 form with ',' between arguments, starting with '='.</summary>
-        public abstract string b();
+        public abstract string GetFormula();
 
         /// <summary>The cell's current value.</summary>
-        public abstract CellValue C();
+        public abstract CellValue GetValue();
     }
 
     public abstract class Sheet
     {
         /// <summary>The sheet's name.</summary>
-        public abstract string A();
+        public abstract string GetName();
 
         /// <summary>The cells at an address or defined name, or null when it does not resolve.</summary>
-        public abstract CellRange A(string address);
+        public abstract CellRange GetRange(string address);
 
         /// <summary>The workbook that holds the sheet.</summary>
-        public abstract Book a();
+        public abstract Book GetBook();
 
         /// <summary>Evaluates a formula ('=' and an expression) in this sheet.</summary>
-        public abstract CellValue a(string formula);
+        public abstract CellValue Evaluate(string formula);
     }
 
     public abstract class Book
     {
         /// <summary>The sheet of that name, or null when there is none.</summary>
-        public abstract Sheet A(string name);
+        public abstract Sheet GetSheet(string name);
     }
 
     public abstract class CellRange
     {
         /// <summary>The number of cells.</summary>
-        public abstract int A();
+        public abstract int GetCount();
 
         /// <summary>The cells, in order.</summary>
-        public abstract IEnumerable<FormulaCell> a();
+        public abstract IEnumerable<FormulaCell> GetCells();
     }
 }

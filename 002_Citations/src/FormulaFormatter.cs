@@ -120,28 +120,28 @@ namespace Citations
 
         private string ExpandCell(FormulaCell cell, int depth)
         {
-            // Past MaxDepth the C() value replaces the formula, which ends long chains that are
+            // Past MaxDepth the GetValue() value replaces the formula, which ends long chains that are
             // not cycles.
             if (depth > MaxDepth)
-                return FormatValue(cell.C());
+                return FormatValue(cell.GetValue());
 
-            // Two cells count as the same for cycle detection exactly when both cell.A().A() and
-            // cell.a() match.
-            string key = cell.A().A() + StringTable.GetString60() + cell.a();
-            // Add fails for a cell already on the path, which is a cycle, and the C() value is
+            // Two cells count as the same for cycle detection exactly when both cell.GetSheet().GetName() and
+            // cell.GetAddress() match.
+            string key = cell.GetSheet().GetName() + StringTable.GetString60() + cell.GetAddress();
+            // Add fails for a cell already on the path, which is a cycle, and the GetValue() value is
             // shown instead. The key is not removed here, because the outer expansion of that cell
             // still owns it.
             if (!visiting.Add(key))
-                return FormatValue(cell.C());
-            if (!cell.B())
+                return FormatValue(cell.GetValue());
+            if (!cell.HasFormula())
             {
                 // The key is released before returning, so other references later in the same
                 // formula can still reach this cell.
                 visiting.Remove(key);
-                return FormatValue(cell.C());
+                return FormatValue(cell.GetValue());
             }
 
-            string formula = cell.b();
+            string formula = cell.GetFormula();
             // One leading character is stripped when the formula starts with GetString59, so only
             // the body is expanded; Format adds the prefix back at the top level.
             if (formula.StartsWith(StringTable.GetString59(), StringComparison.Ordinal))
@@ -353,9 +353,9 @@ namespace Citations
             if (arguments.Count < 2)
                 return StringTable.GetString79();
 
-            // The raw condition text, prefixed with GetString59, is passed to cell.A().a, and the
+            // The raw condition text, prefixed with GetString59, is passed to cell.GetSheet().Evaluate, and the
             // resulting CellValue decides the branch.
-            CellValue condition = cell.A().a(StringTable.GetString59() + arguments[0]);
+            CellValue condition = cell.GetSheet().Evaluate(StringTable.GetString59() + arguments[0]);
             // An Error kind, or text that is neither a number nor a boolean, leaves truth null.
             bool? truth = condition.Kind != ValueKind.Error ? ToTruth(condition) : null;
             if (!truth.HasValue)
@@ -380,16 +380,16 @@ namespace Citations
                 return StringTable.GetString79();
             // Only one argument is expanded: the first when its evaluated result is not an Error,
             // otherwise the second.
-            if (cell.A().a(StringTable.GetString59() + arguments[0]).Kind != ValueKind.Error)
+            if (cell.GetSheet().Evaluate(StringTable.GetString59() + arguments[0]).Kind != ValueKind.Error)
                 return FormatExpression(arguments[0], cell, depth);
             return FormatExpression(arguments[1], cell, depth);
         }
 
         private string FormatByValue(List<string> arguments, FormulaCell cell, string name)
         {
-            // The call is rebuilt from the raw argument text and handed to cell.A().a, so its
+            // The call is rebuilt from the raw argument text and handed to cell.GetSheet().Evaluate, so its
             // references are never expanded and depth plays no part.
-            CellValue value = cell.A().a(StringTable.GetString59() + name + StringTable.GetString76() + string.Join(StringTable.GetString78(), arguments) + StringTable.GetString77());
+            CellValue value = cell.GetSheet().Evaluate(StringTable.GetString59() + name + StringTable.GetString76() + string.Join(StringTable.GetString78(), arguments) + StringTable.GetString77());
             ValueKind kind = value.Kind;
             // default(ValueKind), which is the kind of CellValue.Empty, is treated like an error
             // and yields GetString79.
@@ -410,23 +410,23 @@ namespace Citations
             {
                 string sheetName = reference.Substring(0, bang).Replace(StringTable.GetString39(), StringTable.GetString6());
                 address = reference.Substring(bang + 1);
-                sheet = cell.A().a().A(sheetName);
+                sheet = cell.GetSheet().GetBook().GetSheet(sheetName);
                 // A reference that does not resolve is returned exactly as written.
                 if (sheet == null) return reference;
             }
             else
             {
-                sheet = cell.A();
+                sheet = cell.GetSheet();
                 address = reference;
             }
 
-            CellRange range = sheet.A(address);
+            CellRange range = sheet.GetRange(address);
             if (range == null) return reference;
-            // Only a range for which range.A() is 1 is replaced by the first item of range.a();
+            // Only a range for which range.GetCount() is 1 is replaced by the first item of range.GetCells();
             // other ranges stay as text.
-            if (range.A() != 1) return reference;
+            if (range.GetCount() != 1) return reference;
             // Together with AddRangeCells, this is the only place where depth grows.
-            return ExpandCell(range.a().First(), depth + 1);
+            return ExpandCell(range.GetCells().First(), depth + 1);
         }
 
         private List<string> ExpandArguments(List<string> arguments, FormulaCell cell, int depth)
@@ -456,7 +456,7 @@ namespace Citations
                 string address = text.Substring(bang + 1);
                 // The null-conditional chain gives null for an unknown sheet as well as for an
                 // unknown address.
-                CellRange range = cell.A().a().A(sheetName)?.A(address);
+                CellRange range = cell.GetSheet().GetBook().GetSheet(sheetName)?.GetRange(address);
                 if (range == null)
                 {
                     // An unresolved sheet-qualified argument is kept as its trimmed text.
@@ -472,7 +472,7 @@ namespace Citations
             // this branch. Here an unresolved reference adds nothing at all.
             if (CellReferencePattern.IsMatch(text))
             {
-                CellRange range = cell.A().A(text);
+                CellRange range = cell.GetSheet().GetRange(text);
                 if (range == null)
                     return;
                 AddRangeCells(range, depth, result);
@@ -480,7 +480,7 @@ namespace Citations
             }
             if (RangeNamePattern.IsMatch(text))
             {
-                CellRange range = cell.A().A(text);
+                CellRange range = cell.GetSheet().GetRange(text);
                 if (range == null)
                 {
                     // An unresolved name is kept as text, unlike in the cell-reference branch.
@@ -497,9 +497,9 @@ namespace Citations
 
         private void AddRangeCells(CellRange range, int depth, List<string> result)
         {
-            foreach (FormulaCell item in range.a())
+            foreach (FormulaCell item in range.GetCells())
             {
-                ValueKind kind = item.C().Kind;
+                ValueKind kind = item.GetValue().Kind;
                 // Only Number and Error cells are listed, and text, blank and boolean cells are
                 // skipped. For example, an average over four cells with one text cell divides by
                 // 3.

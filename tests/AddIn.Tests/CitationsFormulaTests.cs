@@ -11,7 +11,7 @@ public class CitationsFormulaTests
     {
         public readonly Dictionary<string, Page> Pages = new Dictionary<string, Page>();
         public Page this[string name] => Pages.TryGetValue(name, out var page) ? page : Pages[name] = new Page(this, name);
-        public override Sheet A(string name) => Pages.TryGetValue(name, out var page) ? page : null;
+        public override Sheet GetSheet(string name) => Pages.TryGetValue(name, out var page) ? page : null;
     }
 
     class Page : Sheet
@@ -21,9 +21,9 @@ public class CitationsFormulaTests
         public Page(Grid grid, string name) { this.grid = grid; this.name = name; }
         public void Set(string address, string formula, double value) => Cells[address] = new Cell(this, address, formula, CellValue.FromNumber(value));
         public void Set(string address, CellValue value) => Cells[address] = new Cell(this, address, null, value);
-        public override string A() => name;
+        public override string GetName() => name;
         // A cell, or a range down one column ("A1:A3").
-        public override CellRange A(string address)
+        public override CellRange GetRange(string address)
         {
             string[] ends = address.Replace("$", "").Split(':');
             int first = int.Parse(ends[0].Substring(1)), last = int.Parse(ends[ends.Length - 1].Substring(1));
@@ -31,27 +31,27 @@ public class CitationsFormulaTests
                 .Where(Cells.ContainsKey).Select(key => (FormulaCell)Cells[key]).ToList();
             return cells.Count == 0 ? null : new Range(cells);
         }
-        public override Book a() => grid;
-        public override CellValue a(string formula) => throw new NotSupportedException();
+        public override Book GetBook() => grid;
+        public override CellValue Evaluate(string formula) => throw new NotSupportedException();
     }
 
     class Range : CellRange
     {
         readonly List<FormulaCell> cells;
         public Range(List<FormulaCell> cells) { this.cells = cells; }
-        public override int A() => cells.Count;
-        public override IEnumerable<FormulaCell> a() => cells;
+        public override int GetCount() => cells.Count;
+        public override IEnumerable<FormulaCell> GetCells() => cells;
     }
 
     class Cell : FormulaCell
     {
         readonly Page page; readonly string address, formula; readonly CellValue value;
         public Cell(Page page, string address, string formula, CellValue value) { this.page = page; this.address = address; this.formula = formula; this.value = value; }
-        public override Sheet A() => page;
-        public override string a() => address;
-        public override bool B() => formula != null;
-        public override string b() => formula;
-        public override CellValue C() => value;
+        public override Sheet GetSheet() => page;
+        public override string GetAddress() => address;
+        public override bool HasFormula() => formula != null;
+        public override string GetFormula() => formula;
+        public override CellValue GetValue() => value;
     }
 
     [Fact]

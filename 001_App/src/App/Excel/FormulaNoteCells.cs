@@ -46,16 +46,16 @@ internal sealed class ExcelFormulaCell : FormulaCell
         this.cell = cell;
     }
 
-    public override Sheet A() => new ExcelFormulaSheet(cell.Worksheet);
+    public override Sheet GetSheet() => new ExcelFormulaSheet(cell.Worksheet);
 
     // The relative address, the same whichever form ($A$1 or A1) a formula used to reach the cell.
-    public override string a() => (string)cell.Address[false, false, Excel.XlReferenceStyle.xlA1];
+    public override string GetAddress() => (string)cell.Address[false, false, Excel.XlReferenceStyle.xlA1];
 
-    public override bool B() => cell.HasFormula is bool hasFormula && hasFormula;
+    public override bool HasFormula() => cell.HasFormula is bool hasFormula && hasFormula;
 
-    public override string b() => cell.Formula as string;
+    public override string GetFormula() => cell.Formula as string;
 
-    public override CellValue C() => ExcelFormulaSheet.ToValue(cell.Value2);
+    public override CellValue GetValue() => ExcelFormulaSheet.ToValue(cell.Value2);
 }
 
 internal sealed class ExcelFormulaSheet : Sheet
@@ -67,18 +67,18 @@ internal sealed class ExcelFormulaSheet : Sheet
         this.sheet = sheet;
     }
 
-    public override string A() => sheet.Name;
+    public override string GetName() => sheet.Name;
 
-    public override CellRange A(string address)
+    public override CellRange GetRange(string address)
     {
         // An address or name that does not resolve on this sheet throws COMException.
         try { return new ExcelFormulaRange(sheet.Range[address]); }
         catch (COMException) { return null; }
     }
 
-    public override Book a() => new ExcelFormulaBook((Excel.Workbook)sheet.Parent);
+    public override Book GetBook() => new ExcelFormulaBook((Excel.Workbook)sheet.Parent);
 
-    public override CellValue a(string formula) => ToValue(sheet.Evaluate(formula));
+    public override CellValue Evaluate(string formula) => ToValue(sheet.Evaluate(formula));
 
     /// <summary>Value2 gives doubles, strings, booleans, Int32 error codes or null when empty.</summary>
     internal static CellValue ToValue(object value)
@@ -104,7 +104,7 @@ internal sealed class ExcelFormulaBook : Book
         this.book = book;
     }
 
-    public override Sheet A(string name)
+    public override Sheet GetSheet(string name)
     {
         foreach (Excel.Worksheet sheet in book.Worksheets)
             if (string.Equals(sheet.Name, name, StringComparison.OrdinalIgnoreCase))
@@ -122,9 +122,9 @@ internal sealed class ExcelFormulaRange : CellRange
         this.range = range;
     }
 
-    public override int A() => range.Count;
+    public override int GetCount() => range.Count;
 
-    public override IEnumerable<FormulaCell> a()
+    public override IEnumerable<FormulaCell> GetCells()
     {
         foreach (Excel.Range cell in range.Cells)
             yield return new ExcelFormulaCell(cell);
