@@ -500,22 +500,22 @@ namespace Citations
     {
         private readonly string title;
         private readonly int firstRow;
-        private readonly int depth;
+        private readonly int lastRow;
 
-        public Section(string title, int firstRow, int depth)
+        public Section(string title, int firstRow, int lastRow)
         {
             this.title = title;
             this.firstRow = firstRow;
-            this.depth = depth;
+            this.lastRow = lastRow;
         }
 
         public string Title() { return title; }
         /// <summary>
         /// The row just above the section's first row; a section starting at row 12 gives 11.
         /// </summary>
-        public int LastRow() { return this.FirstRow() - 1; }
+        public int RowAbove() { return this.FirstRow() - 1; }
         public int FirstRow() { return firstRow; }
-        public int Depth() { return depth; }
+        public int LastRow() { return lastRow; }
 
         public string EncodedName()
         {
@@ -535,18 +535,18 @@ namespace Citations
         public int Row() { return row; }
 
         /// <summary>
-        /// Takes the smallest LastRow over all sections. An empty list defaults to 0, and any
+        /// Takes the smallest RowAbove over all sections. An empty list defaults to 0, and any
         /// section starting at row 1 or above row 1 gives 0 or less; both cases return null. For
         /// example, sections starting at rows 8 and 15 give a boundary at row 7.
         /// </summary>
         public static SectionBoundary FromSections(IEnumerable<Section> entries)
         {
-            int num = entries.Select(entry => entry.LastRow()).DefaultIfEmpty(0).Min();
-            if (num <= 0)
+            int row = entries.Select(entry => entry.RowAbove()).DefaultIfEmpty(0).Min();
+            if (row <= 0)
             {
                 return null;
             }
-            return new SectionBoundary(num);
+            return new SectionBoundary(row);
         }
     }
 
@@ -644,16 +644,16 @@ namespace Citations
                 // The following section is looked up only when no earlier one exists, so a range
                 // has at most one neighbour set.
                 Section after = ((before == null) ? entries.Where(entry => comparer.Compare(entry.Title(), number) > 0).OrderBy(entry => entry.Title(), comparer).FirstOrDefault() : null);
-                // The start row is the earlier section's Depth() + 1. Without an earlier section
-                // it is the later section's LastRow(), and without either it is bodyStart.
-                int num = ((before != null) ? (before.Depth() + 1) : after?.LastRow() ?? bodyStart);
+                // The start row is the earlier section's LastRow() + 1. Without an earlier section
+                // it is the later section's RowAbove(), and without either it is bodyStart.
+                int start = before != null ? before.LastRow() + 1 : after?.RowAbove() ?? bodyStart;
                 ValueTuple<int, List<string>, string, string> last = ((list.Count > 0) ? list[list.Count - 1] : default(ValueTuple<int, List<string>, string, string>));
                 // A new range starts whenever either neighbour title differs from the last
                 // range's. With sections titled "2" and "5" and numbers 1, 3, 4, 6, the ranges are
                 // {1}, {3, 4} and {6}.
                 if (list.Count <= 0 || last.Item3 != before?.Title() || last.Item4 != after?.Title())
                 {
-                    list.Add(new ValueTuple<int, List<string>, string, string>(num, new List<string> { number }, before?.Title(), after?.Title()));
+                    list.Add(new ValueTuple<int, List<string>, string, string>(start, new List<string> { number }, before?.Title(), after?.Title()));
                 }
                 else
                 {
