@@ -1,7 +1,7 @@
 /*
  * Turns setup rows into typed estimate entries, builds and checks worksheet names and per-kind
  * labels, escapes names into reversible identifiers and orders item numbers naturally.
- * RowReader.FirstNegated keeps the first usable row per code and maps its fourth cell to a
+ * RowReader.ReadRows keeps the first usable row per code and maps its fourth cell to a
  * WorkKind; SortRows then orders the entries by a caller-supplied group. NameEscaper.Escape and
  * Unescape invert each other over one shared punctuation table, which Section.EncodedName also
  * uses. Numbering.BuildRanges sorts numbers with NaturalComparer, places each between the nearest
@@ -50,12 +50,12 @@ namespace Citations
         /// Each inner list is one row of cells. A row is skipped when its first cell is blank,
         /// repeats the code of an earlier kept row, or has an unrecognised kind in the fourth cell.
         /// </summary>
-        public static IReadOnlyList<EstimateRow> FirstNegated(IEnumerable<IReadOnlyList<string>> sheets)
+        public static IReadOnlyList<EstimateRow> ReadRows(IEnumerable<IReadOnlyList<string>> rows)
         {
             List<EstimateRow> list = new List<EstimateRow>();
             // Codes are compared ignoring case, so "A1" and "a1" count as the same code.
-            HashSet<string> hashSet = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-            foreach (IReadOnlyList<string> sheet in sheets)
+            HashSet<string> codes = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            foreach (IReadOnlyList<string> row in rows)
             {
                 /// <summary>
                 /// Ячейка строки, мягкая к отсутствию индекса.
@@ -64,17 +64,17 @@ namespace Citations
                 {
                     // A missing column gives the StringTable fallback instead of an index
                     // exception, so short rows are still read.
-                    if (index >= sheet.Count)
+                    if (index >= row.Count)
                     {
                         return StringTable.GetString6();
                     }
-                    return (sheet[index] ?? StringTable.GetString6()).Trim();
+                    return (row[index] ?? StringTable.GetString6()).Trim();
                 }
 
                 string text = Cell(0);
                 // The code is recorded only with a row that is kept, so a row with an unknown kind
                 // leaves a later row with the same code and a valid kind to be read.
-                if (text.Length == 0 || hashSet.Contains(text))
+                if (text.Length == 0 || codes.Contains(text))
                 {
                     continue;
                 }
@@ -98,7 +98,7 @@ namespace Citations
                 {
                     continue;
                 }
-                hashSet.Add(text);
+                codes.Add(text);
                 list.Add(new EstimateRow(text, Cell(1), Cell(2), kind));
             }
             return list;
@@ -344,7 +344,7 @@ namespace Citations
         }
 
         /// <summary>
-        /// Returns the same strings that RowReader.FirstNegated matches in the kind column, so a
+        /// Returns the same strings that RowReader.ReadRows matches in the kind column, so a
         /// label written here reads back as the same kind. Unknown kinds get the General label.
         /// </summary>
         public static string LabelForKind(WorkKind kind)

@@ -37,7 +37,7 @@ public class CitationsCoreTests
     [Fact]
     public void RowReaderReadsKindsThatSheetNamesWrite()
     {
-        var rows = RowReader.FirstNegated(new[]
+        var rows = RowReader.ReadRows(new[]
         {
             new[] { "A1", " Wall ", "m2", SheetNames.LabelForKind(WorkKind.Demolition).ToLowerInvariant() },
             new[] { "a1", "Again", "m2", SheetNames.LabelForKind(WorkKind.General) },
