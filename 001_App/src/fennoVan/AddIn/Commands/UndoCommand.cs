@@ -25,20 +25,20 @@ namespace fennoVan.AddIn.Commands
         /// <summary>
         /// Overwrites any earlier pending step without running it.
         /// </summary>
-        internal static void QueueUndo(Application e, string f, Action g)
+        internal static void QueueUndo(Application app, string label, Action action)
         {
-            pendingAction = g;
-            pendingLabel = f;
-            pendingSheet = e.ActiveSheet as Worksheet;
+            pendingAction = action;
+            pendingLabel = label;
+            pendingSheet = app.ActiveSheet as Worksheet;
             // OnUndo is called later from a macro context. The ReferenceEquals check skips
             // registration when a newer QueueUndo call has replaced this action in the meantime.
             ExcelAsyncUtil.QueueAsMacro(delegate
             {
                 try
                 {
-                    if (ReferenceEquals(pendingAction, g))
+                    if (ReferenceEquals(pendingAction, action))
                     {
-                        e.OnUndo(StringPool.GetString836() + f, StringPool.GetString837());
+                        app.OnUndo(StringPool.GetString836() + label, StringPool.GetString837());
                     }
                 }
                 catch (Exception)
@@ -46,70 +46,70 @@ namespace fennoVan.AddIn.Commands
                     // If registration fails, the action is dropped so RunUndo cannot run a step
                     // Excel never offered. This happens only while the action is still the current
                     // one.
-                    if (ReferenceEquals(pendingAction, g))
+                    if (ReferenceEquals(pendingAction, action))
                     {
                         pendingAction = null;
                     }
                 }
             });
         }
-        [ExcelCommand(Name = "ptoPRO_Undo")]
+        [ExcelCommand(Name = UndoCommandName)]
         public static void RunUndo()
         {
-            var u = (Application)ExcelDnaUtil.Application;
-            Action v = pendingAction;
-            string w = pendingLabel;
-            Worksheet x = pendingSheet;
+            var app = (Application)ExcelDnaUtil.Application;
+            Action action = pendingAction;
+            string label = pendingLabel;
+            Worksheet sheet = pendingSheet;
             // The slots are cleared before the action runs, so one registration runs its action at
             // most once. The label is left as it is.
             pendingAction = null;
             pendingSheet = null;
-            if (v == null)
+            if (action == null)
             {
                 return;
             }
             // The action runs on the sheet that was active when it was queued. If that sheet
             // cannot be activated, the step is dropped and the user is told.
-            if (x != null && !ActivateSheet(u, x))
+            if (sheet != null && !ActivateSheet(app, sheet))
             {
-                FormulaNoteHelper.ShowMessage(u, StringPool.GetString623() + w + StringPool.GetString624(), MessageBoxIcon.Asterisk);
+                FormulaNoteHelper.ShowMessage(app, StringPool.GetString623() + label + StringPool.GetString624(), MessageBoxIcon.Asterisk);
                 return;
             }
             try
             {
-                u.ScreenUpdating = false;
-                u.EnableEvents = false;
-                v();
+                app.ScreenUpdating = false;
+                app.EnableEvents = false;
+                action();
             }
-            catch (Exception y)
+            catch (Exception error)
             {
                 // Screen updating is turned back on before the error message, so the dialog shows
                 // over a redrawn window. The finally block still runs after the return.
-                u.ScreenUpdating = true;
-                FormulaNoteHelper.ShowMessage(u, StringPool.GetString623() + w + StringPool.GetString625() + y.Message, MessageBoxIcon.Hand);
+                app.ScreenUpdating = true;
+                FormulaNoteHelper.ShowMessage(app, StringPool.GetString623() + label + StringPool.GetString625() + error.Message, MessageBoxIcon.Hand);
                 return;
             }
             finally
             {
-                u.EnableEvents = true;
-                u.ScreenUpdating = true;
+                app.EnableEvents = true;
+                app.ScreenUpdating = true;
             }
             PanelController.RefreshIfVisible();
-            StatusBarMessenger.ShowStatus(u, StringPool.GetString626() + w + StringPool.GetString389(), 6);
+            StatusBarMessenger.ShowStatus(app, StringPool.GetString626() + label + StringPool.GetString389(), 6);
         }
-        private static bool ActivateSheet(Application u, Worksheet v)
+        private static bool ActivateSheet(Application app, Worksheet sheet)
         {
             try
             {
-                Workbook workbook = (Workbook)v.Parent;
+                Workbook workbook = (Workbook)sheet.Parent;
                 // When the stored sheet is already active, matched by sheet name and workbook full
                 // path, activation is skipped.
-                if (u.ActiveSheet is Worksheet active && active.Name == v.Name && ((Workbook)active.Parent).FullName == workbook.FullName)
+                if (app.ActiveSheet is Worksheet active && active.Name == sheet.Name && ((Workbook)active.Parent).FullName == workbook.FullName)
                 {
                     return true;
                 }
                 workbook.Activate();
-                v.Activate();
+                sheet.Activate();
                 return true;
             }
             catch (COMException)
