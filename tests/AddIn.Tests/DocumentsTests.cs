@@ -48,7 +48,7 @@ public class DocumentsTests : IDisposable
                 timer.Stop();
                 if (fill == null) { form.Close(); return; }
                 fill(form);
-                typeof(Dialogs.BaseDialog).GetMethod("HandleFillClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+                typeof(Dialogs.BaseDialog).GetMethod("HandleConfirmClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
             };
             timer.Start();
             act();

@@ -31,15 +31,15 @@ namespace Dialogs {
             // The body padding is replaced only after the panel's first location was taken from
             // the old padding, so the next line moves the panel to match the new values.
             base.GetBodyPanel().Padding = new Padding(Theme.ScaleInt(6), Theme.ScaleInt(6), Theme.ScaleInt(6), Theme.ScaleInt(0));
-            this.IsSizable().Location = new Point(base.GetBodyPanel().Padding.Left, base.GetBodyPanel().Padding.Top);
-            this.IsSizable().Width = (Width - base.GetBodyPanel().Padding.Horizontal) - Padding.Horizontal;
-            base.GetBodyPanel().Controls.Add(this.IsSizable());
+            this.GetScrollPanel().Location = new Point(base.GetBodyPanel().Padding.Left, base.GetBodyPanel().Padding.Top);
+            this.GetScrollPanel().Width = (Width - base.GetBodyPanel().Padding.Horizontal) - Padding.Horizontal;
+            base.GetBodyPanel().Controls.Add(this.GetScrollPanel());
 
             // Cancel carries DialogResult.Cancel and is also set as CancelButton, so Escape closes
             // the form. Confirm uses DialogResult.None, so it closes the form only when
-            // HandleFillClick finds no validation error.
+            // HandleConfirmClick finds no validation error.
             AnimatedButton cancelButton = this.AddButton(StringPool.GetString83(), ButtonVariant.Secondary, DialogResult.Cancel, null);
-            (this.AddButton(StringPool.GetString844(), ButtonVariant.Primary, DialogResult.None, IconKind.Check)).Click += this.HandleFillClick;
+            this.AddButton(StringPool.GetString844(), ButtonVariant.Primary, DialogResult.None, IconKind.Check).Click += this.HandleConfirmClick;
             CancelButton = cancelButton;
             Shown += this.HandleShown;
             FormClosed += this.HandleFormClosed;
@@ -47,23 +47,23 @@ namespace Dialogs {
             MinimumSize = new Size(Theme.ScaleInt(480), Theme.ScaleInt(420));
         }
 
-        protected ScrollPanel IsSizable() {
+        protected ScrollPanel GetScrollPanel() {
             return this.scrollPanel;
         }
 
-        protected int GetSavedSize() {
+        protected int GetContentWidth() {
             return base.GetBodyPanel().ClientSize.Width - base.GetBodyPanel().Padding.Horizontal;
         }
 
         /// <summary>
         /// Height follows the body panel only while IsFillingContent is true, and never drops below
-        /// 200 scaled pixels. Width always tracks GetSavedSize.
+        /// 200 scaled pixels. Width always tracks GetContentWidth.
         /// </summary>
         protected override void OnContentResized() {
             if (this.IsFillingContent()) {
-                this.IsSizable().Height = Math.Max(Theme.ScaleInt(200), base.GetBodyPanel().ClientSize.Height - base.GetBodyPanel().Padding.Vertical);
+                this.GetScrollPanel().Height = Math.Max(Theme.ScaleInt(200), base.GetBodyPanel().ClientSize.Height - base.GetBodyPanel().Padding.Vertical);
             }
-            this.IsSizable().Width = this.GetSavedSize();
+            this.GetScrollPanel().Width = this.GetContentWidth();
         }
 
         protected static InputField AddSection(SectionPanel section, string caption, string text, string placeholder = "", bool multiline = true) {
@@ -109,7 +109,7 @@ namespace Dialogs {
         /// Validate returns null when the input is acceptable. Any other value is shown as warning
         /// text, and the dialog stays open.
         /// </summary>
-        private void HandleFillClick(object sender, EventArgs e) {
+        private void HandleConfirmClick(object sender, EventArgs e) {
             string error = this.Validate();
             if (error == null) {
                 this.DialogResult = DialogResult.OK;

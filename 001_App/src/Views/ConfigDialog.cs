@@ -41,7 +41,7 @@ namespace Views {
                         section.AddControl(CreateHintLabel(Worksheet.ResolveLabel(key)));
                     }
                 }
-                this.IsSizable().Controls.Add(section);
+                this.GetScrollPanel().Controls.Add(section);
             }
         }
 

@@ -85,14 +85,14 @@ namespace Views {
             this.hintLabel = new StyledLabel(StringPool.GetString938(), true);
             this.attachmentList = new OwnerDrawListBox { Height = Theme.ScaleInt(140), SelectionMode = SelectionMode.One };
             this.emptyLabel = new StyledLabel(StringPool.GetString940(), true);
-            base.IsSizable().Controls.Add(this.hintLabel);
+            base.GetScrollPanel().Controls.Add(this.hintLabel);
             // One section per header band of the act sheet; the number, which has no band, opens the first.
             foreach (var (first, last, title) in ExcelReportHelper.GetRegisterBands()) {
                 SectionPanel section = new SectionPanel(title, IconKind.Document);
                 for (int column = first == 2 ? 1 : first; column <= last; column++) {
                     this.AddColumn(section, column);
                 }
-                base.IsSizable().Controls.Add(section);
+                base.GetScrollPanel().Controls.Add(section);
                 this.extraSection = section;
             }
             foreach (KeyValuePair<string, string> link in this.entry.GetFields().Where(link => this.linkedFields.ContainsKey(link.Key))) {
@@ -115,7 +115,7 @@ namespace Views {
             this.preview = new PreviewView(key => false) { Visible = false };
             this.splitter = new SplitterHandle { Visible = false };
             this.splitter.DragMoved += delegate (int left) {
-                this.contentWidth = left - base.IsSizable().Left;
+                this.contentWidth = left - base.GetScrollPanel().Left;
                 this.OnContentResized();
             };
             base.GetBodyPanel().Controls.Add(this.splitter);

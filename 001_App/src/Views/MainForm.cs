@@ -202,13 +202,13 @@ namespace Views {
             Control child = control;
             // Climbs to the ancestor that is a direct child of the scroll panel. If the control is
             // not inside the panel, the loop ends at the top and nothing scrolls.
-            while (child.Parent != null && child.Parent != base.IsSizable()) {
+            while (child.Parent != null && child.Parent != base.GetScrollPanel()) {
                 child = child.Parent;
             }
-            if (child.Parent != base.IsSizable()) {
+            if (child.Parent != base.GetScrollPanel()) {
                 return;
             }
-            base.IsSizable().ScrollIntoView(child, child.RectangleToClient(control.RectangleToScreen(control.ClientRectangle)));
+            base.GetScrollPanel().ScrollIntoView(child, child.RectangleToClient(control.RectangleToScreen(control.ClientRectangle)));
         }
 
         /// <summary>
@@ -217,7 +217,7 @@ namespace Views {
         /// instead of the live values.
         /// </summary>
         public string GetDpiScaledSize() {
-            int width = this.previewVisible ? base.IsSizable().Width : base.GetSavedSize();
+            int width = this.previewVisible ? base.GetScrollPanel().Width : base.GetContentWidth();
             int sideWidth = this.previewVisible ? this.preview.Width : this.previewWidth;
             return string.Format(StringPool.GetString987(), MainForm.ScaleValue(width), MainForm.ScaleValue(this.Height), MainForm.ScaleValue(sideWidth), this.previewVisible ? 1 : 0);
         }
@@ -257,7 +257,7 @@ namespace Views {
             // cursor.
             Rectangle area = (this.IsHandleCreated ? Screen.FromControl(this) : Screen.FromPoint(Cursor.Position)).WorkingArea;
             if (visible) {
-                this.contentWidth = base.GetSavedSize();
+                this.contentWidth = base.GetContentWidth();
                 // The clamp uses the form width before the form grows. At scale 1, with a 1920
                 // pixel area, a 620 pixel form and a 6 pixel splitter, the cap is 1274, and a
                 // remembered width of 0 becomes the 300 minimum.
@@ -277,7 +277,7 @@ namespace Views {
                 // The current widths are saved before the form shrinks, so showing the preview
                 // again restores them.
                 this.previewWidth = this.preview.Width;
-                this.contentWidth = base.IsSizable().Width;
+                this.contentWidth = base.GetScrollPanel().Width;
                 this.preview.Visible = this.previewVisible = false;
                 this.splitter.Visible = false;
                 base.Width -= this.splitter.Width + this.previewWidth;
@@ -293,16 +293,16 @@ namespace Views {
             if (!this.previewVisible) {
                 return;
             }
-            int available = base.GetSavedSize();
+            int available = base.GetContentWidth();
             // The content width is contentWidth, limited so that 300 scaled pixels remain for the
             // preview, and never below 420. With 1100 available, a 6 pixel splitter and
             // contentWidth 600, min(600, 794) gives 600.
             int width = Math.Max(Theme.ScaleInt(420), Math.Min(this.contentWidth, available - this.splitter.Width - Theme.ScaleInt(300)));
-            base.IsSizable().Width = width;
-            this.splitter.Bounds = new Rectangle(base.IsSizable().Right, base.IsSizable().Top, this.splitter.Width, base.IsSizable().Height);
+            base.GetScrollPanel().Width = width;
+            this.splitter.Bounds = new Rectangle(base.GetScrollPanel().Right, base.GetScrollPanel().Top, this.splitter.Width, base.GetScrollPanel().Height);
             // The preview takes the rest of the inner width, here 1100 - 600 - 6 = 494, with a
             // floor of 200.
-            this.preview.Bounds = new Rectangle(this.splitter.Right, base.IsSizable().Top, Math.Max(Theme.ScaleInt(200), base.GetBodyPanel().Padding.Left + available - this.splitter.Right), base.IsSizable().Height);
+            this.preview.Bounds = new Rectangle(this.splitter.Right, base.GetScrollPanel().Top, Math.Max(Theme.ScaleInt(200), base.GetBodyPanel().Padding.Left + available - this.splitter.Right), base.GetScrollPanel().Height);
         }
 
         public bool GetBodyPanel() {
