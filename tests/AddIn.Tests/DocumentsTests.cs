@@ -124,10 +124,10 @@ public class DocumentsTests : IDisposable
             Assert.NotNull(validate.Invoke(form, null));
             Fill(form, "numberField=2", "field12=31.02.2024");
             Assert.NotNull(validate.Invoke(form, null));
-            Assert.False(form.GetBodyPanel());
+            Assert.False(form.IsCommitted());
             Fill(form, "field12=28.02.2024");
             Assert.Null(validate.Invoke(form, null));
-            Assert.True(form.GetBodyPanel());
+            Assert.True(form.IsCommitted());
         }
     }
 

@@ -123,12 +123,12 @@ namespace Views {
             this.previewButton = this.AddButton(StringPool.GetString985(), ButtonVariant.Secondary, DialogResult.None, IconKind.Document);
             this.previewButton.Click += delegate (object sender, EventArgs e) {
                 if (this.previewVisible || this.EnsureTemplateLoaded()) {
-                    this.SetSizable(!this.previewVisible);
+                    this.SetPreviewVisible(!this.previewVisible);
                 }
             };
             this.Shown += delegate (object sender, EventArgs e) {
                 if (MainForm.previewWasOpen && this.EnsureTemplateLoaded()) {
-                    this.SetSizable(true);
+                    this.SetPreviewVisible(true);
                 }
             };
             this.FormClosed += delegate (object sender, FormClosedEventArgs e) {

@@ -51,7 +51,7 @@ namespace Views {
         /// Converts a DPI-scaled pixel size back to unscaled units by dividing by Theme.DpiScale
         /// and rounding; for example, 900 at scale 1.5 gives 600.
         /// </summary>
-        internal static int ScaleValue(int value) {
+        internal static int UnscaleValue(int value) {
             return (int)Math.Round((double)(value / Theme.DpiScale));
         }
 
@@ -216,10 +216,10 @@ namespace Views {
         /// the preview is hidden, the body's inner width and the remembered preview width are used
         /// instead of the live values.
         /// </summary>
-        public string GetDpiScaledSize() {
+        public string GetSavedSize() {
             int width = this.previewVisible ? base.GetScrollPanel().Width : base.GetContentWidth();
             int sideWidth = this.previewVisible ? this.preview.Width : this.previewWidth;
-            return string.Format(StringPool.GetString987(), MainForm.ScaleValue(width), MainForm.ScaleValue(this.Height), MainForm.ScaleValue(sideWidth), this.previewVisible ? 1 : 0);
+            return string.Format(StringPool.GetString987(), MainForm.UnscaleValue(width), MainForm.UnscaleValue(this.Height), MainForm.UnscaleValue(sideWidth), this.previewVisible ? 1 : 0);
         }
 
         /// <summary>
@@ -239,7 +239,7 @@ namespace Views {
             }
         }
 
-        internal void SetSizable(bool visible) {
+        internal void SetPreviewVisible(bool visible) {
             // Nothing happens until the template is loaded or when the state would not change. The
             // new state is stored in the static field before the layout runs with redraw
             // suspended.
@@ -305,7 +305,7 @@ namespace Views {
             this.preview.Bounds = new Rectangle(this.splitter.Right, base.GetScrollPanel().Top, Math.Max(Theme.ScaleInt(200), base.GetBodyPanel().Padding.Left + available - this.splitter.Right), base.GetScrollPanel().Height);
         }
 
-        public bool GetBodyPanel() {
+        public bool IsCommitted() {
             return this.committed;
         }
 

@@ -55,7 +55,7 @@ namespace App.Widgets
             using (var form = new MainForm(ExcelReportHelper.ReadSettings(workbook), rows.Select(entry => entry.Report).ToList(), index, row,
                 folder, folder != null ? FileHelper.EnsureDefaultFile(folder) : StringPool.GetString18(), text => WorkbookExporter.PromptRange(workbook, text)))
             {
-                confirmed = form.ShowCentered(new WindowHandleAdapter(GetExcelInstance())) == DialogResult.OK && form.GetBodyPanel();
+                confirmed = form.ShowCentered(new WindowHandleAdapter(GetExcelInstance())) == DialogResult.OK && form.IsCommitted();
                 if (confirmed)
                 {
                     ExcelReportHelper.WriteEntry(workbook, row, form.GetEntry());
