@@ -179,7 +179,7 @@ namespace App.Dialogs
         /// </summary>
         private static WrappingLabel CreateCaption(string text, int x, int y)
         {
-            return new WrappingLabel{Text = text, AutoSize = true, Font = Theme.GetRegularFont(9f), ForeColor = Theme.InkMid, BackColor = Theme.SurfaceWhite, Location = new Point(x, y)};
+            return new WrappingLabel{Text = text, AutoSize = true, Font = Theme.GetEmphasisFont(9f), ForeColor = Theme.InkMid, BackColor = Theme.SurfaceWhite, Location = new Point(x, y)};
         }
         /// <summary>
         /// Note label that wraps at width, because MaximumSize caps its width while leaving its
@@ -419,7 +419,7 @@ namespace App.Dialogs
                 // 235-unit value column starting at 117. EndEllipsis cuts long values with an
                 // ellipsis.
                 Theme.DrawText(graphics, this.Text, this.Font, new Rectangle(0, 0, this.Width / 3, this.Height), Theme.InkMid, TextFormatFlags.NoPrefix | TextFormatFlags.VerticalCenter);
-                Font font = Theme.GetRegularFont(9f);
+                Font font = Theme.GetEmphasisFont(9f);
                 Theme.DrawText(graphics, this.valueText, font, new Rectangle(this.Width / 3, 0, this.Width - this.Width / 3, this.Height), Theme.InkDark, TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.VerticalCenter);
                 using (Pen pen = new Pen(Theme.BorderGray))
                 {
@@ -530,7 +530,7 @@ namespace App.Dialogs
         }
         private static WrappingLabel CreateCaption(string text, int x, int y)
         {
-            return new WrappingLabel{Text = text, AutoSize = true, Font = Theme.GetRegularFont(9f), ForeColor = Theme.InkMid, BackColor = Theme.SurfaceWhite, Location = new Point(x, y)};
+            return new WrappingLabel{Text = text, AutoSize = true, Font = Theme.GetEmphasisFont(9f), ForeColor = Theme.InkMid, BackColor = Theme.SurfaceWhite, Location = new Point(x, y)};
         }
         private static WrappingLabel CreateNote(string text, int x, int y, int width)
         {

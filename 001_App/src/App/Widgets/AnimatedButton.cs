@@ -40,7 +40,7 @@ internal class AnimatedButton : Control, IButtonControl
         Text = text;
         _style = style;
         _icon = icon;
-        Font = Theme.GetRegularFont(9.0f);
+        Font = Theme.GetEmphasisFont(9.0f);
         Cursor = Cursors.Hand;
         BackColor = Color.Transparent;
         Margin = new Padding(0, 0, Theme.ScaleInt(6), Theme.ScaleInt(6));

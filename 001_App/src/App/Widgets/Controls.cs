@@ -169,7 +169,7 @@ namespace App.Widgets {
                 gfx.DrawImage(IconRenderer.RenderColoredIcon(headerIcon.Value, ii, Theme.BrandGreen, Theme.NeutralPale), tx, ty + Theme.ScaleInt(1), ii, ii);
                 tx += ii + Theme.ScaleInt(8);
             }
-            var titleFont = Theme.GetRegularFont(9.5f);
+            var titleFont = Theme.GetEmphasisFont(9.5f);
             Theme.DrawTextAtPoint(gfx, header, titleFont, new Point(tx, ty), Theme.InkDark,
                 TextFormatFlags.NoPrefix);
             // The subtitle is measured so that its right edge sits 14 pixels inside the card;

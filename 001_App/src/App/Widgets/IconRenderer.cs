@@ -57,7 +57,7 @@ internal static class IconRenderer
     public static void DrawCaption(Graphics g, PointF at, float size, Color first, Color second)
     {
         var name = typeof(IconRenderer).Assembly.GetName().Name;
-        using var font = new Font(Theme.GetRegularFont(9f).FontFamily, size * 0.7f, FontStyle.Bold, GraphicsUnit.Pixel);
+        using var font = new Font(Theme.GetEmphasisFont(9f).FontFamily, size * 0.7f, FontStyle.Bold, GraphicsUnit.Pixel);
         using var brush = new SolidBrush(first);
         using var dot = new SolidBrush(second);
         var width = g.MeasureString(name, font, PointF.Empty, StringFormat.GenericTypographic).Width;

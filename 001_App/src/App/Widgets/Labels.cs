@@ -39,7 +39,7 @@ internal sealed class StyledLabel : WrappingLabel
     public StyledLabel(string text, bool hint)
     {
         Text = text;
-        Font = hint ? Theme.GetFont(8.5f, FontStyle.Regular) : Theme.GetRegularFont(9f);
+        Font = hint ? Theme.GetFont(8.5f, FontStyle.Regular) : Theme.GetEmphasisFont(9f);
         ForeColor = Theme.InkMid;
         BackColor = Theme.SurfaceWhite;
         Margin = new Padding(0, 0, 0, Theme.ScaleInt(6));

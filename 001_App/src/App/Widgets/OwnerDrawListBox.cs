@@ -152,7 +152,7 @@ internal sealed class OwnerDrawListBox : ListBox
         // emphasis face.
         var titleBounds = new Rectangle(left, row.Top + (hasDescription ? Theme.ScaleInt(4) : 0), Math.Max(0, titleRight - left),
             hasDescription ? Theme.ScaleInt(19) : row.Height);
-        Theme.DrawText(g, item.GetTitle(), item.GetIsSelected() ? Theme.GetRegularFont(9f) : Font, titleBounds, Theme.InkDark,
+        Theme.DrawText(g, item.GetTitle(), item.GetIsSelected() ? Theme.GetEmphasisFont(9f) : Font, titleBounds, Theme.InkDark,
             TextFormatFlags.EndEllipsis | TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter);
         if (hasDescription)
         {

@@ -92,7 +92,7 @@ internal sealed class SegmentedTabBar : Control
         SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.AllPaintingInWmPaint |
             ControlStyles.OptimizedDoubleBuffer, true);
         Height = Theme.ScaleInt(38);
-        Font = Theme.GetRegularFont(9);
+        Font = Theme.GetEmphasisFont(9);
         Cursor = Cursors.Hand;
         _timer.Tick += (_, _) =>
         {
