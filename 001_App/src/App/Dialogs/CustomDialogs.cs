@@ -524,7 +524,7 @@ namespace App.Dialogs
         /// The detail picker's current value, following the same rule as PrimaryColor.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
-        public int IsSizable()
+        public int DetailColor()
         {
             return this.detailPicker.SelectedValue();
         }

@@ -35,7 +35,7 @@ internal static class RoomFormatLauncher
             result = dialog.ShowCentered(new WindowHandleAdapter(app));
             // Read before the dialog is disposed.
             primaryColor = dialog.PrimaryColor();
-            secondaryColor = dialog.IsSizable();
+            secondaryColor = dialog.DetailColor();
         }
 
         // Any result other than OK or Retry, or a sheet without regions, ends here without a
