@@ -199,7 +199,7 @@ namespace App.Dialogs
             if (this.IsSizable().Length == 0)
             {
                 this.DialogResult = DialogResult.None;
-                keyField.SetFocused(true);
+                keyField.SetFlagged(true);
                 keyField.InnerTextBox().Focus();
             }
         }
@@ -209,7 +209,7 @@ namespace App.Dialogs
         /// </summary>
         private void OnKeyTextChanged(object sender, System.EventArgs e)
         {
-            keyField.SetFocused(false);
+            keyField.SetFlagged(false);
             this.RefreshKeyState();
         }
         /// <summary>

@@ -277,8 +277,7 @@ namespace App.Widgets {
         private TextDisplay? placeholderLabel;
         private readonly TextBox box;
         /// <summary>
-        /// Not tied to keyboard focus despite the accessor names: when set, the frame takes the
-        /// danger color and a thicker pen.
+        /// When set, the frame takes the danger color and a thicker pen.
         /// </summary>
         private bool flagged;
         /// <summary>
@@ -308,10 +307,10 @@ namespace App.Widgets {
             set => box.Text = value;
         }
 
-        public bool IsFocused() { return flagged; }
-        public void SetFocused(bool bl) {
-            if (flagged == bl) return;
-            flagged = bl;
+        public bool IsFlagged() { return flagged; }
+        public void SetFlagged(bool value) {
+            if (flagged == value) return;
+            flagged = value;
             Invalidate();
         }
 
