@@ -324,7 +324,7 @@ namespace App.Widgets
             _roomList.DoubleClick += OnRoomListDoubleClick;
             // Room rows are reordered by dragging; the (from, to) callback updates _rooms and
             // raises RoomMoved.
-            _roomList.AddItemClicked(new Action<int, int>(OnRoomMoved));
+            _roomList.AddItemMoved(new Action<int, int>(OnRoomMoved));
             _roomList.AddTagClicked(new Action<int>(OnRoomTagClicked));
             _roomListSection.AddControl(_roomList);
             _roomListSection.AddControl(new WrapPanel(new Control[]
@@ -420,7 +420,7 @@ namespace App.Widgets
             // A single-index click callback handles group header rows, and the two-index callback
             // below handles drag reorders.
             _entryList.AddItemClicked(new Action<int>(OnEntryGroupClicked));
-            _entryList.AddItemClicked(new Action<int, int>(OnEntryMoved));
+            _entryList.AddItemMoved(new Action<int, int>(OnEntryMoved));
             // Every selection change rebuilds the summary badge text.
             _entryList.SelectedIndexChanged += (sender, e) => UpdateSelectionSummary();
             _entryListSection.AddControl(_entryList);

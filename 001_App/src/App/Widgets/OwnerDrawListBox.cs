@@ -43,7 +43,7 @@ internal sealed class OwnerDrawListBox : ListBox
         Invalidate();
     }
 
-    public void AddItemClicked(Action<int, int> moved) => _itemMoved += moved;
+    public void AddItemMoved(Action<int, int> moved) => _itemMoved += moved;
 
     public void AddItemClicked(Action<int> clicked) => _itemClicked += clicked;
 
