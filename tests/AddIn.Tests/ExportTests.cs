@@ -272,7 +272,7 @@ public class ExportDialogTests
             timer.Tick += (s, e) =>
             {
                 if (!(Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible) is SettingsForm form)) return;
-                if (ticks++ == 0) Press(form.IsSizable, key, MouseButtons.Right);
+                if (ticks++ == 0) Press(form.Preview, key, MouseButtons.Right);
                 else form.DialogResult = result;
             };
             timer.Start();

@@ -60,7 +60,7 @@ namespace App.Widgets {
                     var result = dialog.ShowCentered(Owner);
                     // The size is written before the result is checked, so it is kept even when
                     // the dialog is cancelled.
-                    ExcelReportHelper.SetDefinedName(workbook, StringPool.GetString298(), string.Format(StringPool.GetString300(), dialog.GetDpiScaledSize().Width, dialog.GetDpiScaledSize().Height));
+                    ExcelReportHelper.SetDefinedName(workbook, StringPool.GetString298(), string.Format(StringPool.GetString300(), dialog.GetSavedSize().Width, dialog.GetSavedSize().Height));
 
                     if (result != DialogResult.OK) return;
 

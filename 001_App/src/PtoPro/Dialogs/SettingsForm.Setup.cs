@@ -90,13 +90,13 @@ namespace PtoPro.Dialogs
             MinimumSize = new Size(Theme.ScaleInt(560), Theme.ScaleInt(480));
         }
 
-        /// <summary>Size in unscaled pixels, as GetDpiScaledSize gives it.</summary>
+        /// <summary>Size in unscaled pixels, as GetSavedSize gives it.</summary>
         public void SetSavedSize(Size size)
         {
             Size = new Size(Theme.ScaleInt(size.Width), Theme.ScaleInt(size.Height));
         }
 
-        public Size GetDpiScaledSize()
+        public Size GetSavedSize()
         {
             return new Size((int)Math.Round(Width / Theme.DpiScale), (int)Math.Round(Height / Theme.DpiScale));
         }

@@ -61,14 +61,14 @@ namespace PtoPro.Dialogs
         {
             // A width of zero or less, as during early layout, is ignored so the controls are
             // never given a non-positive size.
-            int num = base.GetBodyPanel().ClientSize.Width - base.GetBodyPanel().Padding.Horizontal;
-            if (num <= 0)
+            int width = base.GetBodyPanel().ClientSize.Width - base.GetBodyPanel().Padding.Horizontal;
+            if (width <= 0)
             {
                 return;
             }
-            header.Width = num;
+            header.Width = width;
             preview.Top = header.Bottom + Theme.ScaleInt(6);
-            preview.Width = num;
+            preview.Width = width;
             if (base.IsFillingContent())
             {
                 // In fill mode the preview takes the remaining body height below the header, but
@@ -114,8 +114,8 @@ namespace PtoPro.Dialogs
         {
             // The counts are read from the document once and cached until ReloadDocument clears
             // them.
-            Dictionary<string, int> dictionary = placeholderCounts ?? (placeholderCounts = OfficePackageTools.ReadPlaceholderCounts(document));
-            if (!dictionary.TryGetValue(key, out var value))
+            Dictionary<string, int> counts = placeholderCounts ?? (placeholderCounts = OfficePackageTools.ReadPlaceholderCounts(document));
+            if (!counts.TryGetValue(key, out var value))
             {
                 // A key with no recorded count falls back to 100.
                 return 100;
@@ -143,9 +143,9 @@ namespace PtoPro.Dialogs
         }
 
         /// <summary>
-        /// Hides the base member of this name and returns the preview control instead.
+        /// The preview control.
         /// </summary>
-        internal new PreviewView IsSizable
+        internal PreviewView Preview
         {
             get
             {
@@ -269,7 +269,7 @@ namespace PtoPro.Dialogs
         {
             // A 16-pixel swatch in the state's preview color, followed by the text, used as one
             // legend entry.
-            return (Control)new FlowLayoutPanel
+            return new FlowLayoutPanel
             {
                 AutoSize = true,
                 WrapContents = false,
@@ -277,13 +277,13 @@ namespace PtoPro.Dialogs
                 BackColor = Theme.SurfaceWhite,
                 Controls =
                 {
-                    (Control)new Panel
+                    new Panel
                     {
                         Size = new System.Drawing.Size(Theme.ScaleInt(16), Theme.ScaleInt(16)),
                         BackColor = PreviewView.GetStateColor(state),
                         Margin = new Padding(0, Theme.ScaleInt(2), Theme.ScaleInt(6), 0)
                     },
-                    (Control)new StyledLabel(text, true)
+                    new StyledLabel(text, true)
                     {
                         AutoSize = true,
                         Margin = Padding.Empty
@@ -305,7 +305,7 @@ namespace PtoPro.Dialogs
             {
                 // When visible, layout is recomputed with redraw suspended so the intermediate
                 // sizes are not painted.
-                WindowNative.RunWithRedrawSuspended(this, (Action)delegate
+                WindowNative.RunWithRedrawSuspended(this, delegate
                 {
                     OnContentResized();
                 });
@@ -325,11 +325,11 @@ namespace PtoPro.Dialogs
         {
             // The previous value is read before ApplyValue, so the comparison below sees the old
             // text.
-            string text = preview.CurrentValue(key);
+            string previous = preview.CurrentValue(key);
             ApplyValue(key, value);
             // Typing a different value drops any picked title for the key. The badge reports this
             // only if a title was actually removed.
-            if (value != text && overrides.GetTitles().Remove(key))
+            if (value != previous && overrides.GetTitles().Remove(key))
             {
                 statusBadge.Configure(StringPool.GetString740() + FormatKey(key) + StringPool.GetString878(), Tone.Neutral);
             }
