@@ -25,14 +25,14 @@ namespace PtoPro.Dialogs
         private readonly Worksheet overrides;
 
         /// <summary>The act entries the preview is filled from; one blank entry when there are none.</summary>
-        private readonly Report[] profiles;
+        private readonly Report[] entries;
 
         public SettingsForm(Worksheet settings, IReadOnlyList<Report> entries, string templatePath, Func<string, ValueItem> valuePicker)
             : base(StringPool.GetString855(), 860)
         {
             overrides = settings;
-            profiles = entries.Count > 0 ? entries.ToArray() : new[] { new Report() };
-            profileIndex = profiles.Length - 1;
+            this.entries = entries.Count > 0 ? entries.ToArray() : new[] { new Report() };
+            entryIndex = this.entries.Length - 1;
             documentPath = templatePath;
             this.valuePicker = valuePicker;
             defaultStatus = StringPool.GetString856();
@@ -118,7 +118,7 @@ namespace PtoPro.Dialogs
 
         private void UpdatePreview()
         {
-            Dictionary<string, string> values = CitationFormatter.BuildFieldMap(overrides, profiles, profileIndex);
+            Dictionary<string, string> values = CitationFormatter.BuildFieldMap(overrides, entries, entryIndex);
             preview.SetDocument(OfficePackageTools.FillTemplateDocument(document, values, new List<string>()), values, GetValueState);
         }
 
@@ -146,9 +146,9 @@ namespace PtoPro.Dialogs
         /// field map puts its blank text in). Typed or Picked: the settings give it. Entry: the
         /// act entry or a default gives it.
         /// </summary>
-        private ValueState EvaluateState(string key, Report profile)
+        private ValueState EvaluateState(string key, Report entry)
         {
-            if (!CitationFormatter.BuildFieldMap(overrides, profiles, Array.IndexOf(profiles, profile)).TryGetValue(key, out string value))
+            if (!CitationFormatter.BuildFieldMap(overrides, entries, Array.IndexOf(entries, entry)).TryGetValue(key, out string value))
                 return IsSettingKey(key) ? ValueState.Empty : ValueState.Invalid;
             if (value.Trim().Length == 0 || value == Localization.StringTable.GetString197())
                 return ValueState.Empty;

@@ -32,9 +32,9 @@ namespace PtoPro.Dialogs
         private XDocument document;
 
         /// <summary>
-        /// Index into profiles that selects which profile EvaluateState checks values against.
+        /// Index into entries that selects which entry EvaluateState checks values against.
         /// </summary>
-        private readonly int profileIndex;
+        private readonly int entryIndex;
 
         private readonly PreviewView preview;
 
@@ -211,7 +211,7 @@ namespace PtoPro.Dialogs
         private void ShowValueError(string key)
         {
             // Invalid gets its own message. Every other state uses the second text.
-            ValueState state = EvaluateState(key, profiles[profileIndex]);
+            ValueState state = EvaluateState(key, entries[entryIndex]);
             statusBadge.Configure((state == ValueState.Invalid) ? (StringPool.GetString740() + FormatKey(key) + StringPool.GetString863()) : (StringPool.GetString740() + FormatKey(key) + StringPool.GetString862()), Tone.Danger);
         }
 
@@ -318,7 +318,7 @@ namespace PtoPro.Dialogs
 
         private bool IsEmptyValue(string key)
         {
-            return EvaluateState(key, profiles[profileIndex]) == ValueState.Empty;
+            return EvaluateState(key, entries[entryIndex]) == ValueState.Empty;
         }
 
         private void ChangeValue(string key, string value)
@@ -420,7 +420,7 @@ namespace PtoPro.Dialogs
 
         private ValueState GetValueState(string key)
         {
-            return EvaluateState(key, profiles[profileIndex]);
+            return EvaluateState(key, entries[entryIndex]);
         }
     }
 }
