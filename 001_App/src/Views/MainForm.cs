@@ -382,9 +382,7 @@ namespace Views {
                 InputField field = entry.Item1;
                 WrapPanel row = entry.Item2;
                 StyledLabel label = entry.Item3;
-                bool linked;
-                string link;
-                linked = this.linkedValues.TryGetValue(pair.Key, out link);
+                bool linked = this.linkedValues.TryGetValue(pair.Key, out string link);
                 field.InnerTextBox().ReadOnly = linked;
                 row.Visible = linked;
                 if (linked) {
@@ -422,10 +420,9 @@ namespace Views {
                 ShowImageMargin = false
             };
             foreach (string preset in MainForm.presets) {
-                string text = preset;
-                menu.Items.Add(text, null, delegate (object sender, EventArgs e) {
+                menu.Items.Add(preset, null, delegate (object sender, EventArgs e) {
                     this.presetLink = StringPool.GetString18();
-                    this.presetField.Text = text;
+                    this.presetField.Text = preset;
                     this.UpdateLinkState();
                 });
             }
@@ -514,14 +511,7 @@ namespace Views {
             if (index + offset < 0 || index < 0 || index + offset >= this.attachments.Count) {
                 return;
             }
-            List<string> first = this.attachments;
-            int firstIndex = index;
-            List<string> second = this.attachments;
-            int secondIndex = index + offset;
-            string moved = this.attachments[index + offset];
-            string current = this.attachments[index];
-            first[firstIndex] = moved;
-            second[secondIndex] = current;
+            (this.attachments[index], this.attachments[index + offset]) = (this.attachments[index + offset], this.attachments[index]);
             this.RefreshAttachments();
             this.attachmentList.SelectedIndex = index + offset;
         }
