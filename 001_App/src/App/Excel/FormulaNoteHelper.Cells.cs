@@ -89,7 +89,7 @@ internal sealed class ExcelFormulaSheet : Sheet
             case double number: return CellValue.FromNumber(number);
             case string text: return CellValue.FromText(text);
             case bool flag: return CellValue.FromBool(flag);
-            case int code: return CellValue.FromError(ExcelHelpers2.ErrorCodeText(code));
+            case int code: return CellValue.FromError(ExcelHelper.ErrorCodeText(code));
             default: return CellValue.FromError();
         }
     }

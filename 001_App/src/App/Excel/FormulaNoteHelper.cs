@@ -105,7 +105,7 @@ internal static partial class FormulaNoteHelper
     {
         var targets = new List<Excel.Range>();
         // A null intersection with the used range gives an empty list.
-        var effectiveSelection = ExcelHelpers2.IntersectWithUsedRange(selection);
+        var effectiveSelection = ExcelHelper.IntersectWithUsedRange(selection);
         if (effectiveSelection == null)
         {
             return targets;

@@ -286,7 +286,7 @@ internal static class StringPool
     public static string GetString530() => nameof(GetString530);
     public static string GetString531() => nameof(GetString531);
     public static string GetString532() => nameof(GetString532);
-    // Culture name that ExcelHelpers2 hands to CultureInfo.GetCultureInfo: the empty name, the invariant culture
+    // Culture name that ExcelHelper hands to CultureInfo.GetCultureInfo: the empty name, the invariant culture
     public static string GetString533() => "";
     // Defined-name prefix of old workbooks that WorkbookRepairer renames
     public static string GetString534() => App.Excel.WorkbookRepairer.LegacyPrefix;

@@ -285,7 +285,7 @@ namespace App.Widgets
         {
             try
             {
-                Excel.Range room = ExcelHelpers2.IntersectWithUsedRange(titleCell);
+                Excel.Range room = ExcelHelper.IntersectWithUsedRange(titleCell);
                 if (room is object)
                     room.SpecialCells(Excel.XlCellType.xlCellTypeConstants, Excel.XlSpecialCellsValue.xlNumbers).Value2 = 0;
             }

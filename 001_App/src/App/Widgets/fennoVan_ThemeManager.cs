@@ -195,7 +195,7 @@ namespace App.Widgets
             // sequence is empty.
             try
             {
-                Excel.Range used = ExcelHelpers2.IntersectWithUsedRange(range);
+                Excel.Range used = ExcelHelper.IntersectWithUsedRange(range);
                 if (used is object)
                     cells = used.SpecialCells(type, value ?? Type.Missing);
             }

@@ -11,7 +11,7 @@ using ExcelDna.Integration;
 namespace App.Excel {
     using Excel = Microsoft.Office.Interop.Excel;
 
-    internal static class ExcelHelpers2 {
+    internal static partial class ExcelHelper {
         private static readonly CultureInfo fixedCulture = CultureInfo.GetCultureInfo(StringPool.GetString533());
 
         /// <summary>
