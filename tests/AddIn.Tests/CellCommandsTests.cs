@@ -95,20 +95,20 @@ public class CellCommandsTests
         Range cell = ws.Range["B2"];
         string path = Picture(800, 400);
 
-        Answering(() => CellCommands.RelinkCell(app), Pick(path), Press(DialogResult.OK));
+        Answering(() => CellCommands.AddNote(app), Pick(path), Press(DialogResult.OK));
         Assert.Equal((false, 200f, 100f, path), (cell.Comment.Visible, cell.Comment.Shape.Width, cell.Comment.Shape.Height, cell.Comment.Shape.Fill.PictureFile));
         Undo();
         Assert.Null(cell.Comment);
 
-        Answering(() => CellCommands.RelinkCell(app), Pick(Picture(800, 400)), Press(DialogResult.OK));
-        CellCommands.UnlinkCell(app);
+        Answering(() => CellCommands.AddNote(app), Pick(Picture(800, 400)), Press(DialogResult.OK));
+        CellCommands.ToggleNote(app);
         Assert.True(cell.Comment.Visible);
         Undo();
         Assert.False(cell.Comment.Visible);
 
-        Answering(() => CellCommands.ClearCellLink(app), Press(DialogResult.No));
+        Answering(() => CellCommands.DeleteNote(app), Press(DialogResult.No));
         Assert.NotNull(cell.Comment);
-        Answering(() => CellCommands.ClearCellLink(app), Press(DialogResult.Yes));
+        Answering(() => CellCommands.DeleteNote(app), Press(DialogResult.Yes));
         Assert.Null(cell.Comment);
     }
 
@@ -128,11 +128,11 @@ public class CellCommandsTests
     {
         Worksheet ws = NewSheet(out Application app);
         // No comment to toggle: a message, nothing else.
-        Answering(() => CellCommands.UnlinkCell(app), Press(DialogResult.OK));
+        Answering(() => CellCommands.ToggleNote(app), Press(DialogResult.OK));
         ws.Range["A1"].AddComment("old");
         // An existing comment is replaced only after a Yes, and a cancelled file dialog changes nothing.
-        Answering(() => CellCommands.RelinkCell(app), Press(DialogResult.No));
-        Answering(() => CellCommands.RelinkCell(app), Press(DialogResult.Yes), Press(DialogResult.Cancel));
+        Answering(() => CellCommands.AddNote(app), Press(DialogResult.No));
+        Answering(() => CellCommands.AddNote(app), Press(DialogResult.Yes), Press(DialogResult.Cancel));
         Assert.Equal("old", ws.Range["A1"].Comment.Text());
     }
 

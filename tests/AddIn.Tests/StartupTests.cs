@@ -102,7 +102,7 @@ public class StartupTests
         cell.AddComment("note");
         cell.Select();
         // The comment toggle, run past the ribbon's licence gate, queues its undo step.
-        CellCommands.UnlinkCell(app);
+        CellCommands.ToggleNote(app);
         ExcelAsyncUtil.RunQueuedMacros();
         bool shown = cell.Comment.Visible;
         // Excel's undo list calls the command by the name it is registered under.

@@ -18,7 +18,7 @@ namespace App.Excel
 {
     static class CellCommands
     {
-        public static void RelinkCell(Application u)
+        public static void AddNote(Application u)
         {
             Range v = u.ActiveCell;
             // With no active cell there is nothing to attach to, so the command stops after the
@@ -56,7 +56,7 @@ namespace App.Excel
                 FormulaNoteHelper.ShowMessage(u, StringPool.GetString609() + v.Address[false, false, XlReferenceStyle.xlA1, Type.Missing, Type.Missing] + StringPool.GetString610(), MessageBoxIcon.Asterisk);
             }
         }
-        public static void UnlinkCell(Application u)
+        public static void ToggleNote(Application u)
         {
             var v = u.ActiveCell;
             if (v == null || !CellComments.HasComment(v))
@@ -69,7 +69,7 @@ namespace App.Excel
             CellComments.ToggleCommentVisibility(v);
             fennoVan.AddIn.Commands.UndoCommand.QueueUndo(u, StringPool.GetString612(), () => CellComments.ToggleCommentVisibility(v));
         }
-        public static void ClearCellLink(Application u)
+        public static void DeleteNote(Application u)
         {
             Range v = u.ActiveCell;
             if (v == null || !CellComments.HasComment(v))

@@ -305,7 +305,7 @@ internal static class StringPool
     public static string GetString604() => nameof(GetString604);
     public static string GetString605() => nameof(GetString605);
     public static string GetString606() => nameof(GetString606);
-    // File-dialog filter of RelinkCell's picture dialog ("text|patterns"; OpenFileDialog rejects other forms): the image patterns of CellComments.ImageFileFilter
+    // File-dialog filter of AddNote's picture dialog ("text|patterns"; OpenFileDialog rejects other forms): the image patterns of CellComments.ImageFileFilter
     public static string GetString607() => "*.png;*.jpg;*.jpeg;*.bmp;*.gif|*.png;*.jpg;*.jpeg;*.bmp;*.gif";
     public static string GetString608() => nameof(GetString608);
     public static string GetString609() => nameof(GetString609);

@@ -136,17 +136,17 @@ namespace fennoVan.AddIn
 
         public void OnNoteAdd(IRibbonControl control)
         {
-            PaidCommand(CellCommands.RelinkCell);
+            PaidCommand(CellCommands.AddNote);
         }
 
         public void OnNoteToggle(IRibbonControl control)
         {
-            PaidCommand(CellCommands.UnlinkCell);
+            PaidCommand(CellCommands.ToggleNote);
         }
 
         public void OnNoteDelete(IRibbonControl control)
         {
-            PaidCommand(CellCommands.ClearCellLink);
+            PaidCommand(CellCommands.DeleteNote);
         }
 
         public void OnVor(IRibbonControl control)
