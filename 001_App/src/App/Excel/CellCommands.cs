@@ -104,7 +104,7 @@ namespace App.Excel
             // The confirmation shows the entry count and at most six titles. For example, with 9
             // entries it lists the first 6 titles and appends the extra text used when the count
             // is above 6. Button1 makes Yes the default.
-            if (MessageBoxes.ShowMessage(new WindowHandleAdapter(u), string.Format(StringPool.GetString616(), x.Count, string.Join(StringPool.GetString313(), x.Take(6).Select(item => item.Title()))) + (x.Count > 6 ? StringPool.GetString328() : StringPool.GetString18()) + StringPool.GetString617(), StringPool.GetString618(), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) != DialogResult.Yes)
+            if (MessageBoxes.ShowMessage(new WindowHandleAdapter(u), string.Format(StringPool.GetString616(), x.Count, string.Join(StringPool.GetString313(), x.Take(6).Select(item => item.Caption()))) + (x.Count > 6 ? StringPool.GetString328() : StringPool.GetString18()) + StringPool.GetString617(), StringPool.GetString618(), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) != DialogResult.Yes)
             {
                 return;
             }
@@ -135,8 +135,8 @@ namespace App.Excel
                     u.DisplayAlerts = alerts;
                 }
             });
-            // The tag list is appended only when the new sheet has at least one tag.
-            FormulaNoteHelper.ShowMessage(u, string.Format(StringPool.GetString620(), z.Name(), z.Major(), z.Minor()) + (z.Tags().Count > 0 ? StringPool.GetString621() + string.Join(StringPool.GetString313(), z.Tags()) : StringPool.GetString18()), MessageBoxIcon.Asterisk);
+            // The captions without a value are appended only when there is at least one.
+            FormulaNoteHelper.ShowMessage(u, string.Format(StringPool.GetString620(), z.Name(), z.EntryCount(), z.NonZeroCount()) + (z.CaptionsWithoutValue().Count > 0 ? StringPool.GetString621() + string.Join(StringPool.GetString313(), z.CaptionsWithoutValue()) : StringPool.GetString18()), MessageBoxIcon.Asterisk);
         }
         private static string PromptSheetName(Application u, Workbook v)
         {

@@ -1,61 +1,61 @@
 /*
- * Defines two immutable data holders: Notice pairs a numeric code with a title and body, and
- * ReleaseInfo holds a name, major and minor numbers and a list of tags. Both set every field once
+ * Defines two immutable data holders: ColumnEntry pairs a column number with a caption and value, and
+ * SheetSummary holds a sheet name, two counts and a list of captions. Both set every field once
  * in their constructors and expose them only through read-only accessors.
  */
 using System.Collections.Generic;
 
 namespace App.Widgets
 {
-    internal sealed class Notice
+    internal sealed class ColumnEntry
     {
-        private readonly int code;
+        private readonly int column;
 
-        private readonly string title;
+        private readonly string caption;
 
-        private readonly string body;
+        private readonly string value;
 
-        public Notice(int code, string title, string body)
+        public ColumnEntry(int column, string caption, string value)
         {
-            this.code = code;
-            this.title = title;
-            this.body = body;
+            this.column = column;
+            this.caption = caption;
+            this.value = value;
         }
 
-        public int Code
+        public int Column
         {
-            get { return code; }
+            get { return column; }
         }
 
-        public string Title()
+        public string Caption()
         {
-            return title;
+            return caption;
         }
 
-        public string Body
+        public string Value
         {
-            get { return body; }
+            get { return value; }
         }
     }
 
-    internal sealed class ReleaseInfo
+    internal sealed class SheetSummary
     {
         private readonly string name;
 
-        private readonly int major;
+        private readonly int entryCount;
 
-        private readonly int minor;
+        private readonly int nonZeroCount;
 
-        private readonly IReadOnlyList<string> tags;
+        private readonly IReadOnlyList<string> captionsWithoutValue;
 
-        public ReleaseInfo(string name, int major, int minor, IReadOnlyList<string> tags)
+        public SheetSummary(string name, int entryCount, int nonZeroCount, IReadOnlyList<string> captionsWithoutValue)
         {
             this.name = name;
-            this.major = major;
-            this.minor = minor;
+            this.entryCount = entryCount;
+            this.nonZeroCount = nonZeroCount;
             // The list reference is stored as given, so any later changes the caller makes to the
-            // underlying list remain visible through Tags.
-            this.tags = tags;
+            // underlying list remain visible through CaptionsWithoutValue.
+            this.captionsWithoutValue = captionsWithoutValue;
         }
 
         public string Name()
@@ -63,19 +63,19 @@ namespace App.Widgets
             return name;
         }
 
-        public int Major()
+        public int EntryCount()
         {
-            return major;
+            return entryCount;
         }
 
-        public int Minor()
+        public int NonZeroCount()
         {
-            return minor;
+            return nonZeroCount;
         }
 
-        public IReadOnlyList<string> Tags()
+        public IReadOnlyList<string> CaptionsWithoutValue()
         {
-            return tags;
+            return captionsWithoutValue;
         }
     }
 }
