@@ -232,7 +232,7 @@ namespace Citations
         /// <summary>
         /// Lists a message for each worksheet field key whose cell is blank after trimming.
         /// </summary>
-        public static IReadOnlyList<string> GetNonEmptyFieldNames(Worksheet input)
+        public static IReadOnlyList<string> GetMissingFieldMessages(Worksheet input)
         {
             return Worksheet.FieldKeys
                 .Where(key => input.GetCell(key).Trim().Length == 0)

@@ -113,7 +113,7 @@ namespace App.Widgets
             }
 
             var settings = ExcelReportHelper.ReadSettings(workbook);
-            IReadOnlyList<string> missing = CitationFormatter.GetNonEmptyFieldNames(settings);
+            IReadOnlyList<string> missing = CitationFormatter.GetMissingFieldMessages(settings);
             List<string> problems = FileLookup.Check(workbook).Concat(missing).ToList();
             ShowStatus(problems.Count == 0 ? StringPool.GetString955() : string.Join(StringPool.GetString218(), problems), problems.Count == 0 ? Tone.Primary : Tone.Warning);
             if (missing.Count > 0 && MessageBoxes.ShowMessage(new WindowHandleAdapter(GetExcelInstance()), string.Join(StringPool.GetString218(), missing) + StringPool.GetString957(),
