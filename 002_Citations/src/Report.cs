@@ -39,7 +39,7 @@ public sealed class Report {
     private Dictionary<string, string> _fields = new Dictionary<string, string>(StringComparer.Ordinal);
     /// <summary>
     /// Keyed ordinally; values read through ParseQuantities are always within Worksheet.MinHeight
-    /// and Worksheet.MaxHeight, but SetFields(Dictionary&lt;string, int&gt;) stores whatever it is
+    /// and Worksheet.MaxHeight, but SetQuantities stores whatever it is
     /// given.
     /// </summary>
     private Dictionary<string, int> _quantities = new Dictionary<string, int>(StringComparer.Ordinal);
@@ -69,9 +69,9 @@ public sealed class Report {
     public int GetRevision() { return _revision; } public void SetRevision(int v) { _revision = v; }
     public Dictionary<string, string> GetFields() { return _fields; } public void SetFields(Dictionary<string, string> v) { _fields = v; }
     /// <summary>
-    /// This SetFields overload replaces the integer map, not the string fields.
+    /// SetQuantities replaces the integer map, not the string fields.
     /// </summary>
-    public Dictionary<string, int> GetQuantities() { return _quantities; } public void SetFields(Dictionary<string, int> v) { _quantities = v; }
+    public Dictionary<string, int> GetQuantities() { return _quantities; } public void SetQuantities(Dictionary<string, int> v) { _quantities = v; }
 
     /// <summary>
     /// An explicit due date wins; otherwise it is the day after the end date, for example an end of
@@ -121,7 +121,7 @@ public sealed class Report {
         var copy = (Report)MemberwiseClone();
         copy.SetItems(GetItems().ToList());
         copy.SetFields(new Dictionary<string, string>(GetFields(), StringComparer.Ordinal));
-        copy.SetFields(new Dictionary<string, int>(GetQuantities(), StringComparer.Ordinal));
+        copy.SetQuantities(new Dictionary<string, int>(GetQuantities(), StringComparer.Ordinal));
         return copy;
     }
 }

@@ -63,7 +63,7 @@ public class CitationsReportTests
         Assert.Equal(new Dictionary<string, int> { ["a"] = 40, ["b"] = 200, ["k=v"] = 70 }, parsed);
 
         var report = new Report();
-        report.SetFields(parsed);
+        report.SetQuantities(parsed);
         Assert.Equal(parsed, Report.ParseQuantities(report.FormatQuantities()));
     }
 
