@@ -63,14 +63,14 @@ namespace App.Excel
             foreach (Name name in sheet.Names)
             {
                 // Sheet names read as "Sheet!name", so the part after '!' is compared.
-                string key = name.Name.Substring(name.Name.IndexOf('!') + asp);
+                string key = name.Name.Substring(name.Name.IndexOf('!') + FirstIndex);
                 Range rows = TryGetRefersToRange(name);
                 if (rows == null || !key.StartsWith(SheetHelpers.RoomNamePrefix, StringComparison.Ordinal))
                 {
                     continue;
                 }
 
-                blocks.Add(new RowBlock(rows.Row, rows.Row + rows.Rows.Count - asp, key.Substring(SheetHelpers.RoomNamePrefix.Length)));
+                blocks.Add(new RowBlock(rows.Row, rows.Row + rows.Rows.Count - FirstIndex, key.Substring(SheetHelpers.RoomNamePrefix.Length)));
             }
 
             return blocks.OrderBy(block => block.Start).ToList();
