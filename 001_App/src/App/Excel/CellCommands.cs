@@ -18,142 +18,142 @@ namespace App.Excel
 {
     static class CellCommands
     {
-        public static void AddNote(Application u)
+        public static void AddNote(Application app)
         {
-            Range v = u.ActiveCell;
+            Range cell = app.ActiveCell;
             // With no active cell there is nothing to attach to, so the command stops after the
             // message.
-            if (v == null)
+            if (cell == null)
             {
-                FormulaNoteHelper.ShowMessage(u, StringPool.GetString602(), MessageBoxIcon.Asterisk);
+                FormulaNoteHelper.ShowMessage(app, StringPool.GetString602(), MessageBoxIcon.Asterisk);
                 return;
             }
-            var w = CellComments.HasComment(v);
+            var hadComment = CellComments.HasComment(cell);
             // An existing comment will be replaced, so this asks first. Button2 makes No the
             // default. Any answer other than Yes leaves the cell unchanged.
-            if (w && MessageBoxes.ShowMessage(new WindowHandleAdapter(u), StringPool.GetString603() + v.Address[false, false, XlReferenceStyle.xlA1, Type.Missing, Type.Missing] + StringPool.GetString604(), StringPool.GetString605(), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) != DialogResult.Yes)
+            if (hadComment && MessageBoxes.ShowMessage(new WindowHandleAdapter(app), StringPool.GetString603() + cell.Address[false, false, XlReferenceStyle.xlA1, Type.Missing, Type.Missing] + StringPool.GetString604(), StringPool.GetString605(), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) != DialogResult.Yes)
             {
                 return;
             }
-            var x = new OpenFileDialog
+            var dialog = new OpenFileDialog
             {
-                Title = StringPool.GetString606() + v.Address[false, false, XlReferenceStyle.xlA1, Type.Missing, Type.Missing],
+                Title = StringPool.GetString606() + cell.Address[false, false, XlReferenceStyle.xlA1, Type.Missing, Type.Missing],
                 Filter = StringPool.GetString607()
             };
-            using (x)
+            using (dialog)
             {
-                if (x.ShowDialog(new WindowHandleAdapter(u)) != DialogResult.OK)
+                if (dialog.ShowDialog(new WindowHandleAdapter(app)) != DialogResult.OK)
                 {
                     return;
                 }
-                CellComments.AttachPictureComment(v, x.FileName);
+                CellComments.AttachPictureComment(cell, dialog.FileName);
                 // Undo is only offered when the cell had no comment before. The undo deletes the
                 // comment, and doing that after a replacement would also lose the earlier comment.
-                if (!w)
+                if (!hadComment)
                 {
-                    fennoVan.AddIn.Commands.UndoCommand.QueueUndo(u, StringPool.GetString608(), () => CellComments.DeleteComment(v));
+                    fennoVan.AddIn.Commands.UndoCommand.QueueUndo(app, StringPool.GetString608(), () => CellComments.DeleteComment(cell));
                 }
-                FormulaNoteHelper.ShowMessage(u, StringPool.GetString609() + v.Address[false, false, XlReferenceStyle.xlA1, Type.Missing, Type.Missing] + StringPool.GetString610(), MessageBoxIcon.Asterisk);
+                FormulaNoteHelper.ShowMessage(app, StringPool.GetString609() + cell.Address[false, false, XlReferenceStyle.xlA1, Type.Missing, Type.Missing] + StringPool.GetString610(), MessageBoxIcon.Asterisk);
             }
         }
-        public static void ToggleNote(Application u)
+        public static void ToggleNote(Application app)
         {
-            var v = u.ActiveCell;
-            if (v == null || !CellComments.HasComment(v))
+            var cell = app.ActiveCell;
+            if (cell == null || !CellComments.HasComment(cell))
             {
-                FormulaNoteHelper.ShowMessage(u, StringPool.GetString611(), MessageBoxIcon.Asterisk);
+                FormulaNoteHelper.ShowMessage(app, StringPool.GetString611(), MessageBoxIcon.Asterisk);
                 return;
             }
             // Toggling is its own inverse, so the undo closure runs the same toggle again to
             // restore the state the cell had before.
-            CellComments.ToggleCommentVisibility(v);
-            fennoVan.AddIn.Commands.UndoCommand.QueueUndo(u, StringPool.GetString612(), () => CellComments.ToggleCommentVisibility(v));
+            CellComments.ToggleCommentVisibility(cell);
+            fennoVan.AddIn.Commands.UndoCommand.QueueUndo(app, StringPool.GetString612(), () => CellComments.ToggleCommentVisibility(cell));
         }
-        public static void DeleteNote(Application u)
+        public static void DeleteNote(Application app)
         {
-            Range v = u.ActiveCell;
-            if (v == null || !CellComments.HasComment(v))
+            Range cell = app.ActiveCell;
+            if (cell == null || !CellComments.HasComment(cell))
             {
-                FormulaNoteHelper.ShowMessage(u, StringPool.GetString611(), MessageBoxIcon.Asterisk);
+                FormulaNoteHelper.ShowMessage(app, StringPool.GetString611(), MessageBoxIcon.Asterisk);
                 return;
             }
             // The deletion runs only on an explicit Yes, with No as the default. No undo is queued
             // for it.
-            if (MessageBoxes.ShowMessage(new WindowHandleAdapter(u), StringPool.GetString613() + v.Address[false, false, XlReferenceStyle.xlA1, Type.Missing, Type.Missing] + StringPool.GetString211(), StringPool.GetString605(), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
+            if (MessageBoxes.ShowMessage(new WindowHandleAdapter(app), StringPool.GetString613() + cell.Address[false, false, XlReferenceStyle.xlA1, Type.Missing, Type.Missing] + StringPool.GetString211(), StringPool.GetString605(), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
             {
-                CellComments.DeleteComment(v);
+                CellComments.DeleteComment(cell);
             }
         }
-        public static void SplitSelectionToSheet(Application u)
+        public static void SplitSelectionToSheet(Application app)
         {
             // The command needs both a worksheet and a Range selection. A chart sheet, or a shape
             // selected instead of cells, ends here.
-            if (!(u.ActiveSheet is Worksheet v) || !(u.Selection is Range w))
+            if (!(app.ActiveSheet is Worksheet sheet) || !(app.Selection is Range selection))
             {
-                FormulaNoteHelper.ShowMessage(u, StringPool.GetString614(), MessageBoxIcon.Asterisk);
+                FormulaNoteHelper.ShowMessage(app, StringPool.GetString614(), MessageBoxIcon.Asterisk);
                 return;
             }
             // The sheet must contain at least one shape returned by GetToggleShapes before
             // anything is read from the selection.
-            if (SheetHelpers.GetToggleShapes(v).Count == 0)
+            if (SheetHelpers.GetToggleShapes(sheet).Count == 0)
             {
-                FormulaNoteHelper.ShowMessage(u, StringPool.GetString615(), MessageBoxIcon.Asterisk);
+                FormulaNoteHelper.ShowMessage(app, StringPool.GetString615(), MessageBoxIcon.Asterisk);
                 return;
             }
-            var x = SheetHelper.ReadColumns(w);
+            var columns = SheetHelper.ReadColumns(selection);
             // The confirmation shows the entry count and at most six titles. For example, with 9
             // entries it lists the first 6 titles and appends the extra text used when the count
             // is above 6. Button1 makes Yes the default.
-            if (MessageBoxes.ShowMessage(new WindowHandleAdapter(u), string.Format(StringPool.GetString616(), x.Count, string.Join(StringPool.GetString313(), x.Take(6).Select(item => item.Caption()))) + (x.Count > 6 ? StringPool.GetString328() : StringPool.GetString18()) + StringPool.GetString617(), StringPool.GetString618(), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) != DialogResult.Yes)
+            if (MessageBoxes.ShowMessage(new WindowHandleAdapter(app), string.Format(StringPool.GetString616(), columns.Count, string.Join(StringPool.GetString313(), columns.Take(6).Select(item => item.Caption()))) + (columns.Count > 6 ? StringPool.GetString328() : StringPool.GetString18()) + StringPool.GetString617(), StringPool.GetString618(), MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) != DialogResult.Yes)
             {
                 return;
             }
-            var y = PromptSheetName(u, (Workbook)v.Parent);
+            var sheetName = PromptSheetName(app, (Workbook)sheet.Parent);
             // A null name means the prompt was cancelled, so no sheet is created.
-            if (y == null)
+            if (sheetName == null)
             {
                 return;
             }
-            var z = SheetHelper.CreateSheet(u, v, x, y);
+            var summary = SheetHelper.CreateSheet(app, sheet, columns, sheetName);
             // The undo closure finds the new sheet again by name in the source sheet's workbook
             // and then reactivates the source sheet.
-            fennoVan.AddIn.Commands.UndoCommand.QueueUndo(u, StringPool.GetString619() + z.Name() + StringPool.GetString447(), () =>
+            fennoVan.AddIn.Commands.UndoCommand.QueueUndo(app, StringPool.GetString619() + summary.Name() + StringPool.GetString447(), () =>
             {
-                Workbook book = (Workbook)v.Parent;
-                bool alerts = u.DisplayAlerts;
+                Workbook book = (Workbook)sheet.Parent;
+                bool alerts = app.DisplayAlerts;
                 // Alerts are switched off so the delete runs without Excel's confirmation prompt.
                 // The finally block restores the user's previous setting even if the delete
                 // throws.
-                u.DisplayAlerts = false;
+                app.DisplayAlerts = false;
                 try
                 {
-                    ((Worksheet)book.Worksheets[z.Name()]).Delete();
-                    v.Activate();
+                    ((Worksheet)book.Worksheets[summary.Name()]).Delete();
+                    sheet.Activate();
                 }
                 finally
                 {
-                    u.DisplayAlerts = alerts;
+                    app.DisplayAlerts = alerts;
                 }
             });
             // The captions without a value are appended only when there is at least one.
-            FormulaNoteHelper.ShowMessage(u, string.Format(StringPool.GetString620(), z.Name(), z.EntryCount(), z.NonZeroCount()) + (z.CaptionsWithoutValue().Count > 0 ? StringPool.GetString621() + string.Join(StringPool.GetString313(), z.CaptionsWithoutValue()) : StringPool.GetString18()), MessageBoxIcon.Asterisk);
+            FormulaNoteHelper.ShowMessage(app, string.Format(StringPool.GetString620(), summary.Name(), summary.EntryCount(), summary.NonZeroCount()) + (summary.CaptionsWithoutValue().Count > 0 ? StringPool.GetString621() + string.Join(StringPool.GetString313(), summary.CaptionsWithoutValue()) : StringPool.GetString18()), MessageBoxIcon.Asterisk);
         }
-        private static string PromptSheetName(Application u, Workbook v)
+        private static string PromptSheetName(Application app, Workbook workbook)
         {
-            var w = StringPool.GetString88();
-            int x = 2;
+            var suggestion = StringPool.GetString88();
+            int number = 2;
             // Tries the default name first, then the numbered name with 2, 3 and so on until no
             // sheet has it. For example, if the default and the name ending in 2 both exist, the
             // suggestion is the name ending in 3.
-            while (SheetHelper.HasSheet(v, w))
+            while (SheetHelper.HasSheet(workbook, suggestion))
             {
-                w = StringPool.GetString622() + x;
-                x++;
+                suggestion = StringPool.GetString622() + number;
+                number++;
             }
             // The validator returns null to accept a name, otherwise an error text. It rejects an
             // empty name, any name containing ":" or a character invalid in file names, and any
             // name already used in the workbook.
-            return MessageBoxes.PromptText(new WindowHandleAdapter(u), StringPool.GetString88(), StringPool.GetString89(), w, name => name.Length == 0 ? StringPool.GetString625() : !name.Contains(":") && name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0 ? SheetHelper.HasSheet(v, name) ? StringPool.GetString677() : null : StringPool.GetString679());
+            return MessageBoxes.PromptText(new WindowHandleAdapter(app), StringPool.GetString88(), StringPool.GetString89(), suggestion, name => name.Length == 0 ? StringPool.GetString625() : !name.Contains(":") && name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0 ? SheetHelper.HasSheet(workbook, name) ? StringPool.GetString677() : null : StringPool.GetString679());
         }
     }
 }

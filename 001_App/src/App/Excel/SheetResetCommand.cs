@@ -18,27 +18,27 @@ namespace App.Excel
     {
         private const string WorkspaceTitle = "ptoPRO+ — рабочее пространство";
 
-        public static void ResetSheet(Microsoft.Office.Interop.Excel.Application u)
+        public static void ResetSheet(Microsoft.Office.Interop.Excel.Application app)
         {
             // Only a worksheet can be reset. Any other kind of active sheet stops here with a
             // message.
-            if (!(u.ActiveSheet is Worksheet v))
+            if (!(app.ActiveSheet is Worksheet sheet))
             {
-                FormulaNoteHelper.ShowMessage(u, StringPool.GetString627(), MessageBoxIcon.Asterisk);
+                FormulaNoteHelper.ShowMessage(app, StringPool.GetString627(), MessageBoxIcon.Asterisk);
                 return;
             }
-            List<string> warnings = SheetMerger.CollectResetWarnings(u, v);
+            List<string> warnings = SheetMerger.CollectResetWarnings(app, sheet);
             // With no warnings the sheet is cleared without asking. Otherwise Button2 makes No the
             // default, and any answer other than Yes cancels.
-            if (warnings.Count > 0 && MessageBoxes.ShowMessage(new WindowHandleAdapter(u), StringPool.GetString628() + v.Name + StringPool.GetString629() + string.Join(StringPool.GetString336(), warnings) + StringPool.GetString630(), StringPool.GetString631(), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2) != DialogResult.Yes)
+            if (warnings.Count > 0 && MessageBoxes.ShowMessage(new WindowHandleAdapter(app), StringPool.GetString628() + sheet.Name + StringPool.GetString629() + string.Join(StringPool.GetString336(), warnings) + StringPool.GetString630(), StringPool.GetString631(), MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button2) != DialogResult.Yes)
             {
                 return;
             }
             // No undo is queued for this reset.
-            SheetMerger.ClearSheet(u, v);
-            ThemeManager.RefreshTheme(u, v);
+            SheetMerger.ClearSheet(app, sheet);
+            ThemeManager.RefreshTheme(app, sheet);
             PanelController.RefreshIfVisible();
-            FormulaNoteHelper.ShowMessage(u, StringPool.GetString632() + v.Name + StringPool.GetString633(), MessageBoxIcon.Asterisk);
+            FormulaNoteHelper.ShowMessage(app, StringPool.GetString632() + sheet.Name + StringPool.GetString633(), MessageBoxIcon.Asterisk);
         }
     }
 }
