@@ -52,7 +52,7 @@ namespace Views {
         /// and rounding; for example, 900 at scale 1.5 gives 600.
         /// </summary>
         internal static int UnscaleValue(int value) {
-            return (int)Math.Round((double)(value / Theme.DpiScale));
+            return (int)Math.Round(value / Theme.DpiScale);
         }
 
         private SourceKind GetSource(string key) {

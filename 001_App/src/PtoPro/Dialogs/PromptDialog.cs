@@ -46,14 +46,14 @@ namespace PtoPro.Dialogs
             input.Margin = new Padding(0, 0, 0, Theme.ScaleInt(12));
             GetBodyPanel().Controls.Add(input);
             // Growing the multiline input resizes the whole dialog to fit.
-            input.SizeChanged += new EventHandler(this.OnInputSizeChanged);
+            input.SizeChanged += this.OnInputSizeChanged;
             AnimatedButton cancel = AddButton(StringPool.GetString83(), ButtonVariant.Secondary, DialogResult.Cancel, null);
             AddButton(StringPool.GetString883(), ButtonVariant.Primary, DialogResult.OK, IconKind.Confirm);
             // Making Cancel the CancelButton lets Escape close the dialog with
             // DialogResult.Cancel.
             CancelButton = cancel;
-            input.InnerTextBox().KeyDown += new KeyEventHandler(this.OnInputKeyDown);
-            Shown += new EventHandler(this.HandleShown);
+            input.InnerTextBox().KeyDown += this.OnInputKeyDown;
+            Shown += this.HandleShown;
         }
 
         public string Value

@@ -218,24 +218,24 @@ namespace PtoPro.Dialogs
         protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
         {
             // While a value is being edited, only Tab, Enter and Escape are taken by the form.
-            bool flag = preview.IsEditing();
-            if (flag)
+            bool endsEdit = preview.IsEditing();
+            if (endsEdit)
             {
-                bool flag2;
+                bool isEditKey;
                 switch (keyData)
                 {
                     case Keys.Tab:
                     case Keys.Return:
                     case Keys.Escape:
-                        flag2 = true;
+                        isEditKey = true;
                         break;
                     default:
-                        flag2 = false;
+                        isEditKey = false;
                         break;
                 }
-                flag = flag2;
+                endsEdit = isEditKey;
             }
-            if (flag)
+            if (endsEdit)
             {
                 // Escape ends the edit and discards it. Tab and Enter end it and commit it. The
                 // key is reported as handled either way.
