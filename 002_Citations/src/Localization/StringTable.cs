@@ -86,7 +86,7 @@ namespace Localization
         public static string GetString56() => nameof(GetString56);
         public static string GetString57() => nameof(GetString57);
         public static string GetString58() => nameof(GetString58);
-        // formula prefix, stripped by ExpandCell and given to Sheet.a; ParseQuantities splits pairs at '='
+        // formula prefix, stripped by ExpandCell and given to Sheet.Evaluate; ParseQuantities splits pairs at '='
         public static string GetString59() => "=";
         // sheet/address joint that ExpandReference splits at '!'
         public static string GetString60() => "!";
@@ -115,7 +115,7 @@ namespace Localization
         public static string GetString76() => "(";
         // closes that group or call
         public static string GetString77() => ")";
-        // argument separator of a rebuilt call and of the text Sheet.a evaluates
+        // argument separator of a rebuilt call and of the text given to Sheet.Evaluate
         public static string GetString78() => Citations.FormulaFormatter.ArgumentSeparator;
         // a blank or false value, and an empty sum, in an expanded formula
         public static string GetString79() => "0";
