@@ -91,7 +91,7 @@ namespace Citations
         /// entry by the same author that has a reviewer, and returns that reviewer. It returns an
         /// empty string when neither is found.
         /// </summary>
-        public static string ResolveValue(IReadOnlyList<Report> members, int index)
+        public static string ResolveSection(IReadOnlyList<Report> members, int index)
         {
             var current = members[index];
             if (current.GetSection().Trim().Length > 0)
@@ -315,7 +315,7 @@ namespace Citations
                 warnings.Add(new Annotation(ReportField.DueDate, StringTable.GetString176()));
             }
 
-            if (ResolveValue(members, index).Length == 0)
+            if (ResolveSection(members, index).Length == 0)
             {
                 warnings.Add(new Annotation(ReportField.Section, StringTable.GetString177()));
             }
@@ -365,7 +365,7 @@ namespace Citations
             values[StringTable.GetString190()] = FormatLongDate(GetEffectiveDate(members, index));
             values[StringTable.GetString191()] = FormatLongDate(member.GetEndDate());
             values[StringTable.GetString192()] = member.GetAddress();
-            values[StringTable.GetString193()] = ResolveValue(members, index);
+            values[StringTable.GetString193()] = ResolveSection(members, index);
             values[StringTable.GetString194()] = member.GetRemarks();
             values[StringTable.GetString195()] = BuildNumberedList(member.GetTitle().Trim(), member.GetItems().Count);
 
