@@ -90,7 +90,7 @@ namespace Citations {
         /// Missing cells read as the same default string that other unset values use, so callers
         /// cannot tell an absent cell from a blank one.
         /// </summary>
-        public string GetCell(string name) { return Cells.TryGetValue(name, out var v) ? v : StringTable.GetString6(); }
+        public string GetCell(string name) { return Cells.TryGetValue(name, out var value) ? value : StringTable.GetString6(); }
         public void SetCell(string name, string value) { Cells[name] = value ?? StringTable.GetString6(); }
         public static string BuildKey(string prefix, int suffix) { return prefix + StringTable.GetString61() + suffix.ToString(CultureInfo.InvariantCulture); }
         /// <summary>
@@ -196,14 +196,14 @@ namespace Citations {
         /// suffix, a numbered key resolves its base and appends the row index, and then approvers
         /// win over recipients. Unknown keys come back unchanged.
         /// </summary>
-        public static string ResolveReference(string k) {
-            if (IsHeightKey(k)) return ResolveReference(k.Substring(0, k.Length - 1)) + StringTable.GetString117();
-            if (GetRowIndex(k) > 0) return ResolveReference(GetBaseKey(k)) + StringTable.GetString118() + GetRowIndex(k).ToString();
-            Approver approver = Approvers.FirstOrDefault(item => item.Name == k);
+        public static string ResolveReference(string key) {
+            if (IsHeightKey(key)) return ResolveReference(key.Substring(0, key.Length - 1)) + StringTable.GetString117();
+            if (GetRowIndex(key) > 0) return ResolveReference(GetBaseKey(key)) + StringTable.GetString118() + GetRowIndex(key).ToString();
+            Approver approver = Approvers.FirstOrDefault(item => item.Name == key);
             if (approver != null) return approver.Position;
-            Recipient recipient = Recipients.FirstOrDefault(item => item.PrimaryPath == k || item.SecondaryPath == k);
-            if (recipient != null) return recipient.Label + (k == recipient.SecondaryPath ? StringTable.GetString119() : StringTable.GetString6());
-            return k;
+            Recipient recipient = Recipients.FirstOrDefault(item => item.PrimaryPath == key || item.SecondaryPath == key);
+            if (recipient != null) return recipient.Label + (key == recipient.SecondaryPath ? StringTable.GetString119() : StringTable.GetString6());
+            return key;
         }
     }
     /// <summary>

@@ -111,12 +111,12 @@ namespace Citations
         /// </summary>
         public static IReadOnlyList<EstimateRow> SortRows(
             IEnumerable<EstimateRow> rows,
-            Func<EstimateRow, int?> condition)
+            Func<EstimateRow, int?> groupOf)
         {
             return rows.Select((EstimateRow row, int index) => new
             {
                 Row = row,
-                Group = condition(row).GetValueOrDefault(int.MaxValue),
+                Group = groupOf(row).GetValueOrDefault(int.MaxValue),
                 Index = index
             }).OrderBy(x => x.Group)
               .ThenBy(x => x.Index)
