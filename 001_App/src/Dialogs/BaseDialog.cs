@@ -66,7 +66,7 @@ namespace Dialogs {
             this.GetScrollPanel().Width = this.GetContentWidth();
         }
 
-        protected static InputField AddSection(SectionPanel section, string caption, string text, string placeholder = "", bool multiline = true) {
+        protected static InputField AddField(SectionPanel section, string caption, string text, string placeholder = "", bool multiline = true) {
             section.AddControl(new StyledLabel(caption, false) {
                 Margin = new Padding(0, Theme.ScaleInt(4), 0, Theme.ScaleInt(4))
             });

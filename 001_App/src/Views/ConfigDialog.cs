@@ -36,7 +36,7 @@ namespace Views {
             foreach (var (title, keys) in groups) {
                 SectionPanel section = new SectionPanel(title, IconKind.List);
                 foreach (string key in keys) {
-                    this.fields[key] = AddSection(section, Worksheet.ResolveReference(key), data.GetCell(key));
+                    this.fields[key] = AddField(section, Worksheet.ResolveReference(key), data.GetCell(key));
                     if (Worksheet.ResolveLabel(key).Length > 0) {
                         section.AddControl(CreateHintLabel(Worksheet.ResolveLabel(key)));
                     }
