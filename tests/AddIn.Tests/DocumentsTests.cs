@@ -168,7 +168,7 @@ public class DocumentsTests : IDisposable
         Assert.Contains(problems, p => p.EndsWith(Missing("gone.pdf")));
         Assert.Contains(problems, p => p.EndsWith(Missing("outside.pdf")));
         Assert.DoesNotContain(problems, p => p.EndsWith(Missing("here.pdf")));
-        Assert.Contains(Missing("gone.pdf"), FileLookup.Load(app).GetSections().Single().GetNames());
+        Assert.Contains(Missing("gone.pdf"), FileLookup.Load(app).GetSections().Single().GetIssues());
     }
 
     [Fact]

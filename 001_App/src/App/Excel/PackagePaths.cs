@@ -55,21 +55,21 @@ namespace App.Excel {
         }
     }
 
-    internal sealed class ReadOnlyStringList {
-        private readonly System.Collections.Generic.IReadOnlyList<string> names;
+    internal sealed class DocumentSection {
+        private readonly System.Collections.Generic.IReadOnlyList<string> issues;
         private readonly DocumentEntry entry;
 
-        public ReadOnlyStringList(DocumentEntry entry, System.Collections.Generic.IReadOnlyList<string> names) {
+        public DocumentSection(DocumentEntry entry, System.Collections.Generic.IReadOnlyList<string> issues) {
             this.entry = entry;
-            this.names = names;
+            this.issues = issues;
         }
 
         public DocumentEntry GetEntry() {
             return this.entry;
         }
 
-        public System.Collections.Generic.IReadOnlyList<string> GetNames() {
-            return this.names;
+        public System.Collections.Generic.IReadOnlyList<string> GetIssues() {
+            return this.issues;
         }
     }
 

@@ -69,7 +69,7 @@ namespace App.Widgets
         private readonly ToneBadge _selectionSummaryBadge;
         /// <summary>
         /// Rows of _entryList in display order: a string row is a group header and a
-        /// ReadOnlyStringList row is an entry, so list indices read from the list box index
+        /// DocumentSection row is an entry, so list indices read from the list box index
         /// directly into this list.
         /// </summary>
         private List<object> _entryRows;
@@ -89,7 +89,7 @@ namespace App.Widgets
         /// Full entry list, including entries not present as rows; OnEntryMoved searches it when
         /// the drop position has no following entry in its group.
         /// </summary>
-        private IReadOnlyList<ReadOnlyStringList> _entries;
+        private IReadOnlyList<DocumentSection> _entries;
         /// <summary>
         /// Starts true and is changed only by the export toggle; it is passed as the last argument
         /// of ExportRequested.
@@ -178,7 +178,7 @@ namespace App.Widgets
             _collapsedGroups = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             _exportModeTabs = new SegmentedTabBar { Height = Theme.ScaleInt(32) };
             _exportNoticeBadge = new ToneBadge(Tone.Neutral) { Visible = false };
-            _entries = Array.Empty<ReadOnlyStringList>();
+            _entries = Array.Empty<DocumentSection>();
             _exportOption = true;
             _statusText = StringPool.GetString18();
             _toggles = new Dictionary<string, LabeledToggle>();
@@ -483,20 +483,20 @@ namespace App.Widgets
         /// Returns null for an out-of-range index or a group header row, so callers can pass any
         /// selected index and filter out nulls.
         /// </summary>
-        private ReadOnlyStringList GetListEntry(int index)
+        private DocumentSection GetListEntry(int index)
         {
             if (index < 0 || index >= _entryRows.Count)
             {
                 return null;
             }
-            return _entryRows[index] as ReadOnlyStringList;
+            return _entryRows[index] as DocumentSection;
         }
 
         private void UpdateSelectionSummary()
         {
             // Keeps at most the first three selected entries that have at least one name; header
             // rows and entries without names are skipped.
-            List<ReadOnlyStringList> selected = _entryList.SelectedIndices.Cast<int>().Select(GetListEntry).Where(entry => entry != null && entry.GetNames().Count > 0).Take(3).ToList();
+            List<DocumentSection> selected = _entryList.SelectedIndices.Cast<int>().Select(GetListEntry).Where(entry => entry != null && entry.GetIssues().Count > 0).Take(3).ToList();
             // The badge is made as wide as the list but never narrower than 200 scaled pixels.
             _selectionSummaryBadge.SetPreferredWidth(Math.Max(Theme.ScaleInt(200), _entryList.Width));
             // With nothing selected, the text is the empty join followed by the pooled empty
@@ -512,7 +512,7 @@ namespace App.Widgets
         private void OnEntryMoved(int fromIndex, int toIndex)
         {
             List<object> rows = _entryRows.ToList();
-            if (fromIndex < 0 || fromIndex >= rows.Count || !(rows[fromIndex] is ReadOnlyStringList moved))
+            if (fromIndex < 0 || fromIndex >= rows.Count || !(rows[fromIndex] is DocumentSection moved))
             {
                 return;
             }
@@ -535,7 +535,7 @@ namespace App.Widgets
             // moved entry now precedes; in the example above that is e2.
             for (int i = start; i > 0 && i < rows.Count && !(rows[i] is string); i++)
             {
-                if (rows[i] is ReadOnlyStringList next)
+                if (rows[i] is DocumentSection next)
                 {
                     beforeId = next.GetEntry().GetId();
                     found = true;
@@ -548,7 +548,7 @@ namespace App.Widgets
             {
                 // The full entry list, minus the moved entry, is searched for the last entry whose
                 // trimmed name matches the group case-insensitively.
-                List<ReadOnlyStringList> others = _entries.Where(entry => entry.GetEntry().GetId() != moved.GetEntry().GetId()).ToList();
+                List<DocumentSection> others = _entries.Where(entry => entry.GetEntry().GetId() != moved.GetEntry().GetId()).ToList();
                 int lastInGroup = others.FindLastIndex(entry => string.Equals(entry.GetEntry().GetName().Trim(), group, StringComparison.OrdinalIgnoreCase));
                 if (lastInGroup >= 0)
                 {
@@ -605,9 +605,9 @@ namespace App.Widgets
         /// Pooled text surrounds the entry key, followed by each name prefixed with a pooled marker
         /// and joined by the same separator the summary badge uses.
         /// </summary>
-        private static string DescribeEntry(ReadOnlyStringList entry)
+        private static string DescribeEntry(DocumentSection entry)
         {
-            return StringPool.GetString304() + entry.GetEntry().GetKey() + StringPool.GetString625() + string.Join(StringPool.GetString218(), entry.GetNames().Select(name => StringPool.GetString822() + name));
+            return StringPool.GetString304() + entry.GetEntry().GetKey() + StringPool.GetString625() + string.Join(StringPool.GetString218(), entry.GetIssues().Select(name => StringPool.GetString822() + name));
         }
 
         private void OnTabChanged(int index)
@@ -705,7 +705,7 @@ namespace App.Widgets
         {
             // GetListEntry returns null for no selection (-1) and for a header row, so
             // double-clicking a header opens nothing.
-            ReadOnlyStringList entry = GetListEntry(_entryList.SelectedIndex);
+            DocumentSection entry = GetListEntry(_entryList.SelectedIndex);
             if (entry != null)
             {
                 EntryOpened?.Invoke(entry.GetEntry().GetId());
