@@ -42,7 +42,7 @@ namespace App.Widgets
             return Math.Max(0, _quickModeTabs.SelectedIndex);
         }
 
-        internal void ShowReport(ErrorReport report)
+        internal void ShowReport(SheetReport report)
         {
             _statusText = report.Message;
             _quickHeader.UpdateSubtitle(_statusText);
