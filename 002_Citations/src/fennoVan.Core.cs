@@ -412,7 +412,7 @@ namespace Citations
         /// ends included. For example, 5..10 and 10..12 give true, while 5..9 and 10..12 give
         /// false.
         /// </summary>
-        public static bool InRange(int rangeMin, int rangeMax, int start, int end)
+        public static bool Overlaps(int rangeMin, int rangeMax, int start, int end)
         {
             return rangeMin <= end && !(rangeMax < start);
         }
@@ -678,7 +678,7 @@ namespace Citations
             return ranges[0].Label();
         }
 
-        public static IReadOnlyList<string> ExcludeNames(IEnumerable<string> existing, IEnumerable<string> wanted)
+        public static IReadOnlyList<string> TakenNames(IEnumerable<string> existing, IEnumerable<string> wanted)
         {
             // Returns the existing numbers whose key also appears in wanted, keeping existing
             // order and duplicates. Keys are compared after TrimNumberSign and ignoring case.

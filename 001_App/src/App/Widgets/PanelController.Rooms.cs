@@ -64,7 +64,7 @@ namespace App.Widgets
             }
 
             var titles = group.NewTitles(count, name);
-            var taken = Numbering.ExcludeNames(rooms.Select(room => room.GetTitle()), titles);
+            var taken = Numbering.TakenNames(rooms.Select(room => room.GetTitle()), titles);
 
             if (taken.Count > 0)
             {
@@ -144,7 +144,7 @@ namespace App.Widgets
             }
 
             var titles = group.NewTitles(chosen.Count, name);
-            var taken = Numbering.ExcludeNames(group.GetRooms().Except(chosen).Select(room => room.GetTitle()), titles);
+            var taken = Numbering.TakenNames(group.GetRooms().Except(chosen).Select(room => room.GetTitle()), titles);
 
             if (taken.Count > 0)
             {

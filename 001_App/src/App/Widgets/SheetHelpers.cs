@@ -335,7 +335,7 @@ namespace App.Widgets
                 return;
             foreach (Excel.Range area in marked.Areas)
             {
-                if (Citations.SheetNames.InRange(area.Row, area.Row + area.Rows.Count - 1, first, last))
+                if (Citations.SheetNames.Overlaps(area.Row, area.Row + area.Rows.Count - 1, first, last))
                 {
                     UnmarkRooms(ws);
                     return;
