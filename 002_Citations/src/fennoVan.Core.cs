@@ -719,7 +719,7 @@ namespace Citations
             {
                 if (c != ' ')
                 {
-                    return string.Format(StringTable.GetString215(), (object)c);
+                    return string.Format(StringTable.GetString215(), c);
                 }
                 return StringTable.GetString216();
             }));
@@ -743,10 +743,10 @@ namespace Citations
                 MatchCollection otherCollection = Numbering.TokenPattern.Matches(y ?? (StringTable.GetString6()));
                 // Comparing digit-token counts first means that if "10" yields one digit token and
                 // "1.2" yields two, "10" sorts before "1.2".
-                int num = CountDigitParts(matchCollection).CompareTo(CountDigitParts(otherCollection));
-                if (num != 0)
+                int byCount = CountDigitParts(matchCollection).CompareTo(CountDigitParts(otherCollection));
+                if (byCount != 0)
                 {
-                    return num;
+                    return byCount;
                 }
                 for (int i = 0; i < Math.Min(matchCollection.Count, otherCollection.Count); i++)
                 {
