@@ -20,10 +20,10 @@ namespace App.Dialogs {
     /// </summary>
     internal sealed class ScrollPanel : Panel, IWheelScrollable {
         /// <summary>
-        /// BD sets the gap between the thumb and the right edge, and MG sets the track inset at top
-        /// and bottom; both are scaled where they are used.
+        /// ThumbGap sets the gap between the thumb and the right edge, and TrackInset sets the track
+        /// inset at top and bottom; both are scaled where they are used.
         /// </summary>
-        private const int BD = 3, MG = 4;
+        private const int ThumbGap = 3, TrackInset = 4;
         private readonly AnimatedValue hover;
         /// <summary>
         /// Stops OnLayout from re-entering while ArrangeStack moves the children.
@@ -75,8 +75,7 @@ namespace App.Dialogs {
         private void ScrollTo(int target) {
             // OnLayout places the children from scrollOffset, so the relayout is what actually
             // moves them.
-            Action applyFunc = () => { scrollOffset = target; PerformLayout(); };
-            WindowNative.RunWithRedrawSuspended(this, applyFunc);
+            WindowNative.RunWithRedrawSuspended(this, () => { scrollOffset = target; PerformLayout(); });
         }
 
         protected override void OnMouseWheel(MouseEventArgs e) { base.OnMouseWheel(e); ScrollBy(e.Delta); }
@@ -84,21 +83,21 @@ namespace App.Dialogs {
         // Thumb rectangle in control coords
         private Rectangle ThumbBounds() {
             if (contentHeight <= Height) return Rectangle.Empty;
-            int track = Height - Theme.ScaleInt(MG * 2);
+            int track = Height - Theme.ScaleInt(TrackInset * 2);
             // Thumb length follows the visible fraction, with a minimum of 30. At Height 400,
             // contentHeight 1000 and scale 1: track 392, thumb 156, MaxScroll 600; offset 300 puts
             // the top at 4 + 236 * 300 / 600 = 122.
             int thumb = Math.Max(Theme.ScaleInt(30), track * Height / contentHeight);
-            int top = Theme.ScaleInt(MG) + (int)((long)(track - thumb) * scrollOffset / Math.Max(1, MaxScroll()));
-            int w = Theme.ScaleInt(4) + (int)(Theme.ScaleInt(3) * hover.CurrentValue);
-            return new Rectangle(Width - Theme.ScaleInt(BD) - w, top, w, thumb);
+            int top = Theme.ScaleInt(TrackInset) + (int)((long)(track - thumb) * scrollOffset / Math.Max(1, MaxScroll()));
+            int thumbWidth = Theme.ScaleInt(4) + (int)(Theme.ScaleInt(3) * hover.CurrentValue);
+            return new Rectangle(Width - Theme.ScaleInt(ThumbGap) - thumbWidth, top, thumbWidth, thumb);
         }
 
         protected override void OnMouseMove(MouseEventArgs e) {
             base.OnMouseMove(e);
             if (dragStartY.HasValue) {
                 int start = dragStartY.GetValueOrDefault();
-                int travel = Height - Theme.ScaleInt(MG * 2) - ThumbBounds().Height;
+                int travel = Height - Theme.ScaleInt(TrackInset * 2) - ThumbBounds().Height;
                 // Cursor travel maps linearly onto the scroll range: with travel 236 and MaxScroll
                 // 600, a 59-pixel drag adds 150 to the offset held at drag start.
                 if (travel > 0) ScrollTo(Math.Max(0, Math.Min(MaxScroll(), dragStartOffset + (e.Y - start) * MaxScroll() / travel)));
