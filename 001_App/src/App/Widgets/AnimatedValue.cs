@@ -24,7 +24,7 @@ namespace App.Widgets
                 // With step 0.16 going from 0 to 0.4, the value becomes 0.16, then 0.32. The
                 // remaining 0.08 is within one step, so it lands exactly on 0.4 and the timer
                 // stops.
-                CurrentValue = (float)(Math.Abs(target - CurrentValue) <= step ? target : CurrentValue + delta);
+                CurrentValue = Math.Abs(target - CurrentValue) <= step ? target : CurrentValue + delta;
                 if (Math.Abs(CurrentValue - target) < 0.001f)
                     timer.Stop();
                 this.control.Invalidate();
