@@ -36,13 +36,13 @@ namespace App.Widgets {
             if (m.Msg is 0x201 or 0x204) {
                 // Only a list box that holds keyboard focus matters here; any other focus leaves
                 // the click untouched.
-                var open = Control.FromHandle(GetFocus()) as ListBox;
-                if (open != null) {
+                var focusedList = Control.FromHandle(GetFocus()) as ListBox;
+                if (focusedList != null) {
                     var hit = Control.FromChildHandle(m.HWnd);
                     // Clicks on the list box itself, or on windows with no matching control, are
                     // skipped; otherwise the nearest ScrollPanel ancestor takes focus.
-                    if (hit != null && hit != open) {
-                        for (Control c = open.Parent; c != null; c = c.Parent)
+                    if (hit != null && hit != focusedList) {
+                        for (Control c = focusedList.Parent; c != null; c = c.Parent)
                             if (c is ScrollPanel sp) { sp.Focus(); break; }
                     }
                 }
@@ -165,9 +165,9 @@ namespace App.Widgets {
             // right by 16 + 8 pixels.
             int tx = (int)card.X + Theme.ScaleInt(12), ty = (int)card.Y + Theme.ScaleInt(9);
             if (headerIcon.HasValue) {
-                int ii = Theme.ScaleInt(16);
-                gfx.DrawImage(IconRenderer.RenderColoredIcon(headerIcon.Value, ii, Theme.BrandGreen, Theme.NeutralPale), tx, ty + Theme.ScaleInt(1), ii, ii);
-                tx += ii + Theme.ScaleInt(8);
+                int iconSize = Theme.ScaleInt(16);
+                gfx.DrawImage(IconRenderer.RenderColoredIcon(headerIcon.Value, iconSize, Theme.BrandGreen, Theme.NeutralPale), tx, ty + Theme.ScaleInt(1), iconSize, iconSize);
+                tx += iconSize + Theme.ScaleInt(8);
             }
             var titleFont = Theme.GetEmphasisFont(9.5f);
             Theme.DrawTextAtPoint(gfx, header, titleFont, new Point(tx, ty), Theme.InkDark,
@@ -208,7 +208,7 @@ namespace App.Widgets {
         /// <summary>
         /// Takes effect on the next AutoSizeToText call, not immediately.
         /// </summary>
-        public void SetPreferredWidth(int i) { preferredWidth = i; }
+        public void SetPreferredWidth(int width) { preferredWidth = width; }
 
         public void Configure(string text, Tone type) {
             tone = type;
@@ -259,9 +259,9 @@ namespace App.Widgets {
             }
             // The accent bar runs along the left edge, 3 pixels wide and inset 6 pixels at top and
             // bottom.
-            using (var fb = new SolidBrush(accent)) gfx.FillRectangle(fb, 0, Theme.ScaleInt(6), Theme.ScaleInt(3), Height - Theme.ScaleInt(12));
-            int ii = Theme.ScaleInt(14);
-            gfx.DrawImage(IconRenderer.RenderColoredIcon(icon, ii, accent, fill), Theme.ScaleInt(11), Theme.ScaleInt(8), ii, ii);
+            using (var accentBrush = new SolidBrush(accent)) gfx.FillRectangle(accentBrush, 0, Theme.ScaleInt(6), Theme.ScaleInt(3), Height - Theme.ScaleInt(12));
+            int iconSize = Theme.ScaleInt(14);
+            gfx.DrawImage(IconRenderer.RenderColoredIcon(icon, iconSize, accent, fill), Theme.ScaleInt(11), Theme.ScaleInt(8), iconSize, iconSize);
             Theme.DrawText(gfx, Text, Font,
                 new Rectangle(Theme.ScaleInt(32), Theme.ScaleInt(7), Width - Theme.ScaleInt(40), Height - Theme.ScaleInt(10)),
                 fg, TextFormatFlags.NoPrefix | TextFormatFlags.WordBreak);
