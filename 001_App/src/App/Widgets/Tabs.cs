@@ -202,17 +202,17 @@ internal sealed class SegmentedTabBar : Control
             var tabColor = isSelected ? Theme.BrandGreenDark : Theme.InkMid;
             var (label, icon) = _tabs[index];
             var textSize = Theme.MeasureTextWithGraphics(g, label, Font);
-            var icons = Theme.ScaleInt(14);
-            var drawicons = icon.HasValue && useIcons;
+            var iconSize = Theme.ScaleInt(14);
+            var drawIcon = icon.HasValue && useIcons;
             // Icon and label are centered as one block, with a 5-pixel gap after the icon.
-            var contentWidth = textSize.Width + (drawicons ? icons + Theme.ScaleInt(5) : 0);
+            var contentWidth = textSize.Width + (drawIcon ? iconSize + Theme.ScaleInt(5) : 0);
             var x = (int)(bounds.X + (bounds.Width - contentWidth) / 2);
-            if (drawicons)
+            if (drawIcon)
             {
-                g.DrawImage(IconRenderer.RenderColoredIcon(icon.Value, icons, tabColor, BackColor),
-                    x, (int)(bounds.Y + (bounds.Height - icons) / 2), icons, icons
+                g.DrawImage(IconRenderer.RenderColoredIcon(icon.Value, iconSize, tabColor, BackColor),
+                    x, (int)(bounds.Y + (bounds.Height - iconSize) / 2), iconSize, iconSize
                 );
-                x += icons + Theme.ScaleInt(5);
+                x += iconSize + Theme.ScaleInt(5);
             }
             Theme.DrawText(g, label, Font, new Rectangle(x, (int)bounds.Y, textSize.Width + Theme.ScaleInt(2), (int)bounds.Height), tabColor,
                 TextFormatFlags.NoPrefix | TextFormatFlags.SingleLine | TextFormatFlags.VerticalCenter
