@@ -203,14 +203,14 @@ internal class AnimatedButton : Control, IButtonControl
         }
         else if (_style == ButtonVariant.Primary)
         {
-            using (var path2 = Theme.CreateRoundedPath(rectangle, radius))
+            using (var path = Theme.CreateRoundedPath(rectangle, radius))
             {
                 // Primary draws no border. Its green is first blended toward the dark green by
                 // hover, then that result is blended toward the deep green by press.
                 var primaryColor = Theme.Blend(Theme.Blend(Theme.BrandGreen, Theme.BrandGreenDark, hoverEase), Theme.BrandDeepGreen, pressEase);
                 using (var primaryFill = new SolidBrush(primaryColor))
                 {
-                    g.FillPath(primaryFill, path2);
+                    g.FillPath(primaryFill, path);
                 }
             }
             textColor = Color.White;
@@ -230,17 +230,17 @@ internal class AnimatedButton : Control, IButtonControl
                     (fillColor, borderColor, textColor, hoverFill, hoverBorder) = (Theme.SurfaceWhite, Theme.NeutralMid, Theme.InkDark, Theme.NeutralLight, Theme.SurfaceMid);
                     break;
             }
-            using (var path3 = Theme.CreateRoundedPath(rectangle, radius))
+            using (var path = Theme.CreateRoundedPath(rectangle, radius))
             {
                 // The fill moves from the resting fill toward hoverFill by hover, then toward a
                 // 40% mix of hoverFill and the border color by press. The border follows hover
                 // only.
                 using (var stylizedFill = new SolidBrush(Theme.Blend(Theme.Blend(fillColor, hoverFill, hoverEase), Theme.Blend(hoverFill, borderColor, 0.4f), pressEase)))
                 {
-                    g.FillPath(stylizedFill, path3);
+                    g.FillPath(stylizedFill, path);
                     using (var stylizedBorder = new Pen(Theme.Blend(borderColor, hoverBorder, hoverEase), Theme.ScaleFloat(1.0f)))
                     {
-                        g.DrawPath(stylizedBorder, path3);
+                        g.DrawPath(stylizedBorder, path);
                     }
                 }
             }
