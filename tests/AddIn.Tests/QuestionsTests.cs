@@ -40,7 +40,7 @@ public class QuestionsTests : IDisposable
     {
         plan.Activate();
         plan.Range[cells].Select();
-        Call("RunAction", text);
+        Call("AddQuestion", text);
         ExcelAsyncUtil.RunQueuedMacros();
     }
 
@@ -103,10 +103,10 @@ public class QuestionsTests : IDisposable
         foreach (var cell in new[] { "A1", "A2", "A3" }) Ask(cell, cell);
         var picked = QuestionSheet.ReadQuestions(book).Where(q => q.Number() != 3).ToList();
 
-        Answering(DialogResult.No, () => Call("RemoveActions", picked));
+        Answering(DialogResult.No, () => Call("DeleteQuestions", picked));
         Assert.Equal(3, QuestionSheet.ReadQuestions(book).Count);
 
-        Answering(DialogResult.Yes, () => Call("RemoveActions", picked));
+        Answering(DialogResult.Yes, () => Call("DeleteQuestions", picked));
         Assert.Equal(new object[] { 1d, "Plan", "A3", "A3" }, Row(2));
         Assert.Null(Log.Cells[3, 1].Value2);
         Assert.Equal("A3", book.Names.Cast<Excel.Name>().Single().RefersToRange.Address[false, false]);

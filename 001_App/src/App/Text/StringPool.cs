@@ -163,7 +163,7 @@ internal static class StringPool
     public static string GetString285() => nameof(GetString285);
     // Separator of a question's areas, which QuestionSheet.SelectQuestion splits on
     public static string GetString286() => ";";
-    // Name of the questions sheet, which RunAction and the selection status compare with
+    // Name of the questions sheet, which AddQuestion and the selection status compare with
     public static string GetString287() => App.Widgets.QuestionSheet.SheetName;
     // Template file in the temp folder for a workbook never saved: a .docx so the shell opens it in its application
     public static string GetString297() => nameof(GetString297) + ".docx";

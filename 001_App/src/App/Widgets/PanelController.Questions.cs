@@ -11,13 +11,13 @@ namespace App.Widgets
         /// </summary>
         private static void ConnectQuestions(OptionsPanel panel)
         {
-            panel.MergeSheetRequested += () => RunForPage(PageActionsIndex, OpenQuestionSheet);
+            panel.MergeSheetRequested += () => RunForPage(PageQuestionsIndex, OpenQuestionSheet);
             // RefreshOverlays stops the timer while the panel is hidden, so a panel shown again
             // on the questions page starts it anew.
             var window = panel.ParentForm;
             window.VisibleChanged += (sender, e) =>
             {
-                if (window.Visible && _currentPage == PageActionsIndex)
+                if (window.Visible && _currentPage == PageQuestionsIndex)
                 {
                     QueueMacro(StartOverlayTimer);
                 }

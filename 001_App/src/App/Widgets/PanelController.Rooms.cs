@@ -19,21 +19,21 @@ namespace App.Widgets
     {
         private static void ConnectRooms(OptionsPanel panel)
         {
-            panel.RoomsAddRequested += (count, name) => RunForPage(PageLabelOptionsIndex, () => AddRooms(count, name));
-            panel.RoomOpened += span => RunForPage(PageLabelOptionsIndex, () => OpenRoom(span.Label));
-            panel.RoomMoved += (key, nextKey) => RunForPage(PageLabelOptionsIndex, () => MoveRoom(key, nextKey));
+            panel.RoomsAddRequested += (count, name) => RunForPage(PageRoomsIndex, () => AddRooms(count, name));
+            panel.RoomOpened += span => RunForPage(PageRoomsIndex, () => OpenRoom(span.Label));
+            panel.RoomMoved += (key, nextKey) => RunForPage(PageRoomsIndex, () => MoveRoom(key, nextKey));
             // The selection and the typed name are read here, on the panel's thread.
             panel.RoomsEditRequested += () =>
             {
                 var keys = panel.GetSelectedRooms().Select(room => room.GetEntry().Label).ToList();
                 var name = panel.GetRoomName();
-                RunForPage(PageLabelOptionsIndex, () => RenameRooms(keys, name));
+                RunForPage(PageRoomsIndex, () => RenameRooms(keys, name));
             };
-            panel.RoomsGroupRequested += rooms => RunForPage(PageLabelOptionsIndex, () => MarkRooms(rooms.Select(room => room.GetEntry().Label).ToList()));
-            panel.RoomActivated += span => RunForPage(PageLabelOptionsIndex, () => MarkRooms(new[] { span.Label }));
-            panel.GroupActionRequested += () => RunForPage(PageLabelOptionsIndex, UnmarkRooms);
-            panel.RoomsDeleteRequested += rooms => RunForPage(PageLabelOptionsIndex, () => DeleteRooms(rooms.Select(room => room.GetEntry().Label).ToList()));
-            panel.LabelOptionChanged += (label, value) => RunForPage(PageLabelOptionsIndex, () => RunLabelsOptionsAction(label, value));
+            panel.RoomsGroupRequested += rooms => RunForPage(PageRoomsIndex, () => MarkRooms(rooms.Select(room => room.GetEntry().Label).ToList()));
+            panel.RoomActivated += span => RunForPage(PageRoomsIndex, () => MarkRooms(new[] { span.Label }));
+            panel.GroupActionRequested += () => RunForPage(PageRoomsIndex, UnmarkRooms);
+            panel.RoomsDeleteRequested += rooms => RunForPage(PageRoomsIndex, () => DeleteRooms(rooms.Select(room => room.GetEntry().Label).ToList()));
+            panel.LabelOptionChanged += (label, value) => RunForPage(PageRoomsIndex, () => RunLabelsOptionsAction(label, value));
         }
 
         /// <summary>

@@ -73,10 +73,10 @@ namespace App.Widgets
                 var mode = panel.GetQuickMode();
                 RunForPage(PageMainIndex, () => CreateEntry(name, mode));
             };
-            panel.MergeAddRequested += text => RunForPage(PageActionsIndex, () => RunAction(text));
-            panel.MergeOpened += request => RunForPage(PageActionsIndex,
+            panel.MergeAddRequested += text => RunForPage(PageQuestionsIndex, () => AddQuestion(text));
+            panel.MergeOpened += request => RunForPage(PageQuestionsIndex,
                 () => QuestionSheet.SelectQuestion(GetExcelInstance(), GetExcelInstance().ActiveWorkbook, request));
-            panel.MergesDeleteRequested += requests => RunForPage(PageActionsIndex, () => RemoveActions(requests));
+            panel.MergesDeleteRequested += requests => RunForPage(PageQuestionsIndex, () => DeleteQuestions(requests));
             panel.MergeRefreshRequested += OnRefreshRequested;
             panel.DocumentReloadRequested += OnRefreshRequested;
             panel.ExportRequested += (ids, mode, padding) => RunForPage(PageExportIndex, () => ActExport.Export(ids, mode, padding));

@@ -60,8 +60,8 @@ namespace App.Widgets
         private static volatile int _currentPage;
 
         private const int PageMainIndex = 0;
-        private const int PageLabelOptionsIndex = 1;
-        private const int PageActionsIndex = 2;
+        private const int PageRoomsIndex = 1;
+        private const int PageQuestionsIndex = 2;
         private const int PageExportIndex = 3;
 
         private static volatile bool _excelIsActive;
@@ -229,7 +229,7 @@ namespace App.Widgets
 
         /// <summary>
         /// On a mismatch, refreshes the panel and shows the notice in the slot of the requesting
-        /// page; the actions page and any other index use ShowMergeNotice. Returning false makes
+        /// page; the questions page and any other index use ShowMergeNotice. Returning false makes
         /// RunForPage skip the action.
         /// </summary>
         private static bool IsSameContext(string context, int page)
@@ -251,7 +251,7 @@ namespace App.Widgets
                     return;
                 }
 
-                if (page == PageLabelOptionsIndex)
+                if (page == PageRoomsIndex)
                 {
                     p.ShowRoomNotice(text, Tone.Warning);
                     return;
@@ -369,7 +369,7 @@ namespace App.Widgets
         /// The checks run in order: no range selected, empty name, then a selection on the sheet
         /// named by GetString287. Each failure shows a message and leaves the workbook unchanged.
         /// </summary>
-        private static void RunAction(string name)
+        private static void AddQuestion(string name)
         {
             var selection = GetExcelInstance().Selection as Range;
 
@@ -399,22 +399,22 @@ namespace App.Widgets
             QuestionSheet.AddQuestionRow(workbook, selection, name);
 
             // Takes the question with the highest Number as the one just added.
-            var action = QuestionSheet.ReadQuestions(workbook).OrderByDescending(p => p.Number()).FirstOrDefault();
+            var added = QuestionSheet.ReadQuestions(workbook).OrderByDescending(p => p.Number()).FirstOrDefault();
 
             UpdateTitle();
 
-            if (action != null)
+            if (added != null)
             {
-                UndoCommand.QueueUndo(GetExcelInstance(), string.Format(StringPool.GetString463(), action.Number()),
+                UndoCommand.QueueUndo(GetExcelInstance(), string.Format(StringPool.GetString463(), added.Number()),
                     () =>
                     {
                         // Looks the question up again by Number when the undo runs, because the
                         // list may have changed since; if it is gone, the undo does nothing.
-                        var lastAction = QuestionSheet.ReadQuestions(workbook).FirstOrDefault(p => p.Number() == action.Number());
+                        var current = QuestionSheet.ReadQuestions(workbook).FirstOrDefault(p => p.Number() == added.Number());
 
-                        if (lastAction != null)
+                        if (current != null)
                         {
-                            QuestionSheet.RenumberQuestions(workbook, new[] { lastAction });
+                            QuestionSheet.DeleteQuestions(workbook, new[] { current });
                         }
                     });
             }
@@ -426,26 +426,26 @@ namespace App.Widgets
             });
         }
 
-        private static void RemoveActions(IReadOnlyList<Question> actions)
+        private static void DeleteQuestions(IReadOnlyList<Question> questions)
         {
-            // The prompt lists at most ten orders and adds a suffix beyond that, so 12 actions
+            // The prompt lists at most ten numbers and adds a suffix beyond that, so 12 questions
             // show ten entries plus the suffix. Button2 is the default, so pressing Enter
             // declines, and only Yes goes on to renumber.
             if (MessageBoxes.ShowMessage(
                     new WindowHandleAdapter(GetExcelInstance()),
-                    string.Concat(string.Format(StringPool.GetString464(), actions.Count, string.Join(StringPool.GetString313(), actions.Take(10).Select(p => StringPool.GetString237() + p.Number().ToString())), actions.Count > 10 ? StringPool.GetString328() : StringPool.GetString18()), StringPool.GetString465()),
+                    string.Concat(string.Format(StringPool.GetString464(), questions.Count, string.Join(StringPool.GetString313(), questions.Take(10).Select(p => StringPool.GetString237() + p.Number().ToString())), questions.Count > 10 ? StringPool.GetString328() : StringPool.GetString18()), StringPool.GetString465()),
                     StringPool.GetString466(), MessageBoxButtons.YesNo,
                     MessageBoxIcon.Question, MessageBoxDefaultButton.Button2, Array.Empty<string>()) != DialogResult.Yes)
                 return;
 
-            QuestionSheet.RenumberQuestions(GetExcelInstance().ActiveWorkbook, actions);
+            QuestionSheet.DeleteQuestions(GetExcelInstance().ActiveWorkbook, questions);
 
             UpdateTitle();
 
-            RunOnPanelWindow(p => p.ShowMergeNotice(string.Format(StringPool.GetString831(), actions.Count), Tone.Neutral));
+            RunOnPanelWindow(p => p.ShowMergeNotice(string.Format(StringPool.GetString831(), questions.Count), Tone.Neutral));
         }
 
-        private static void RunLabelsOptionsAction(string labelName, string before)
+        private static void RunLabelsOptionsAction(string labelName, string value)
         {
             var worksheet = GetExcelInstance().ActiveSheet as Worksheet;
 
@@ -454,26 +454,26 @@ namespace App.Widgets
                 return;
             }
 
-            // The value read here is what the undo entry restores; before is the value written.
+            // The value read here is what the undo entry restores; value is the value written.
             var current = SheetHelpers.GetLabel(worksheet, labelName);
 
             // Leaving early when the value is unchanged means no undo entry is queued for a
             // non-change.
-            if (current == before)
+            if (current == value)
             {
                 return;
             }
 
-            SheetHelpers.SetLabel(GetExcelInstance(), worksheet, labelName, before);
+            SheetHelpers.SetLabel(GetExcelInstance(), worksheet, labelName, value);
             UndoCommand.QueueUndo(GetExcelInstance(), StringPool.GetString484() + labelName, () =>
             {
                 SheetHelpers.SetLabel(GetExcelInstance(), worksheet, labelName, current);
             });
 
-            // A null before selects the second message form, which leaves the value out.
-            var message = before == null
+            // A null value selects the second message form, which leaves the value out.
+            var message = value == null
                 ? string.Concat(StringPool.GetString237(), labelName, StringPool.GetString486())
-                : string.Concat(StringPool.GetString237(), labelName, StringPool.GetString485(), before, StringPool.GetString389());
+                : string.Concat(StringPool.GetString237(), labelName, StringPool.GetString485(), value, StringPool.GetString389());
 
             RunOnPanelWindow(p => p.ShowRoomNotice(message, Tone.Neutral));
         }
@@ -501,7 +501,7 @@ namespace App.Widgets
                     var report = SheetReader.Read(GetExcelInstance());
                     showPage = p => p.ShowReport(report);
                     break;
-                case PageLabelOptionsIndex:
+                case PageRoomsIndex:
                     var rooms = ExcelHelper.ReadRooms(GetExcelInstance());
                     showPage = p => p.ShowRooms(rooms);
                     break;
@@ -532,7 +532,7 @@ namespace App.Widgets
 
         private static void UpdateSelectionStatus()
         {
-            // The label options and export pages have no selection status; only the main and
+            // The rooms and export pages have no selection status; only the main and
             // requests pages update it.
             switch (_currentPage)
             {
@@ -543,7 +543,7 @@ namespace App.Widgets
                         : string.Format(StringPool.GetString492(), span.Label, span.Length);
                     RunOnPanelWindow(p => p.ShowQuickStatus(spanText));
                     return;
-                case PageLabelOptionsIndex:
+                case PageRoomsIndex:
                     break;
                 case PageExportIndex:
                     break;
@@ -624,7 +624,7 @@ namespace App.Widgets
         {
             // When overlays are not needed, the timer stops and existing overlays are cleared on
             // the panel thread.
-            if (!_excelIsActive || !_taskPaneIsVisible || _currentPage != PageActionsIndex)
+            if (!_excelIsActive || !_taskPaneIsVisible || _currentPage != PageQuestionsIndex)
             {
                 _overlayTimer?.Stop();
                 RunOnPanelWindow(p => _overlay.ClearOverlays());
@@ -649,7 +649,7 @@ namespace App.Widgets
             {
                 // The conditions are checked again on the panel thread, and the panel must also be
                 // the active form, because state can change between posting and running.
-                if (_excelIsActive && _currentPage == PageActionsIndex && ReferenceEquals(Form.ActiveForm, _panelPage))
+                if (_excelIsActive && _currentPage == PageQuestionsIndex && ReferenceEquals(Form.ActiveForm, _panelPage))
                 {
                     _overlay.SyncOverlays(rectangles, handle, _panelPage.Handle);
                     return;

@@ -99,7 +99,7 @@ namespace App.Widgets
         }
 
         /// <summary>Удаляет переданные вопросы с листа вместе с их скрытыми именами и перенумеровывает оставшиеся.</summary>
-        public static void RenumberQuestions(Excel.Workbook workbook, IEnumerable<Question> questions)
+        public static void DeleteQuestions(Excel.Workbook workbook, IEnumerable<Question> questions)
         {
             var ws = GetExisting(workbook);
             if (ws == null) return;
@@ -179,7 +179,7 @@ namespace App.Widgets
                 string formula = own.Formula as string ?? "";
                 if (formula.Contains("скрыл вопрос"))
                     return (null, null, true);
-                return SpaceReference(formula);
+                return ParseReferenceFormula(formula);
             }
             string name = Cell(log, row, 7);
             // Text without the prefix is no binding at all: the caller falls back to columns 2 and
@@ -209,7 +209,7 @@ namespace App.Widgets
         /// exclamation mark are skipped. If no term remains, everything is null and the question is
         /// not hidden.
         /// </summary>
-        private static (string sheet, string cell, bool hidden) SpaceReference(string formula)
+        private static (string sheet, string cell, bool hidden) ParseReferenceFormula(string formula)
         {
             string sheet = null;
             var cells = new List<string>();
@@ -220,11 +220,11 @@ namespace App.Widgets
                     part = part.Substring("ПРОСТР(".Length).TrimEnd(')');
                 int bang = part.LastIndexOf('!');
                 if (bang < 0) continue;
-                string book = part.Substring(0, bang);
-                if (book.StartsWith("'") && book.EndsWith("'") && book.Length >= 2)
-                    book = book.Substring(1, book.Length - 2); // имя листа с пробелами Excel берёт в кавычки
+                string sheetName = part.Substring(0, bang);
+                if (sheetName.StartsWith("'") && sheetName.EndsWith("'") && sheetName.Length >= 2)
+                    sheetName = sheetName.Substring(1, sheetName.Length - 2); // имя листа с пробелами Excel берёт в кавычки
                 // A doubled apostrophe inside a quoted sheet name stands for one apostrophe.
-                if (sheet == null) sheet = book.Replace("''", "'");
+                if (sheet == null) sheet = sheetName.Replace("''", "'");
                 cells.Add(part.Substring(bang + 1).Replace("\"", ""));
             }
             return cells.Count == 0 ? (null, null, false) : (sheet, string.Join(FieldsSeparator, cells), false);
