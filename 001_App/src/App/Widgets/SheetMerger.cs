@@ -138,44 +138,44 @@ namespace App.Widgets
             throw new InvalidOperationException(StringPool.GetString268());
         }
 
-        private static void RefreshWorkspaceWorkbook(Microsoft.Office.Interop.Excel.Workbook current, Microsoft.Office.Interop.Excel.Workbook embedded)
+        private static void RefreshWorkspaceWorkbook(Microsoft.Office.Interop.Excel.Workbook source, Microsoft.Office.Interop.Excel.Workbook target)
         {
             // The working copy must already hold this sheet; only the template side is created
             // when missing.
-            Microsoft.Office.Interop.Excel.Worksheet currentSheet = current.Worksheets[StringPool.GetString267()];
-            Microsoft.Office.Interop.Excel.Worksheet embeddedSheet;
-            try { embeddedSheet = embedded.Worksheets[StringPool.GetString267()]; }
+            Microsoft.Office.Interop.Excel.Worksheet sourceSheet = source.Worksheets[StringPool.GetString267()];
+            Microsoft.Office.Interop.Excel.Worksheet targetSheet;
+            try { targetSheet = target.Worksheets[StringPool.GetString267()]; }
             catch (COMException) {
                 // The new sheet goes after the last sheet, takes a copy of the working header row,
                 // and is made very hidden so it cannot be unhidden from the normal UI.
-                Microsoft.Office.Interop.Excel.Worksheet lastSheet = embedded.Worksheets[embedded.Worksheets.Count];
-                embeddedSheet = embedded.Worksheets.Add(Type.Missing, lastSheet);
-                embeddedSheet.Name = StringPool.GetString267();
-                currentSheet.Rows[1].Copy(embeddedSheet.Rows[1]);
-                embeddedSheet.Visible = XlSheetVisibility.xlSheetVeryHidden;
+                Microsoft.Office.Interop.Excel.Worksheet lastSheet = target.Worksheets[target.Worksheets.Count];
+                targetSheet = target.Worksheets.Add(Type.Missing, lastSheet);
+                targetSheet.Name = StringPool.GetString267();
+                sourceSheet.Rows[1].Copy(targetSheet.Rows[1]);
+                targetSheet.Visible = XlSheetVisibility.xlSheetVeryHidden;
             }
 
             // Keys are matched case-insensitively, so "Design" and "design" count as the same row.
-            HashSet<string> embeddedStageNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-            int embeddedLastRow = LastDataRow(embeddedSheet);
+            HashSet<string> targetStageNames = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            int targetLastRow = LastDataRow(targetSheet);
             // Row 1 is the header, so keys start at row 2; on an empty sheet LastDataRow returns 1
             // and nothing is read.
-            for (int row = 2; row <= embeddedLastRow; row++)
-                embeddedStageNames.Add(Convert.ToString(embeddedSheet.Cells[row, 1].Value2) ?? StringPool.GetString18());
+            for (int row = 2; row <= targetLastRow; row++)
+                targetStageNames.Add(Convert.ToString(targetSheet.Cells[row, 1].Value2) ?? StringPool.GetString18());
 
-            // embeddedLastRow keeps rising as rows are appended, so each copy lands on the next
+            // targetLastRow keeps rising as rows are appended, so each copy lands on the next
             // free template row: with 5 template rows, the first new key goes to row 6.
-            for (int row = 2; row <= LastDataRow(currentSheet); row++)
+            for (int row = 2; row <= LastDataRow(sourceSheet); row++)
             {
-                string stageName = Convert.ToString(currentSheet.Cells[row, 1].Value2) ?? StringPool.GetString18();
+                string stageName = Convert.ToString(sourceSheet.Cells[row, 1].Value2) ?? StringPool.GetString18();
                 // Rows with an empty key are never copied.
-                bool skip = stageName.Length == 0 || embeddedStageNames.Contains(stageName);
+                bool skip = stageName.Length == 0 || targetStageNames.Contains(stageName);
 
                 if (!skip)
                 {
-                    embeddedStageNames.Add(stageName);
-                    embeddedLastRow++;
-                    currentSheet.Rows[row].Copy(embeddedSheet.Rows[embeddedLastRow]);
+                    targetStageNames.Add(stageName);
+                    targetLastRow++;
+                    sourceSheet.Rows[row].Copy(targetSheet.Rows[targetLastRow]);
                 }
             }
         }
