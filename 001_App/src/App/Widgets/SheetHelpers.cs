@@ -251,18 +251,18 @@ namespace App.Widgets
         }
         public static int GetShapeColumn(Excel.Worksheet ws, int first, int last)
         {
-            Excel.Shape hash = FindShapeInRows(ws, first, last);
-            if (hash is null)
+            Excel.Shape marker = FindShapeInRows(ws, first, last);
+            if (marker is null)
                 return 1;
             // A missing shape and an unreadable top-left cell both give column 1.
-            return GetTopLeftCell(hash)?.Column ?? 1;
+            return GetTopLeftCell(marker)?.Column ?? 1;
         }
         private static readonly System.Text.RegularExpressions.Regex ShapeNamePattern = new System.Text.RegularExpressions.Regex(StringPool.GetString245(), System.Text.RegularExpressions.RegexOptions.Compiled);
 
-        internal static void PrefixShapeName(Excel.Shape shape, string cut)
+        internal static void PrefixShapeName(Excel.Shape shape, string key)
         {
             // Any failure to rename is ignored, and the shape keeps its current name.
-            try { shape.Name = StringPool.GetString234() + cut; }
+            try { shape.Name = StringPool.GetString234() + key; }
             catch (Exception) { }
         }
 
@@ -270,22 +270,22 @@ namespace App.Widgets
         {
             foreach (Excel.Shape shape in ws.Shapes)
             {
-                Excel.Range root = GetTopLeftCell(shape);
+                Excel.Range topLeft = GetTopLeftCell(shape);
                 // Rows first and last are inclusive. Shapes whose top-left cell cannot be read are
                 // skipped, and the first match in Shapes order wins.
-                if (root is object
-                    && root.Row >= first && root.Row <= last
+                if (topLeft is object
+                    && topLeft.Row >= first && topLeft.Row <= last
                     && GetShapeText(shape).Trim().StartsWith(StringPool.GetString237(), StringComparison.Ordinal))
                     return shape;
             }
             return null;
         }
 
-        private static void ClearNumbers(Excel.Range titleCell)
+        private static void ClearNumbers(Excel.Range rows)
         {
             try
             {
-                Excel.Range room = ExcelHelper.IntersectWithUsedRange(titleCell);
+                Excel.Range room = ExcelHelper.IntersectWithUsedRange(rows);
                 if (room is object)
                     room.SpecialCells(Excel.XlCellType.xlCellTypeConstants, Excel.XlSpecialCellsValue.xlNumbers).Value2 = 0;
             }
@@ -315,7 +315,7 @@ namespace App.Widgets
             ws.Names.Add(name, literalValue, false);
         }
 
-        private static string EscapeQuotes(string v) => v.Replace(StringPool.GetString19(), StringPool.GetString20());
+        private static string EscapeQuotes(string text) => text.Replace(StringPool.GetString19(), StringPool.GetString20());
 
         /// <summary>
         /// The whole rows first to last of this sheet as a name refers to them: 'Sheet'!$5:$9.
