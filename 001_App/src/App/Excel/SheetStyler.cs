@@ -30,149 +30,149 @@ namespace App.Excel {
         /// draws medium white left and right edges so that headers placed side by side stay
         /// visually separate.
         /// </summary>
-        public static void StyleHeader(Excel.Range u) {
-            u.Interior.Color = HeaderGreen;
-            SetFont(u, StringPool.FK(), 11d, WhiteColor);
-            u.HorizontalAlignment = XlHAlign.xlHAlignCenter;
-            u.VerticalAlignment = XlVAlign.xlVAlignCenter;
-            SetBorder(u, XlBordersIndex.xlEdgeLeft, WhiteColor, XlBorderWeight.xlMedium);
-            SetBorder(u, XlBordersIndex.xlEdgeRight, WhiteColor, XlBorderWeight.xlMedium);
+        public static void StyleHeader(Excel.Range range) {
+            range.Interior.Color = HeaderGreen;
+            SetFont(range, StringPool.FK(), 11d, WhiteColor);
+            range.HorizontalAlignment = XlHAlign.xlHAlignCenter;
+            range.VerticalAlignment = XlVAlign.xlVAlignCenter;
+            SetBorder(range, XlBordersIndex.xlEdgeLeft, WhiteColor, XlBorderWeight.xlMedium);
+            SetBorder(range, XlBordersIndex.xlEdgeRight, WhiteColor, XlBorderWeight.xlMedium);
         }
 
         // ---- Shaded header rows ---------------------------------------------------
 
-        public static void ShadeRowsByPredicate(Excel.Worksheet u, int v, int w, Func<int, bool> x) {
-            // Shades rows 2 and 3 of each column from v to w, both ends included, with one of two
-            // mint tints chosen per column by the predicate. If v is greater than w, nothing is
+        public static void ShadeRowsByPredicate(Excel.Worksheet sheet, int firstColumn, int lastColumn, Func<int, bool> useMint) {
+            // Shades rows 2 and 3 of each column from firstColumn to lastColumn, both ends included, with one of two
+            // mint tints chosen per column by the predicate. If firstColumn is greater than lastColumn, nothing is
             // shaded, but the range calls below still span the two columns.
-            for (int z = v; z <= w; z++) {
-                ((Excel.Range)u.Range[u.Cells[2, z], u.Cells[3, z]]).Interior.Color = x(z) ? MintTint : PaleMint;
+            for (int column = firstColumn; column <= lastColumn; column++) {
+                ((Excel.Range)sheet.Range[sheet.Cells[2, column], sheet.Cells[3, column]]).Interior.Color = useMint(column) ? MintTint : PaleMint;
             }
             // Row 2 holds the label line, so its text wraps, while row 3 gets the same 8.5-point
             // size in grey as a secondary line.
-            Excel.Range ak = u.Range[u.Cells[2, v], u.Cells[2, w]];
-            SetFont(ak, StringPool.Fk(), 8.5, HeaderGreen);
-            ak.WrapText = true;
-            Excel.Range y = u.Range[u.Cells[3, v], u.Cells[3, w]];
-            SetFont(y, StringPool.FL(), 8.5, GrayTextColor);
-            Excel.Range at = u.Range[u.Cells[2, v], u.Cells[3, w]];
-            at.HorizontalAlignment = XlHAlign.xlHAlignCenter;
-            at.VerticalAlignment = XlVAlign.xlVAlignCenter;
+            Excel.Range labelRow = sheet.Range[sheet.Cells[2, firstColumn], sheet.Cells[2, lastColumn]];
+            SetFont(labelRow, StringPool.Fk(), 8.5, HeaderGreen);
+            labelRow.WrapText = true;
+            Excel.Range secondRow = sheet.Range[sheet.Cells[3, firstColumn], sheet.Cells[3, lastColumn]];
+            SetFont(secondRow, StringPool.FL(), 8.5, GrayTextColor);
+            Excel.Range headerRows = sheet.Range[sheet.Cells[2, firstColumn], sheet.Cells[3, lastColumn]];
+            headerRows.HorizontalAlignment = XlHAlign.xlHAlignCenter;
+            headerRows.VerticalAlignment = XlVAlign.xlVAlignCenter;
             // Inside vertical borders are drawn only when the block spans more than one column,
             // because a single column has no inside edge to style.
-            SetBorder(at, XlBordersIndex.xlInsideVertical, WhiteColor, XlBorderWeight.xlThin, v < w);
-            SetBorder(y, XlBordersIndex.xlEdgeBottom, MidGreen, XlBorderWeight.xlMedium);
+            SetBorder(headerRows, XlBordersIndex.xlInsideVertical, WhiteColor, XlBorderWeight.xlThin, firstColumn < lastColumn);
+            SetBorder(secondRow, XlBordersIndex.xlEdgeBottom, MidGreen, XlBorderWeight.xlMedium);
         }
 
         // ---- Table body styling ---------------------------------------------------
 
-        public static void StyleTableBody(Excel.Range u, Func<Excel.Range, bool> v) {
+        public static void StyleTableBody(Excel.Range range, Func<Excel.Range, bool> keepMint) {
             // The base style is applied to the whole range first, and the per-cell loop below
             // overrides only the cells the predicate rejects. This order must be kept, or the
             // overrides would be painted over.
-            u.Interior.Color = MintTint;
-            SetFont(u, StringPool.FK(), 10d, HeaderGreen);
-            u.HorizontalAlignment = XlHAlign.xlHAlignCenter;
-            u.VerticalAlignment = XlVAlign.xlVAlignCenter;
-            SetBorder(u, XlBordersIndex.xlEdgeTop, SoftGreenBorder, XlBorderWeight.xlThin);
-            SetBorder(u, XlBordersIndex.xlEdgeBottom, SoftGreenBorder, XlBorderWeight.xlThin);
-            SetBorder(u, XlBordersIndex.xlInsideVertical, MintTint, XlBorderWeight.xlThin, u.Columns.Count > 1);
+            range.Interior.Color = MintTint;
+            SetFont(range, StringPool.FK(), 10d, HeaderGreen);
+            range.HorizontalAlignment = XlHAlign.xlHAlignCenter;
+            range.VerticalAlignment = XlVAlign.xlVAlignCenter;
+            SetBorder(range, XlBordersIndex.xlEdgeTop, SoftGreenBorder, XlBorderWeight.xlThin);
+            SetBorder(range, XlBordersIndex.xlEdgeBottom, SoftGreenBorder, XlBorderWeight.xlThin);
+            SetBorder(range, XlBordersIndex.xlInsideVertical, MintTint, XlBorderWeight.xlThin, range.Columns.Count > 1);
             // Cells for which the predicate returns false become white with dark text and a full
             // thin box on all four outer edges. Cells that pass keep the mint fill and only the
             // range-level borders.
-            foreach (Excel.Range x in u.Cells) {
-                if (!v(x)) {
-                    x.Interior.Color = WhiteColor;
-                    SetFont(x, StringPool.Fk(), 10d, DarkTextColor);
-                    foreach (XlBordersIndex aa in AllEdges) {
-                        SetBorder(x, aa, SoftGreenBorder, XlBorderWeight.xlThin);
+            foreach (Excel.Range cell in range.Cells) {
+                if (!keepMint(cell)) {
+                    cell.Interior.Color = WhiteColor;
+                    SetFont(cell, StringPool.Fk(), 10d, DarkTextColor);
+                    foreach (XlBordersIndex edge in AllEdges) {
+                        SetBorder(cell, edge, SoftGreenBorder, XlBorderWeight.xlThin);
                     }
                 }
             }
             // Number formats are set last, per column, from each column's top cell.
-            FormatColumnNumbers(u);
+            FormatColumnNumbers(range);
         }
 
-        public static void StyleColumnHighlights(Excel.Range u, Func<Excel.Range, bool> v) {
-            u.Interior.Color = WhiteColor;
-            SetFont(u, StringPool.Fk(), 9.5, DarkTextColor);
-            u.HorizontalAlignment = XlHAlign.xlHAlignCenter;
-            u.VerticalAlignment = XlVAlign.xlVAlignCenter;
-            SetBorder(u, XlBordersIndex.xlInsideHorizontal, LightGrayGreen, XlBorderWeight.xlThin, u.Rows.Count > 1);
-            SetBorder(u, XlBordersIndex.xlInsideVertical, PaleGrayGreen, XlBorderWeight.xlThin, u.Columns.Count > 1);
-            SetBorder(u, XlBordersIndex.xlEdgeBottom, BorderGray, XlBorderWeight.xlThin);
+        public static void StyleColumnHighlights(Excel.Range range, Func<Excel.Range, bool> isHighlighted) {
+            range.Interior.Color = WhiteColor;
+            SetFont(range, StringPool.Fk(), 9.5, DarkTextColor);
+            range.HorizontalAlignment = XlHAlign.xlHAlignCenter;
+            range.VerticalAlignment = XlVAlign.xlVAlignCenter;
+            SetBorder(range, XlBordersIndex.xlInsideHorizontal, LightGrayGreen, XlBorderWeight.xlThin, range.Rows.Count > 1);
+            SetBorder(range, XlBordersIndex.xlInsideVertical, PaleGrayGreen, XlBorderWeight.xlThin, range.Columns.Count > 1);
+            SetBorder(range, XlBordersIndex.xlEdgeBottom, BorderGray, XlBorderWeight.xlThin);
             // The predicate is tested once per whole column. Matching columns change only their
             // fill and font colour, so the borders drawn above stay in place.
-            foreach (Excel.Range x in u.Columns) {
-                if (v(x)) {
-                    x.Interior.Color = OffWhite;
-                    x.Font.Color = GreenFontColor;
+            foreach (Excel.Range column in range.Columns) {
+                if (isHighlighted(column)) {
+                    column.Interior.Color = OffWhite;
+                    column.Font.Color = GreenFontColor;
                 }
             }
-            FormatColumnNumbers(u);
+            FormatColumnNumbers(range);
         }
 
-        public static void ApplyEdgeBorders(Excel.Worksheet u, int v, int w, int x) {
-            // The block runs from row 2 down to row x and from column v to column w. Only its
+        public static void ApplyEdgeBorders(Excel.Worksheet sheet, int firstColumn, int lastColumn, int lastRow) {
+            // The block runs from row 2 down to lastRow and from firstColumn to lastColumn. Only its
             // outer left and right edges get the thick accent line.
-            Excel.Range ac = u.Range[u.Cells[2, v], u.Cells[x, w]];
-            SetBorder(ac, XlBordersIndex.xlEdgeLeft, ThickBorderColor, XlBorderWeight.xlThick);
-            SetBorder(ac, XlBordersIndex.xlEdgeRight, ThickBorderColor, XlBorderWeight.xlThick);
+            Excel.Range block = sheet.Range[sheet.Cells[2, firstColumn], sheet.Cells[lastRow, lastColumn]];
+            SetBorder(block, XlBordersIndex.xlEdgeLeft, ThickBorderColor, XlBorderWeight.xlThick);
+            SetBorder(block, XlBordersIndex.xlEdgeRight, ThickBorderColor, XlBorderWeight.xlThick);
         }
 
-        public static void ApplyLeftBorder(Excel.Worksheet u, int v, int w) {
-            // Draws a thick accent line down the left edge of column v, from row 2 to row w.
-            SetBorder((Excel.Range)u.Range[u.Cells[2, v], u.Cells[w, v]],
+        public static void ApplyLeftBorder(Excel.Worksheet sheet, int column, int lastRow) {
+            // Draws a thick accent line down the left edge of the column, from row 2 to lastRow.
+            SetBorder((Excel.Range)sheet.Range[sheet.Cells[2, column], sheet.Cells[lastRow, column]],
               XlBordersIndex.xlEdgeLeft, ThickBorderColor, XlBorderWeight.xlThick);
         }
 
         // ---- Low-level primitives -------------------------------------------------
 
-        public static void FormatColumnNumbers(Excel.Range u) {
-            foreach (Excel.Range z in u.Columns) {
+        public static void FormatColumnNumbers(Excel.Range range) {
+            foreach (Excel.Range column in range.Columns) {
                 // The first cell of each column decides the format for the whole column, so a
                 // column whose top cell differs from the rest is reformatted to match that top
                 // cell.
-                Excel.Range x = z.Cells[1, 1] as Excel.Range;
+                Excel.Range topCell = column.Cells[1, 1] as Excel.Range;
                 // A null or non-string format, such as the value Excel returns for mixed formats,
                 // falls back to a default text before the contains test. The result picks one of
                 // two pieces, which is inserted twice into the assembled format.
-                string w = ((x != null ? x.NumberFormat : null) as string ?? StringPool.GetString18())
+                string part = ((topCell != null ? topCell.NumberFormat : null) as string ?? StringPool.GetString18())
                            .Contains(StringPool.Fl())
                            ? StringPool.Fm()
                            : StringPool.FM();
-                z.NumberFormat = StringPool.FN() + w + StringPool.Fn() + w + StringPool.FO();
+                column.NumberFormat = StringPool.FN() + part + StringPool.Fn() + part + StringPool.FO();
             }
         }
 
         public static void SetFont(
-            Excel.Range u, string v, double w, int x)
+            Excel.Range range, string fontName, double size, int color)
         {
-            u.Font.Name = v;
-            u.Font.Size = w;
+            range.Font.Name = fontName;
+            range.Font.Size = size;
             // Bold and italic are always cleared, so any emphasis set earlier on the range is
             // lost.
-            u.Font.Bold = false;
-            u.Font.Italic = false;
-            u.Font.Color = x;
+            range.Font.Bold = false;
+            range.Font.Italic = false;
+            range.Font.Color = color;
         }
 
         public static void SetBorder(
-            Excel.Range u,
-            XlBordersIndex v,
-            int w,
-            XlBorderWeight x,
-            bool y = true)
+            Excel.Range range,
+            XlBordersIndex edge,
+            int color,
+            XlBorderWeight weight,
+            bool draw = true)
         {
             // Passing false skips the border entirely. Callers use this to avoid inside borders on
             // single-row or single-column ranges.
-            if (!y) return;
-            Excel.Border z = u.Borders[v];
+            if (!draw) return;
+            Excel.Border border = range.Borders[edge];
             // The line style is set before the weight and colour so that the edge is drawn as a
             // continuous line.
-            z.LineStyle = XlLineStyle.xlContinuous;
-            z.Weight = x;
-            z.Color = w;
+            border.LineStyle = XlLineStyle.xlContinuous;
+            border.Weight = weight;
+            border.Color = color;
         }
 
         // ---- Colour helpers -------------------------------------------------------
@@ -219,33 +219,33 @@ namespace App.Excel {
         /// Packs the colour with red in the low byte, the order Excel's Color property expects. For
         /// example, ToRgb(11, 77, 54) = 11 + 77·256 + 54·65536 = 3558667.
         /// </summary>
-        public static int ToRgb(int u, int v, int w)
-            => u + v * 0x100 + w * 0x10000;
+        public static int ToRgb(int red, int green, int blue)
+            => red + green * 0x100 + blue * 0x10000;
 
         // ---- Error suppression ---------------------------------------------------
 
-        public static void IgnoreFormulaErrors(Excel.Worksheet u, int v, IEnumerable<int> w) {
-            Excel.Range x = u.UsedRange;
+        public static void IgnoreFormulaErrors(Excel.Worksheet sheet, int referenceRow, IEnumerable<int> rows) {
+            Excel.Range usedRange = sheet.UsedRange;
             // This is the last used column: a used range starting at column 3 with 5 columns gives
             // 3 + 5 − 1 = 7, and columns 1 to 7 are then scanned.
-            int y = x.Column + x.Columns.Count - 1;
-            List<int> z = new List<int>();
-            for (int aa = 1; aa <= y; aa++) {
-                // Row v serves as the reference row. Only the columns where its cell holds a
+            int lastColumn = usedRange.Column + usedRange.Columns.Count - 1;
+            List<int> formulaColumns = new List<int>();
+            for (int column = 1; column <= lastColumn; column++) {
+                // referenceRow serves as the reference row. Only the columns where its cell holds a
                 // formula are processed. HasFormula is read as an object and checked to be a bool
                 // before it is used.
-                object ab = ((Excel.Range)u.Cells[v, aa]).HasFormula;
-                if (ab is bool && (bool)ab)
-                    z.Add(aa);
+                object hasFormula = ((Excel.Range)sheet.Cells[referenceRow, column]).HasFormula;
+                if (hasFormula is bool && (bool)hasFormula)
+                    formulaColumns.Add(column);
             }
             // For every listed row, the inconsistent-formula and omitted-cells warnings are
             // switched off in each formula column found above.
-            foreach (int ad in w) {
-                foreach (int af in z) {
+            foreach (int row in rows) {
+                foreach (int column in formulaColumns) {
                     try {
-                        Errors ag = ((Excel.Range)u.Cells[ad, af]).Errors;
-                        ag[XlErrorChecks.xlInconsistentFormula].Ignore = true;
-                        ag[XlErrorChecks.xlOmittedCells].Ignore = true;
+                        Errors errors = ((Excel.Range)sheet.Cells[row, column]).Errors;
+                        errors[XlErrorChecks.xlInconsistentFormula].Ignore = true;
+                        errors[XlErrorChecks.xlOmittedCells].Ignore = true;
                     } catch (System.Runtime.InteropServices.COMException) {
                         // The first COMException ends the whole method, so any remaining cells and
                         // rows are left unchanged.
