@@ -308,7 +308,7 @@ namespace App.Dialogs
         /// The three arguments fill the values of the first three rows in order; the last two rows
         /// use fixed strings.
         /// </summary>
-        public AboutDialog(string firstValue, string secondValue, string thirdValue)
+        public AboutDialog(string addInVersion, string excelVersion, string runtimeVersion)
             : base(StringPool.GetString796(), 400)
         {
             int width = this.Width - this.GetBodyPanel().Padding.Horizontal;
@@ -321,9 +321,9 @@ namespace App.Dialogs
             int top = header.Bottom + Theme.ScaleInt(10);
             (string, string)[] rows = new (string, string)[5]
             {
-                (StringPool.GetString797(), firstValue),
-                (StringPool.GetString798(), secondValue),
-                (StringPool.GetString799(), thirdValue),
+                (StringPool.GetString797(), addInVersion),
+                (StringPool.GetString798(), excelVersion),
+                (StringPool.GetString799(), runtimeVersion),
                 (StringPool.GetString800(), StringPool.GetString801()),
                 (StringPool.GetString802(), StringPool.GetString803())
             };
