@@ -291,9 +291,8 @@ namespace App.Dialogs
                 // The single Close button is both accept and cancel, so Enter and Escape both
                 // close the dialog with OK.
                 AnimatedButton closeButton = this.AddButton(StringPool.GetString223(), ButtonVariant.Primary, DialogResult.OK);
-                IButtonControl acceptButton = closeButton;
                 CancelButton = closeButton;
-                AcceptButton = acceptButton;
+                AcceptButton = closeButton;
             }
         }
     }
@@ -354,9 +353,8 @@ namespace App.Dialogs
             // box.
             AnimatedButton licenseButton = this.AddButton(StringPool.GetString794(), ButtonVariant.Secondary, DialogResult.None);
             licenseButton.Click += this.OnLicenseClick;
-            AnimatedButton acceptButton = closeButton;
             this.CancelButton = closeButton;
-            this.AcceptButton = acceptButton;
+            this.AcceptButton = closeButton;
         }
         /// <summary>
         /// Shows the license viewer modally over this dialog and disposes it once it closes.
