@@ -666,7 +666,7 @@ namespace App.Widgets
         /// </summary>
         private static void SyncOwnerWindow(Workbook workbook)
         {
-            var handle = _panelPage?.GetOwnerHandle() ?? IntPtr.Zero;
+            var handle = _panelPage?.GetHandleWhenOwned() ?? IntPtr.Zero;
 
             if (handle == IntPtr.Zero)
             {

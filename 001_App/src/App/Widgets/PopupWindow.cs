@@ -61,7 +61,7 @@ namespace App.Widgets
         /// <summary>
         /// Gives the handle of the owned window, or zero while the window has no owner.
         /// </summary>
-        public IntPtr GetOwnerHandle()
+        public IntPtr GetHandleWhenOwned()
         {
             return _owner == IntPtr.Zero ? IntPtr.Zero : _handle;
         }
