@@ -50,7 +50,7 @@ namespace App.Widgets
 
         internal void ShowRooms(RoomGroup group)
         {
-            // Selected rows are kept by room key, as SetMergeRequests keeps them by index.
+            // Selected rows are kept by room key, as SetQuestions keeps them by index.
             HashSet<string> selected = new HashSet<string>(GetSelectedRooms().Select(room => room.GetEntry().Label));
             _roomGroup = group;
             _rooms = group.GetRooms();

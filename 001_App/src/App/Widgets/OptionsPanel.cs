@@ -1,10 +1,10 @@
 /*
- * Builds a four-page tabbed panel (quick entry, rooms, merge requests, document entries) whose
+ * Builds a four-page tabbed panel (quick entry, rooms, questions, document entries) whose
  * pages all fill the same area below a tab strip, with ShowTab making only the selected one
  * visible. Button clicks, double-clicks, drags and key presses are turned into internal events
  * that carry only indices, ids, keys, text or selections; the panel itself never changes workbook
  * data. The host pushes data and status back through the internal setter and notice methods. The
- * cached lists _rooms, _mergeRequests and _entryRows are index-aligned with their owner-drawn list
+ * cached lists _rooms, _questions and _entryRows are index-aligned with their owner-drawn list
  * boxes, so a selected or dragged list index maps straight back to an item. Drag reorders update
  * the cached copy first and then report the moved item together with the item it now sits before.
  */
@@ -26,7 +26,7 @@ namespace App.Widgets
         private readonly SegmentedTabBar _tabs;
         private readonly ScrollPanel _quickPage;
         private readonly ScrollPanel _roomsPage;
-        private readonly ScrollPanel _mergePage;
+        private readonly ScrollPanel _questionsPage;
         private readonly SectionPanel _quickHeader;
         private readonly ToneBadge _quickStatusBadge;
         private readonly InputField _quickInput;
@@ -52,16 +52,16 @@ namespace App.Widgets
         /// null-conditional makes that comparison be against null.
         /// </summary>
         private RoomGroup _roomGroup;
-        private readonly ToneBadge _mergeStatusBadge;
-        private readonly InputField _mergeInput;
-        private readonly ToneBadge _mergeNoticeBadge;
-        private readonly SectionPanel _mergeListSection;
-        private readonly OwnerDrawListBox _mergeList;
+        private readonly ToneBadge _questionsStatusBadge;
+        private readonly InputField _questionInput;
+        private readonly ToneBadge _questionsNoticeBadge;
+        private readonly SectionPanel _questionListSection;
+        private readonly OwnerDrawListBox _questionList;
         /// <summary>
-        /// Merge requests in display order, aligned with _mergeList rows; SetMergeRequests replaces
+        /// Questions in display order, aligned with _questionList rows; SetQuestions replaces
         /// it and the selection and delete handlers index into it.
         /// </summary>
-        private IReadOnlyList<Question> _mergeRequests;
+        private IReadOnlyList<Question> _questions;
         private readonly ScrollPanel _documentPage;
         private readonly ToneBadge _documentStatusBadge;
         private readonly SectionPanel _entryListSection;
@@ -99,7 +99,7 @@ namespace App.Widgets
         private readonly Dictionary<string, LabeledToggle> _toggles;
 
         /// <summary>
-        /// Raised after the page switch with the new tab index: 0 quick, 1 rooms, 2 merge, 3
+        /// Raised after the page switch with the new tab index: 0 quick, 1 rooms, 2 questions, 3
         /// document.
         /// </summary>
         internal event Action<int> TabChanged;
@@ -108,11 +108,11 @@ namespace App.Widgets
         internal event Action RoomsEditRequested;
         internal event Action<string, string> RoomMoved;
         internal event Action GroupActionRequested;
-        internal event Action<string> MergeAddRequested;
-        internal event Action<Question> MergeOpened;
-        internal event Action<IReadOnlyList<Question>> MergesDeleteRequested;
-        internal event Action MergeRefreshRequested;
-        internal event Action MergeSheetRequested;
+        internal event Action<string> QuestionAddRequested;
+        internal event Action<Question> QuestionOpened;
+        internal event Action<IReadOnlyList<Question>> QuestionsDeleteRequested;
+        internal event Action QuestionsRefreshRequested;
+        internal event Action QuestionSheetRequested;
         internal event Action DocumentReloadRequested;
         internal event Action EntryAddRequested;
         internal event Action<int> EntryOpened;
@@ -138,7 +138,7 @@ namespace App.Widgets
             _tabs = new SegmentedTabBar();
             _quickPage = new ScrollPanel();
             _roomsPage = new ScrollPanel();
-            _mergePage = new ScrollPanel();
+            _questionsPage = new ScrollPanel();
             _quickHeader = new SectionPanel(StringPool.GetString358(), IconKind.Home);
             _quickStatusBadge = new ToneBadge(Tone.Danger);
             _quickInput = new InputField(StringPool.GetString359(), false, 0);
@@ -161,12 +161,12 @@ namespace App.Widgets
             _groupStatusBadge = new ToneBadge(Tone.Danger);
             _groupButton = new AnimatedButton(StringPool.GetString362(), ButtonVariant.Secondary, IconKind.Group);
             _rooms = Array.Empty<Room>();
-            _mergeStatusBadge = new ToneBadge(Tone.Danger);
-            _mergeInput = new InputField(StringPool.GetString18(), true, Theme.ScaleInt(76));
-            _mergeNoticeBadge = new ToneBadge(Tone.Neutral) { Visible = false };
-            _mergeListSection = new SectionPanel(StringPool.GetString363(), IconKind.Merge);
-            _mergeList = new OwnerDrawListBox { Height = Theme.ScaleInt(230) };
-            _mergeRequests = Array.Empty<Question>();
+            _questionsStatusBadge = new ToneBadge(Tone.Danger);
+            _questionInput = new InputField(StringPool.GetString18(), true, Theme.ScaleInt(76));
+            _questionsNoticeBadge = new ToneBadge(Tone.Neutral) { Visible = false };
+            _questionListSection = new SectionPanel(StringPool.GetString363(), IconKind.Merge);
+            _questionList = new OwnerDrawListBox { Height = Theme.ScaleInt(230) };
+            _questions = Array.Empty<Question>();
             _documentPage = new ScrollPanel();
             _documentStatusBadge = new ToneBadge(Tone.Danger);
             _entryListSection = new SectionPanel(StringPool.GetString364(), IconKind.Document);
@@ -197,11 +197,11 @@ namespace App.Widgets
             header.Controls.Add(_tabs);
             BuildQuickPage();
             BuildRoomsPage();
-            BuildMergePage();
+            BuildQuestionsPage();
             BuildDocumentPage();
             // All four pages dock Fill in the same space; only the visibility set by ShowTab
             // decides which one is seen.
-            foreach (ScrollPanel page in new[] { _quickPage, _roomsPage, _mergePage, _documentPage })
+            foreach (ScrollPanel page in new[] { _quickPage, _roomsPage, _questionsPage, _documentPage })
             {
                 page.Dock = DockStyle.Fill;
                 Controls.Add(page);
@@ -244,7 +244,7 @@ namespace App.Widgets
             {
                 _quickPage.Visible = index == 0;
                 _roomsPage.Visible = index == 1;
-                _mergePage.Visible = index == 2;
+                _questionsPage.Visible = index == 2;
                 _documentPage.Visible = index == 3;
             };
             // Before the panel has a parent form there is nothing to suspend, so the visibilities
@@ -353,59 +353,59 @@ namespace App.Widgets
             _roomsNoticeBadge.Configure(text, tone);
         }
 
-        private void BuildMergePage()
+        private void BuildQuestionsPage()
         {
             SectionPanel section = new SectionPanel(StringPool.GetString396(), IconKind.Add);
             // The header's trailing button opens the questions sheet itself.
-            section.SetTrailingControl(CreateButton(StringPool.GetString287(), ButtonVariant.Ghost, IconKind.Open, () => MergeSheetRequested?.Invoke()));
-            section.AddControl(_mergeStatusBadge);
-            section.AddControl(_mergeInput);
-            // The merge input is trimmed before it is raised, and an empty or whitespace input is
+            section.SetTrailingControl(CreateButton(StringPool.GetString287(), ButtonVariant.Ghost, IconKind.Open, () => QuestionSheetRequested?.Invoke()));
+            section.AddControl(_questionsStatusBadge);
+            section.AddControl(_questionInput);
+            // The question input is trimmed before it is raised, and an empty or whitespace input is
             // still raised as an empty string.
-            section.AddControl(CreateButton(StringPool.GetString397(), ButtonVariant.Primary, IconKind.Add, () => MergeAddRequested?.Invoke(_mergeInput.Text.Trim())));
-            section.AddControl(_mergeNoticeBadge);
-            _mergePage.Controls.Add(section);
-            _mergeList.DoubleClick += (sender, e) => OpenSelectedMergeRequest();
-            _mergeListSection.AddControl(_mergeList);
-            _mergeListSection.AddControl(new WrapPanel(new Control[]
+            section.AddControl(CreateButton(StringPool.GetString397(), ButtonVariant.Primary, IconKind.Add, () => QuestionAddRequested?.Invoke(_questionInput.Text.Trim())));
+            section.AddControl(_questionsNoticeBadge);
+            _questionsPage.Controls.Add(section);
+            _questionList.DoubleClick += (sender, e) => OpenSelectedQuestion();
+            _questionListSection.AddControl(_questionList);
+            _questionListSection.AddControl(new WrapPanel(new Control[]
             {
-                CreateButton(StringPool.GetString398(), ButtonVariant.Secondary, IconKind.Open, OpenSelectedMergeRequest),
-                CreateButton(StringPool.GetString399(), ButtonVariant.Secondary, IconKind.List, () => MergeRefreshRequested?.Invoke()),
-                CreateButton(StringPool.GetString383(), ButtonVariant.Danger, IconKind.Delete, OnDeleteMergesClicked)
+                CreateButton(StringPool.GetString398(), ButtonVariant.Secondary, IconKind.Open, OpenSelectedQuestion),
+                CreateButton(StringPool.GetString399(), ButtonVariant.Secondary, IconKind.List, () => QuestionsRefreshRequested?.Invoke()),
+                CreateButton(StringPool.GetString383(), ButtonVariant.Danger, IconKind.Delete, OnDeleteQuestionsClicked)
             }) { Margin = new Padding(0, Theme.ScaleInt(8), 0, 0) });
-            _mergeListSection.AddControl(new StyledLabel(StringPool.GetString400(), true));
-            _mergePage.Controls.Add(_mergeListSection);
+            _questionListSection.AddControl(new StyledLabel(StringPool.GetString400(), true));
+            _questionsPage.Controls.Add(_questionListSection);
         }
 
-        internal void SetMergeRequests(IReadOnlyList<Question> requests)
+        internal void SetQuestions(IReadOnlyList<Question> questions)
         {
-            // Records the selection by each request's Row() rather than by list position, so a
-            // refresh that reorders or inserts requests keeps the same requests selected; indices
+            // Records the selection by each question's Row() rather than by list position, so a
+            // refresh that reorders or inserts questions keeps the same questions selected; indices
             // beyond the old list are dropped.
-            HashSet<int> selected = new HashSet<int>(_mergeList.SelectedIndices.Cast<int>().Where(index => index < _mergeRequests.Count).Select(index => _mergeRequests[index].Row()));
-            _mergeRequests = requests;
-            // Rows are rebuilt from the new list, and a row is preselected when its request's
+            HashSet<int> selected = new HashSet<int>(_questionList.SelectedIndices.Cast<int>().Where(index => index < _questions.Count).Select(index => _questions[index].Row()));
+            _questions = questions;
+            // Rows are rebuilt from the new list, and a row is preselected when its question's
             // Row() was selected before the refresh.
-            _mergeList.SetItems(requests.Select(CreateMergeItem), index => selected.Contains(requests[index].Row()));
-            // The section subtitle shows the number of requests as a plain number.
-            _mergeListSection.UpdateSubtitle(requests.Count.ToString());
+            _questionList.SetItems(questions.Select(CreateQuestionItem), index => selected.Contains(questions[index].Row()));
+            // The section subtitle shows the number of questions as a plain number.
+            _questionListSection.UpdateSubtitle(questions.Count.ToString());
         }
 
-        internal void ShowMergeStatus(string text)
+        internal void ShowQuestionStatus(string text)
         {
             // Same rule as ShowQuickStatus but with a different pooled prefix: a matching start
             // gives Danger, anything else gives Success.
-            _mergeStatusBadge.Configure(text, text.StartsWith(StringPool.GetString401(), StringComparison.Ordinal) ? Tone.Danger : Tone.Success);
+            _questionsStatusBadge.Configure(text, text.StartsWith(StringPool.GetString401(), StringComparison.Ordinal) ? Tone.Danger : Tone.Success);
         }
 
-        internal void ShowMergeNotice(string text, Tone tone = Tone.Neutral)
+        internal void ShowQuestionNotice(string text, Tone tone = Tone.Neutral)
         {
-            _mergeNoticeBadge.Configure(text, tone);
+            _questionsNoticeBadge.Configure(text, tone);
         }
 
-        internal void ClearMergeInput()
+        internal void ClearQuestionInput()
         {
-            _mergeInput.Text = StringPool.GetString18();
+            _questionInput.Text = StringPool.GetString18();
         }
 
         private void BuildDocumentPage()
@@ -589,16 +589,16 @@ namespace App.Widgets
             return button;
         }
 
-        private static BadgedItem CreateMergeItem(Question request)
+        private static BadgedItem CreateQuestionItem(Question question)
         {
             // Two pooled substrings in the label are each replaced by a third before display. A
-            // request for which IsHidden() is true gets a single red badge; otherwise the row has
+            // question for which IsHidden() is true gets a single red badge; otherwise the row has
             // no badges.
-            string label = request.Text().Replace(StringPool.GetString818(), StringPool.GetString236()).Replace(StringPool.GetString218(), StringPool.GetString236());
-            (string, Color)[] badges = request.IsHidden() ? new[] { (StringPool.GetString819(), Theme.DangerRed) } : Array.Empty<(string, Color)>();
+            string label = question.Text().Replace(StringPool.GetString818(), StringPool.GetString236()).Replace(StringPool.GetString218(), StringPool.GetString236());
+            (string, Color)[] badges = question.IsHidden() ? new[] { (StringPool.GetString819(), Theme.DangerRed) } : Array.Empty<(string, Color)>();
             // The main line formats Number, Sheet and Address in that order; the second line is the
             // date, a pooled separator and the cleaned label.
-            return new BadgedItem(string.Format(StringPool.GetString820(), request.Number(), request.Sheet(), request.Address()), request.Date() + StringPool.GetString471() + label, badges);
+            return new BadgedItem(string.Format(StringPool.GetString820(), question.Number(), question.Sheet(), question.Address()), question.Date() + StringPool.GetString471() + label, badges);
         }
 
         /// <summary>
@@ -682,22 +682,22 @@ namespace App.Widgets
             }
         }
 
-        private void OpenSelectedMergeRequest()
+        private void OpenSelectedQuestion()
         {
-            if (_mergeList.SelectedIndex >= 0)
+            if (_questionList.SelectedIndex >= 0)
             {
-                MergeOpened?.Invoke(_mergeRequests[_mergeList.SelectedIndex]);
+                QuestionOpened?.Invoke(_questions[_questionList.SelectedIndex]);
             }
         }
 
-        private void OnDeleteMergesClicked()
+        private void OnDeleteQuestionsClicked()
         {
             // Selected indices at or beyond the cached count are skipped; the selection is raised
             // only when at least one request remains.
-            List<Question> selected = _mergeList.SelectedIndices.Cast<int>().Where(index => index < _mergeRequests.Count).Select(index => _mergeRequests[index]).ToList();
+            List<Question> selected = _questionList.SelectedIndices.Cast<int>().Where(index => index < _questions.Count).Select(index => _questions[index]).ToList();
             if (selected.Count > 0)
             {
-                MergesDeleteRequested?.Invoke(selected);
+                QuestionsDeleteRequested?.Invoke(selected);
             }
         }
 

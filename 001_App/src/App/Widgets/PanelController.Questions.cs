@@ -11,7 +11,7 @@ namespace App.Widgets
         /// </summary>
         private static void ConnectQuestions(OptionsPanel panel)
         {
-            panel.MergeSheetRequested += () => RunForPage(PageQuestionsIndex, OpenQuestionSheet);
+            panel.QuestionSheetRequested += () => RunForPage(PageQuestionsIndex, OpenQuestionSheet);
             // RefreshOverlays stops the timer while the panel is hidden, so a panel shown again
             // on the questions page starts it anew.
             var window = panel.ParentForm;

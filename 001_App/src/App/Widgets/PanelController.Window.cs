@@ -73,11 +73,11 @@ namespace App.Widgets
                 var mode = panel.GetQuickMode();
                 RunForPage(PageMainIndex, () => CreateEntry(name, mode));
             };
-            panel.MergeAddRequested += text => RunForPage(PageQuestionsIndex, () => AddQuestion(text));
-            panel.MergeOpened += request => RunForPage(PageQuestionsIndex,
-                () => QuestionSheet.SelectQuestion(GetExcelInstance(), GetExcelInstance().ActiveWorkbook, request));
-            panel.MergesDeleteRequested += requests => RunForPage(PageQuestionsIndex, () => DeleteQuestions(requests));
-            panel.MergeRefreshRequested += OnRefreshRequested;
+            panel.QuestionAddRequested += text => RunForPage(PageQuestionsIndex, () => AddQuestion(text));
+            panel.QuestionOpened += question => RunForPage(PageQuestionsIndex,
+                () => QuestionSheet.SelectQuestion(GetExcelInstance(), GetExcelInstance().ActiveWorkbook, question));
+            panel.QuestionsDeleteRequested += questions => RunForPage(PageQuestionsIndex, () => DeleteQuestions(questions));
+            panel.QuestionsRefreshRequested += OnRefreshRequested;
             panel.DocumentReloadRequested += OnRefreshRequested;
             panel.ExportRequested += (ids, mode, padding) => RunForPage(PageExportIndex, () => ActExport.Export(ids, mode, padding));
             ConnectRooms(panel);

@@ -229,7 +229,7 @@ namespace App.Widgets
 
         /// <summary>
         /// On a mismatch, refreshes the panel and shows the notice in the slot of the requesting
-        /// page; the questions page and any other index use ShowMergeNotice. Returning false makes
+        /// page; the questions page and any other index use ShowQuestionNotice. Returning false makes
         /// RunForPage skip the action.
         /// </summary>
         private static bool IsSameContext(string context, int page)
@@ -263,7 +263,7 @@ namespace App.Widgets
                     return;
                 }
 
-                p.ShowMergeNotice(text, Tone.Warning);
+                p.ShowQuestionNotice(text, Tone.Warning);
             });
 
             return false;
@@ -421,8 +421,8 @@ namespace App.Widgets
 
             RunOnPanelWindow(p =>
             {
-                p.ClearMergeInput();
-                p.ShowMergeNotice(StringPool.GetString825(), Tone.Neutral);
+                p.ClearQuestionInput();
+                p.ShowQuestionNotice(StringPool.GetString825(), Tone.Neutral);
             });
         }
 
@@ -442,7 +442,7 @@ namespace App.Widgets
 
             UpdateTitle();
 
-            RunOnPanelWindow(p => p.ShowMergeNotice(string.Format(StringPool.GetString831(), questions.Count), Tone.Neutral));
+            RunOnPanelWindow(p => p.ShowQuestionNotice(string.Format(StringPool.GetString831(), questions.Count), Tone.Neutral));
         }
 
         private static void RunLabelsOptionsAction(string labelName, string value)
@@ -514,7 +514,7 @@ namespace App.Widgets
                     // With no active workbook, the requests page gets an empty list instead of
                     // reading questions.
                     var items = workbook != null ? QuestionSheet.ReadQuestions(workbook) : new List<Question>();
-                    showPage = p => p.SetMergeRequests(items);
+                    showPage = p => p.SetQuestions(items);
                     break;
             }
 
@@ -567,7 +567,7 @@ namespace App.Widgets
 
                     // For the requests page this replaces the sheet title that UpdateTitle set
                     // just before.
-                    RunOnPanelWindow(p => p.ShowMergeStatus(selectionText));
+                    RunOnPanelWindow(p => p.ShowQuestionStatus(selectionText));
                     break;
             }
         }
