@@ -276,7 +276,7 @@ public class ExportDialogTests
                 else form.DialogResult = result;
             };
             timer.Start();
-            WorkbookExporter.ShowExportDialog();
+            WorkbookExporter.ShowSettingsDialog();
         }
     }
 

@@ -28,7 +28,7 @@ namespace App.Widgets
             panel.ActSheetRequested += () => RunForPage(PageExportIndex, OpenActSheet);
             panel.FoldersRequested += () => RunForPage(PageExportIndex, WorkbookExporter.InitializeWorkbookFolders);
             panel.EntriesCheckRequested += () => RunForPage(PageExportIndex, CheckEntries);
-            panel.TemplateSetupRequested += () => RunForPage(PageExportIndex, WorkbookExporter.ShowExportDialog);
+            panel.TemplateSetupRequested += () => RunForPage(PageExportIndex, WorkbookExporter.ShowSettingsDialog);
         }
 
         /// <summary>

@@ -1,6 +1,6 @@
 /*
  * Runs the workbook-level commands for the add-in, all working on Excel's active workbook and
- * doing nothing when none is open. ShowExportDialog prepares a template file, opens the settings
+ * doing nothing when none is open. ShowSettingsDialog prepares a template file, opens the settings
  * dialog with the workbook's stored settings and entries, and writes the settings back only on OK.
  * The dialog calls PromptRange back whenever the user picks a cell, and the dialog's size is
  * stored in a defined name in the workbook between openings. OpenWorkbookFolder and
@@ -37,7 +37,7 @@ namespace App.Widgets {
         /// </summary>
         private static WindowHandleAdapter Owner { get { return new WindowHandleAdapter(ExcelApp); } }
 
-        public static void ShowExportDialog() {
+        public static void ShowSettingsDialog() {
             Workbook workbook = ExcelApp.ActiveWorkbook;
             if (workbook == null) return;
 
