@@ -286,7 +286,7 @@ namespace App.Widgets
         /// InvalidOperationException from a handle destroyed before posting is swallowed, and the
         /// update is dropped.
         /// </summary>
-        private static void RunOnPanelWindow(Action<OptionsPanel> panelWindow)
+        private static void RunOnPanelWindow(Action<OptionsPanel> update)
         {
             var panel = _panelPage;
 
@@ -301,7 +301,7 @@ namespace App.Widgets
                 {
                     if (!panel.IsDisposed && panel.IsHandleCreated)
                     {
-                        panelWindow(panel.GetContentPanel());
+                        update(panel.GetContentPanel());
                     }
                 }));
             }
