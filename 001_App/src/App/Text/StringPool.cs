@@ -486,7 +486,7 @@ internal static class StringPool
     // PDF operator that restores the graphics state before the stamp is drawn
     public static string GetString761() => "\nQ\n";
     public static string GetString762() => nameof(GetString762);
-    // ProgID that WorkbookPackager creates Word by
+    // ProgID that ComAutomationSession creates Word by
     public static string GetString763() => "Word.Application";
     public static string GetString764() => nameof(GetString764);
     public static string GetString765() => nameof(GetString765);
