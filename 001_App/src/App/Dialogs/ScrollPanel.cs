@@ -117,9 +117,9 @@ namespace App.Dialogs {
             // A click above the thumb pages up one step, a click below pages down, and a click on
             // the thumb starts a drag.
             if (e.X < Width - Padding.Right || contentHeight <= Height) return;
-            Rectangle th = ThumbBounds();
-            if (e.Y < th.Top) { ScrollBy(120); return; }
-            if (e.Y > th.Bottom) { ScrollBy(-120); return; }
+            Rectangle thumb = ThumbBounds();
+            if (e.Y < thumb.Top) { ScrollBy(120); return; }
+            if (e.Y > thumb.Bottom) { ScrollBy(-120); return; }
             dragStartY = e.Y;
             dragStartOffset = scrollOffset;
             Capture = true;
@@ -137,15 +137,15 @@ namespace App.Dialogs {
             if (layingOut) return;
             layingOut = true;
             try {
-                int w = Width - Padding.Horizontal;
-                int bottom = LayoutHelper.ArrangeStack(Controls, Padding.Left, Padding.Top - scrollOffset, w);
+                int width = Width - Padding.Horizontal;
+                int bottom = LayoutHelper.ArrangeStack(Controls, Padding.Left, Padding.Top - scrollOffset, width);
                 // Adds the offset back so that contentHeight is the unscrolled height.
                 contentHeight = bottom + scrollOffset + Padding.Bottom;
                 // Shrunken content or a taller panel can leave the offset past the range; the
                 // offset is clamped and the children are arranged again.
                 if (scrollOffset > MaxScroll()) {
                     scrollOffset = MaxScroll();
-                    LayoutHelper.ArrangeStack(Controls, Padding.Left, Padding.Top - scrollOffset, w);
+                    LayoutHelper.ArrangeStack(Controls, Padding.Left, Padding.Top - scrollOffset, width);
                 }
             } finally { layingOut = false; }
             Invalidate();
