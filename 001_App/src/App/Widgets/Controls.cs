@@ -176,9 +176,9 @@ namespace App.Widgets {
             // nothing is drawn while it is empty.
             if (GetSubtitle().Length > 0) {
                 var countFont = Theme.GetFont(8.5f, FontStyle.Regular);
-                var t = Theme.MeasureTextWithGraphics(gfx, GetSubtitle(), countFont);
+                var subtitleSize = Theme.MeasureTextWithGraphics(gfx, GetSubtitle(), countFont);
                 Theme.DrawTextAtPoint(gfx, GetSubtitle(), countFont,
-                    new Point((int)(card.Right - t.Width - Theme.ScaleInt(14)), ty + Theme.ScaleInt(1)), Theme.InkMid, TextFormatFlags.NoPrefix);
+                    new Point((int)(card.Right - subtitleSize.Width - Theme.ScaleInt(14)), ty + Theme.ScaleInt(1)), Theme.InkMid, TextFormatFlags.NoPrefix);
             }
         }
     }
