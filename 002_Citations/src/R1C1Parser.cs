@@ -115,11 +115,11 @@ namespace Citations
         /// <summary>Возвращает текст предупреждения о ссылке.</summary>
         public static string FormatReference(string address, IndexedFlag reference, int firstRow, int lastRow)
         {
-            // When Flag is false the message also receives firstRow and lastRow; otherwise only
+            // When IsAbsolute is false the message also receives firstRow and lastRow; otherwise only
             // the address and row index.
-            return !reference.Flag()
-                ? string.Format(StringTable.GetString52(), address, reference.Index(), firstRow, lastRow)
-                : string.Format(StringTable.GetString53(), address, reference.Index());
+            return !reference.IsAbsolute()
+                ? string.Format(StringTable.GetString52(), address, reference.Row(), firstRow, lastRow)
+                : string.Format(StringTable.GetString53(), address, reference.Row());
         }
     }
 }

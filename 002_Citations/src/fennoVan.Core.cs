@@ -783,20 +783,20 @@ namespace Citations
     }
 
     /// <summary>
-    /// Immutable pair of an index and a boolean, read back through Index() and Flag().
+    /// Immutable pair of a row and a boolean, read back through Row() and IsAbsolute().
     /// </summary>
     public sealed class IndexedFlag
     {
-        private readonly int index;
-        private readonly bool flag;
+        private readonly int row;
+        private readonly bool absolute;
 
-        public IndexedFlag(int index, bool flag)
+        public IndexedFlag(int row, bool absolute)
         {
-            this.index = index;
-            this.flag = flag;
+            this.row = row;
+            this.absolute = absolute;
         }
 
-        public int Index() { return index; }
-        public bool Flag() { return flag; }
+        public int Row() { return row; }
+        public bool IsAbsolute() { return absolute; }
     }
 }

@@ -98,6 +98,6 @@ public class CitationsFormulaTests
         var refs = R1C1Parser.ParseRelativeRefs(
             "=R5C1+R[-3]C+R[1]C+SUM(Other!R[-9]C:R[-8]C)&\"R2C2\"+SUM(R[-9]C:R[-8]C)+ROUND(RC,0)", 10, 8, 12);
 
-        Assert.Equal(new[] { (5, true), (7, false), (1, false), (2, false) }, refs.Select(r => (r.Index(), r.Flag())));
+        Assert.Equal(new[] { (5, true), (7, false), (1, false), (2, false) }, refs.Select(r => (r.Row(), r.IsAbsolute())));
     }
 }
