@@ -143,9 +143,9 @@ namespace Citations
         /// author. Its trailing number is incremented with its width kept: "Rapor 009" becomes
         /// "Rapor 010", while "Rapor 99" becomes "Rapor 100".
         /// </summary>
-        public static string GenerateUniqueKey(IReadOnlyList<Report> members, string selectedGroup)
+        public static string GenerateUniqueKey(IReadOnlyList<Report> members, string selectedAuthor)
         {
-            var source = members.LastOrDefault(x => Normalize(x.GetAuthor()) == Normalize(selectedGroup) && x.GetTitle().Trim().Length > 0)
+            var source = members.LastOrDefault(x => Normalize(x.GetAuthor()) == Normalize(selectedAuthor) && x.GetTitle().Trim().Length > 0)
                 ?? members.LastOrDefault(x => x.GetTitle().Trim().Length > 0);
 
             if (source == null)
