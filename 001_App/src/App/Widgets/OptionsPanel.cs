@@ -94,7 +94,7 @@ namespace App.Widgets
         /// Starts true and is changed only by the export toggle; it is passed as the last argument
         /// of ExportRequested.
         /// </summary>
-        private bool _exportOption;
+        private bool _padding;
         private string _statusText;
         private readonly Dictionary<string, LabeledToggle> _toggles;
 
@@ -179,7 +179,7 @@ namespace App.Widgets
             _exportModeTabs = new SegmentedTabBar { Height = Theme.ScaleInt(32) };
             _exportNoticeBadge = new ToneBadge(Tone.Neutral) { Visible = false };
             _entries = Array.Empty<DocumentSection>();
-            _exportOption = true;
+            _padding = true;
             _statusText = StringPool.GetString18();
             _toggles = new Dictionary<string, LabeledToggle>();
             AutoScaleMode = AutoScaleMode.None;
@@ -441,9 +441,9 @@ namespace App.Widgets
             _exportModeTabs.AddSegment(StringPool.GetString413(), null);
             _exportModeTabs.Margin = new Padding(0, 0, 0, Theme.ScaleInt(8));
             exportSection.AddControl(_exportModeTabs);
-            LabeledToggle exportToggle = new LabeledToggle(StringPool.GetString414(), _exportOption, true, false);
+            LabeledToggle exportToggle = new LabeledToggle(StringPool.GetString414(), _padding, true, false);
             // The toggle only records its state here; the value is read when export is clicked.
-            exportToggle.AddToggled(value => _exportOption = value);
+            exportToggle.AddToggled(value => _padding = value);
             exportSection.AddControl(exportToggle);
             exportSection.AddControl(CreateButton(StringPool.GetString415(), ButtonVariant.Primary, IconKind.Export, OnExportClicked));
             exportSection.AddControl(_exportNoticeBadge);
@@ -566,7 +566,7 @@ namespace App.Widgets
             EntryMoved?.Invoke(moved.GetEntry().GetId(), beforeId, group);
         }
 
-        internal void ShowNotice(string text, Tone tone = Tone.Neutral)
+        internal void ShowExportNotice(string text, Tone tone = Tone.Neutral)
         {
             _exportNoticeBadge.Configure(text, tone);
         }
@@ -765,7 +765,7 @@ namespace App.Widgets
                     break;
             }
             // Raised even when no entries are selected, with an empty id list.
-            ExportRequested?.Invoke(GetSelectedEntryIds(), mode, _exportOption);
+            ExportRequested?.Invoke(GetSelectedEntryIds(), mode, _padding);
         }
     }
 }

@@ -152,10 +152,10 @@ namespace App.Widgets
 
         internal static Application ExcelApplication => GetExcelInstance();
 
-        internal static void ShowStatus(string message, Tone kind = Tone.Neutral)
+        internal static void ShowStatus(string message, Tone tone = Tone.Neutral)
         {
             UpdateTitle();
-            RunOnPanelWindow(p => p.ShowNotice(message, kind));
+            RunOnPanelWindow(p => p.ShowExportNotice(message, tone));
         }
 
         private static void ReturnFocusToExcel()
@@ -259,7 +259,7 @@ namespace App.Widgets
 
                 if (page == PageExportIndex)
                 {
-                    p.ShowNotice(text, Tone.Warning);
+                    p.ShowExportNotice(text, Tone.Warning);
                     return;
                 }
 
