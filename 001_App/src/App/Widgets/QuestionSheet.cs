@@ -171,12 +171,12 @@ namespace App.Widgets
         {
             // Column 7 holds either a formula pointing at the question cells or the text of a
             // hidden name, and a formula takes priority.
-            Excel.Range own = log.Cells[row, 7];
+            Excel.Range binding = log.Cells[row, 7];
             // HasFormula comes back as an object, so it is tested as bool before use.
-            object hasFormula = own.HasFormula;
+            object hasFormula = binding.HasFormula;
             if (hasFormula is bool && (bool)hasFormula)
             {
-                string formula = own.Formula as string ?? "";
+                string formula = binding.Formula as string ?? "";
                 if (formula.Contains("скрыл вопрос"))
                     return (null, null, true);
                 return ParseReferenceFormula(formula);
