@@ -281,14 +281,14 @@ namespace App.Widgets {
         /// </summary>
         private bool flagged;
         /// <summary>
-        /// The text argument becomes the placeholder, not the initial value; a height of 0 means
+        /// The placeholder argument is not the initial value; a height of 0 means
         /// the default of 32 scaled pixels.
         /// </summary>
-        public InputField(string text = "", bool multi = false, int height = 0) {
+        public InputField(string placeholder = "", bool multiline = false, int height = 0) {
             SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
             focusAnim = new AnimatedValue(this, 0.2f);
             BackColor = Theme.SurfaceWhite;
-            box = new TextBox { BorderStyle = BorderStyle.None, Multiline = multi, Font = Theme.GetFont(9.5f, FontStyle.Regular), ForeColor = Theme.InkDark, BackColor = Theme.SurfaceWhite, ScrollBars = ScrollBars.None };
+            box = new TextBox { BorderStyle = BorderStyle.None, Multiline = multiline, Font = Theme.GetFont(9.5f, FontStyle.Regular), ForeColor = Theme.InkDark, BackColor = Theme.SurfaceWhite, ScrollBars = ScrollBars.None };
             Padding = new Padding(Theme.ScaleInt(10), Theme.ScaleInt(7), Theme.ScaleInt(8), Theme.ScaleInt(6));
             box.Dock = DockStyle.Fill;
             Controls.Add(box);
@@ -298,7 +298,7 @@ namespace App.Widgets {
             // border color.
             box.GotFocus += (s, e) => focusAnim.SetTarget(1f);
             box.LostFocus += (s, e) => focusAnim.SetTarget(0f);
-            SetPlaceholder(text);
+            SetPlaceholder(placeholder);
         }
 
         public TextBox InnerTextBox() { return box; }
