@@ -51,15 +51,15 @@ internal static class IconRenderer
     }
 
     /// <summary>
-    /// The add-in's name as a wordmark whose top-left corner is at, size pixels tall, in the first
-    /// color and closed by a square dot in the second.
+    /// The add-in's name as a wordmark whose top-left corner is at, size pixels tall, in the text
+    /// color and closed by a square dot in the dot color.
     /// </summary>
-    public static void DrawCaption(Graphics g, PointF at, float size, Color first, Color second)
+    public static void DrawCaption(Graphics g, PointF at, float size, Color textColor, Color dotColor)
     {
         var name = typeof(IconRenderer).Assembly.GetName().Name;
         using var font = new Font(Theme.GetEmphasisFont(9f).FontFamily, size * 0.7f, FontStyle.Bold, GraphicsUnit.Pixel);
-        using var brush = new SolidBrush(first);
-        using var dot = new SolidBrush(second);
+        using var brush = new SolidBrush(textColor);
+        using var dot = new SolidBrush(dotColor);
         var width = g.MeasureString(name, font, PointF.Empty, StringFormat.GenericTypographic).Width;
         g.DrawString(name, font, brush, at, StringFormat.GenericTypographic);
         g.FillRectangle(dot, at.X + width + size * 0.06f, at.Y + size * 0.62f, size * 0.14f, size * 0.14f);
