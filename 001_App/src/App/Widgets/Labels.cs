@@ -24,9 +24,9 @@ internal class WrappingLabel : Label
     public override Size GetPreferredSize(Size proposedSize)
     {
         if (MaximumSize.Width <= 0) { return base.GetPreferredSize(proposedSize); }
-        var text = TextRenderer.MeasureText(Text, Font, new Size(Math.Max(1, MaximumSize.Width - Padding.Horizontal), int.MaxValue),
+        var textSize = TextRenderer.MeasureText(Text, Font, new Size(Math.Max(1, MaximumSize.Width - Padding.Horizontal), int.MaxValue),
             TextFormatFlags.WordBreak | TextFormatFlags.NoPrefix);
-        return new Size(Math.Min(MaximumSize.Width, text.Width + Padding.Horizontal), text.Height + Padding.Vertical);
+        return new Size(Math.Min(MaximumSize.Width, textSize.Width + Padding.Horizontal), textSize.Height + Padding.Vertical);
     }
 }
 
