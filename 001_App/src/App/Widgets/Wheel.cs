@@ -15,7 +15,7 @@ internal interface IWheelScrollable
 /// <summary>
 /// Takes a horizontal wheel turn; delta is the signed wheel amount.
 /// </summary>
-internal interface IWheelHandler
+internal interface IHorizontalWheelHandler
 {
-    void HandleWheel(int delta);
+    void HandleHorizontalWheel(int delta);
 }
