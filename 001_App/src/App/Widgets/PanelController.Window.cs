@@ -131,7 +131,7 @@ namespace App.Widgets
         /// Stores the size the user gave the visible panel in the active workbook, in unscaled
         /// pixels, before SetPanelVisible shows it again with that workbook's size or hides it.
         /// </summary>
-        private static void ApplyWindowSizeFromSettings()
+        private static void SaveWindowSizeToSettings()
         {
             var panel = _panelPage;
 

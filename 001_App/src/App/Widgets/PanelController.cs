@@ -107,7 +107,7 @@ namespace App.Widgets
                 RibbonUi?.InvalidateControl(StringPool.GetString5());
             }
 
-            ApplyWindowSizeFromSettings();
+            SaveWindowSizeToSettings();
 
             _taskPaneIsVisible = value;
 
