@@ -230,9 +230,9 @@ namespace App.Widgets
                 return null;
             foreach (Excel.Shape shape in ws.Shapes)
             {
-                string n = shape.Name;
-                if (n.Length > match.Value.Length + 1
-                    && n.EndsWith(StringPool.GetString236() + match.Value, StringComparison.Ordinal)
+                string shapeName = shape.Name;
+                if (shapeName.Length > match.Value.Length + 1
+                    && shapeName.EndsWith(StringPool.GetString236() + match.Value, StringComparison.Ordinal)
                     && GetShapeText(shape).Trim().StartsWith(StringPool.GetString237(), StringComparison.Ordinal))
                     return shape;
             }

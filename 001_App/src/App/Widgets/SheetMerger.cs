@@ -101,12 +101,12 @@ namespace App.Widgets
             // The target sheet name is wrapped and escaped by pooled strings so it can stand
             // before '!' in a reference formula.
             string targetPrefix = StringPool.GetString19() + target.Name.Replace(StringPool.GetString19(), StringPool.GetString20()) + StringPool.GetString21();
-            foreach (Microsoft.Office.Interop.Excel.Name dn in sourceSheet.Names)
+            foreach (Microsoft.Office.Interop.Excel.Name definedName in sourceSheet.Names)
             {
                 // Strips any sheet qualifier: "Sheet1!Total" gives "Total", and a name with no '!'
                 // gives IndexOf of -1, so Substring(0) keeps the whole name.
-                string bare = dn.Name.Substring(dn.Name.IndexOf('!') + 1);
-                string refTo = dn.RefersTo as string ?? StringPool.GetString18();
+                string bare = definedName.Name.Substring(definedName.Name.IndexOf('!') + 1);
+                string refTo = definedName.RefersTo as string ?? StringPool.GetString18();
                 int bang = refTo.IndexOf('!');
                 // A reference with no '!' stays as it is; otherwise everything before the first
                 // '!' is replaced by the target sheet prefix.
@@ -122,7 +122,7 @@ namespace App.Widgets
                 {
                     /* nothing to delete yet */
                 }
-                target.Names.Add(bare, prefixed, dn.Visible);
+                target.Names.Add(bare, prefixed, definedName.Visible);
             }
         }
 
