@@ -62,7 +62,7 @@ namespace App.Widgets
                 }
             }
 
-            UpdateTitle();
+            RefreshPage();
             return confirmed;
         }
 
@@ -74,7 +74,7 @@ namespace App.Widgets
                 ExcelReportHelper.DeleteEntries(workbook, rows);
             }
 
-            UpdateTitle();
+            RefreshPage();
         }
 
         internal static void MoveEntry(int row, int? beforeRow, string group)
@@ -85,7 +85,7 @@ namespace App.Widgets
                 ExcelReportHelper.MoveEntry(workbook, row, beforeRow, group);
             }
 
-            UpdateTitle();
+            RefreshPage();
         }
 
         /// <summary>Shows the act sheet, making it with its header bands when the workbook has none.</summary>
@@ -97,7 +97,7 @@ namespace App.Widgets
                 ExcelReportHelper.ActivateSheet(workbook, StringPool.GetString635());
             }
 
-            UpdateTitle();
+            RefreshPage();
         }
 
         /// <summary>
@@ -135,7 +135,7 @@ namespace App.Widgets
                 }
             }
 
-            UpdateTitle();
+            RefreshPage();
         }
     }
 }

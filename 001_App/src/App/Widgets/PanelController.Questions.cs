@@ -32,7 +32,7 @@ namespace App.Widgets
         {
             QuestionSheet.ActivateSheet(GetExcelInstance().ActiveWorkbook);
 
-            UpdateTitle();
+            RefreshPage();
         }
     }
 }

@@ -93,7 +93,7 @@ namespace App.Widgets
             // A template still in the default colours is painted in the sheet's own.
             ThemeManager.ApplyStoredTheme(GetExcelInstance(), worksheet);
 
-            UpdateTitle();
+            RefreshPage();
 
             RunOnPanelWindow(p => p.ShowRoomNotice(string.Join(StringPool.GetString313(), titles), Tone.Success));
         }
@@ -110,7 +110,7 @@ namespace App.Widgets
 
             RoomNavigator.NavigateToRoom(GetExcelInstance(), worksheet, room.GetEntry());
 
-            UpdateTitle();
+            RefreshPage();
         }
 
         internal static void MoveRoom(string key, string nextKey)
@@ -125,7 +125,7 @@ namespace App.Widgets
 
             SheetHelpers.MoveRoom(worksheet, key, nextKey);
 
-            UpdateTitle();
+            RefreshPage();
         }
 
         /// <summary>
@@ -154,7 +154,7 @@ namespace App.Widgets
 
             SheetHelpers.RenameRooms(worksheet, chosen.Select((room, i) => (room.GetEntry().Label, NameEscaper.Escape(titles[i]), titles[i])).ToList());
 
-            UpdateTitle();
+            RefreshPage();
         }
 
         /// <summary>
@@ -168,7 +168,7 @@ namespace App.Widgets
 
             if (worksheet != null && SheetHelpers.MarkRooms(worksheet, FindRooms(keys)) != null)
             {
-                UpdateTitle();
+                RefreshPage();
             }
         }
 
@@ -178,7 +178,7 @@ namespace App.Widgets
 
             if (worksheet != null && SheetHelpers.UnmarkRooms(worksheet))
             {
-                UpdateTitle();
+                RefreshPage();
             }
         }
 
@@ -196,7 +196,7 @@ namespace App.Widgets
                 SheetHelpers.DeleteRoom(worksheet, room.Label);
             }
 
-            UpdateTitle();
+            RefreshPage();
         }
     }
 }

@@ -94,7 +94,7 @@ namespace App.Widgets
             _currentPage = page;
             QueueMacro(() =>
             {
-                UpdateTitle();
+                RefreshPage();
                 StartOverlayTimer();
             });
         }
@@ -118,7 +118,7 @@ namespace App.Widgets
 
             ExcelHelper.CreateEntry(worksheet, span.Start, span.End, title);
 
-            UpdateTitle();
+            RefreshPage();
 
             RunOnPanelWindow(p =>
             {

@@ -53,7 +53,7 @@ namespace App.Widgets
         private static bool _userHasOpenedPanelWindow;
 
         /// <summary>
-        /// Holds one of the Page*Index constants; UpdateTitle, UpdateSelectionStatus and
+        /// Holds one of the Page*Index constants; RefreshPage, UpdateSelectionStatus and
         /// RefreshOverlays switch on it, and any value other than 0, 1 or 3 takes the requests
         /// branch.
         /// </summary>
@@ -129,7 +129,7 @@ namespace App.Widgets
                     _panelPage.ShowNearHandle(handle, forceUpdate);
                 });
 
-                UpdateTitle();
+                RefreshPage();
 
                 return;
             }
@@ -144,7 +144,7 @@ namespace App.Widgets
                 return;
             }
 
-            UpdateTitle();
+            RefreshPage();
         }
 
         private static Application GetExcelInstance() =>
@@ -154,7 +154,7 @@ namespace App.Widgets
 
         internal static void ShowStatus(string message, Tone tone = Tone.Neutral)
         {
-            UpdateTitle();
+            RefreshPage();
             RunOnPanelWindow(p => p.ShowExportNotice(message, tone));
         }
 
@@ -239,7 +239,7 @@ namespace App.Widgets
                 return true;
             }
 
-            UpdateTitle();
+            RefreshPage();
 
             var text = string.Concat(StringPool.GetString441(), GetSheetDisplayName(), StringPool.GetString442());
 
@@ -401,7 +401,7 @@ namespace App.Widgets
             // Takes the question with the highest Number as the one just added.
             var added = QuestionSheet.ReadQuestions(workbook).OrderByDescending(p => p.Number()).FirstOrDefault();
 
-            UpdateTitle();
+            RefreshPage();
 
             if (added != null)
             {
@@ -440,7 +440,7 @@ namespace App.Widgets
 
             QuestionSheet.DeleteQuestions(GetExcelInstance().ActiveWorkbook, questions);
 
-            UpdateTitle();
+            RefreshPage();
 
             RunOnPanelWindow(p => p.ShowQuestionNotice(string.Format(StringPool.GetString831(), questions.Count), Tone.Neutral));
         }
@@ -478,7 +478,7 @@ namespace App.Widgets
             RunOnPanelWindow(p => p.ShowRoomNotice(message, Tone.Neutral));
         }
 
-        private static void UpdateTitle()
+        private static void RefreshPage()
         {
             if (_panelPage == null)
             {
@@ -565,7 +565,7 @@ namespace App.Widgets
                         selectionText = StringPool.GetString460();
                     }
 
-                    // For the requests page this replaces the sheet title that UpdateTitle set
+                    // For the requests page this replaces the sheet title that RefreshPage set
                     // just before.
                     RunOnPanelWindow(p => p.ShowQuestionStatus(selectionText));
                     break;
@@ -727,7 +727,7 @@ namespace App.Widgets
             {
                 if (LicenseGate.EnsureLicensed(GetExcelInstance()))
                 {
-                    UpdateTitle();
+                    RefreshPage();
                 }
             });
         }
@@ -759,7 +759,7 @@ namespace App.Widgets
                 // Passes Excel's main window handle to ShowForOwner on the panel thread.
                 var handle = new IntPtr(GetExcelInstance().Hwnd);
                 RunOnPanelWindow(p => _panelPage.ShowForOwner(handle));
-                UpdateTitle();
+                RefreshPage();
             });
         }
 
@@ -784,7 +784,7 @@ namespace App.Widgets
 
                 RunOnPanelWindow(p => _panelPage.Size = _panelPage.ScaleToDevice(size));
 
-                UpdateTitle();
+                RefreshPage();
             });
         }
 
