@@ -216,16 +216,16 @@ namespace Citations {
         public static readonly IReadOnlyList<string> Statuses = new[] { StringTable.GetString151(), StringTable.GetString152(), StringTable.GetString153() };
     }
     /// <summary>
-    /// Pairs a text with an ReportField value; both are fixed at construction.
+    /// Pairs a text with an IssueSeverity value; both are fixed at construction.
     /// </summary>
     public sealed class Annotation {
-        private readonly ReportField _owner;
+        private readonly IssueSeverity _owner;
         private readonly string _text;
-        public Annotation(ReportField owner, string text) {
+        public Annotation(IssueSeverity owner, string text) {
             _owner = owner;
             _text = text;
         }
-        public ReportField Owner => _owner;
+        public IssueSeverity Owner => _owner;
         public string Text => _text;
     }
 }

@@ -263,27 +263,27 @@ namespace Citations
 
             if (member.GetTitle().Trim().Length == 0)
             {
-                warnings.Add(new Annotation(ReportField.Title, StringTable.GetString166()));
+                warnings.Add(new Annotation(IssueSeverity.Title, StringTable.GetString166()));
             }
             else if (members.Where((x, i) => i != index && x.GetTitle().Trim() == member.GetTitle().Trim()).Any())
             {
-                warnings.Add(new Annotation(ReportField.Title, StringTable.GetString167()));
+                warnings.Add(new Annotation(IssueSeverity.Title, StringTable.GetString167()));
             }
 
             if (member.GetReviewer().Trim().Length == 0)
             {
-                warnings.Add(new Annotation(ReportField.Reviewer, StringTable.GetString168()));
+                warnings.Add(new Annotation(IssueSeverity.Reviewer, StringTable.GetString168()));
             }
 
             // A missing inspector gets a message naming the project when a project is set, and a
             // generic message otherwise.
             if (member.GetProject().Length > 0 && member.GetInspector().Trim().Length == 0)
             {
-                warnings.Add(new Annotation(ReportField.Inspector, StringTable.GetString169() + member.GetProject() + StringTable.GetString170()));
+                warnings.Add(new Annotation(IssueSeverity.Inspector, StringTable.GetString169() + member.GetProject() + StringTable.GetString170()));
             }
             else if (member.GetInspector().Trim().Length == 0)
             {
-                warnings.Add(new Annotation(ReportField.Inspector, StringTable.GetString171()));
+                warnings.Add(new Annotation(IssueSeverity.Inspector, StringTable.GetString171()));
             }
 
             // The start may come from the previous same-author entry, so a gap in one entry's
@@ -292,19 +292,19 @@ namespace Citations
             var endDate = member.GetEndDate();
             if (activeStart is null && endDate is null)
             {
-                warnings.Add(new Annotation(ReportField.Period, StringTable.GetString172()));
+                warnings.Add(new Annotation(IssueSeverity.Period, StringTable.GetString172()));
             }
             else if (activeStart is null)
             {
-                warnings.Add(new Annotation(ReportField.StartDate, StringTable.GetString173()));
+                warnings.Add(new Annotation(IssueSeverity.StartDate, StringTable.GetString173()));
             }
             else if (endDate is null)
             {
-                warnings.Add(new Annotation(ReportField.EndDate, StringTable.GetString174()));
+                warnings.Add(new Annotation(IssueSeverity.EndDate, StringTable.GetString174()));
             }
             else if (endDate.Value < activeStart.Value)
             {
-                warnings.Add(new Annotation(ReportField.EndDate, StringTable.GetString175()));
+                warnings.Add(new Annotation(IssueSeverity.EndDate, StringTable.GetString175()));
             }
 
             var dueDate = member.GetDueDate();
@@ -312,19 +312,19 @@ namespace Citations
             // passes.
             if (dueDate.HasValue && endDate.HasValue && dueDate.Value < endDate.Value)
             {
-                warnings.Add(new Annotation(ReportField.DueDate, StringTable.GetString176()));
+                warnings.Add(new Annotation(IssueSeverity.DueDate, StringTable.GetString176()));
             }
 
             if (ResolveSection(members, index).Length == 0)
             {
-                warnings.Add(new Annotation(ReportField.Section, StringTable.GetString177()));
+                warnings.Add(new Annotation(IssueSeverity.Section, StringTable.GetString177()));
             }
 
             // The exists callback decides whether each attachment is present; messages show only
             // the file name, not the full path.
             foreach (var key in member.GetItems().Where(x => !exists(x)))
             {
-                warnings.Add(new Annotation(ReportField.Attachment, StringTable.GetString178() + Path.GetFileName(key) + StringTable.GetString179()));
+                warnings.Add(new Annotation(IssueSeverity.Attachment, StringTable.GetString178() + Path.GetFileName(key) + StringTable.GetString179()));
             }
 
             return warnings;

@@ -9,7 +9,7 @@ namespace Citations
     }
 
     /// <summary>The field of a report an Annotation from ValidateEntry is about.</summary>
-    public enum ReportField
+    public enum IssueSeverity
     {
         Title,
         Reviewer,

@@ -50,7 +50,7 @@ public class CitationsReportTests
         second.SetItems(new List<string> { "present.pdf", @"docs/missing.pdf" });
         var issues = CitationFormatter.ValidateEntry(new[] { first, second }, 1, path => path == "present.pdf");
 
-        Assert.Equal(new[] { ReportField.Reviewer, ReportField.EndDate, ReportField.Attachment }, issues.Select(i => i.Owner).ToArray());
+        Assert.Equal(new[] { IssueSeverity.Reviewer, IssueSeverity.EndDate, IssueSeverity.Attachment }, issues.Select(i => i.Owner).ToArray());
         Assert.Contains("missing.pdf", issues[2].Text);
         Assert.DoesNotContain("docs", issues[2].Text);
         Assert.Equal(3, CitationFormatter.BuildDiagnostics(new[] { first, second }, 1, path => path == "present.pdf").Count);

@@ -232,7 +232,7 @@ public class ExportTests
         var workbook = ActWorkbook();
         string folder = ExcelReportHelper.GetBlankFilePath(workbook);
         // The folders tool; the folder window it opens last can't start off Windows.
-        WithPanelExcel(workbook.Application, () => Record.Exception(WorkbookCommands.InitializeWorkbookFolders));
+        WithPanelExcel(workbook.Application, () => Record.Exception(WorkbookExporter.InitializeWorkbookFolders));
         Assert.True(Directory.Exists(Path.Combine(folder, ExcelReportHelper.DocumentsFolderName)));
 
         (string text, Tone tone) = ActExport.Run(workbook, new[] { 3 }, ExportMode.PerSheet, true);
@@ -276,7 +276,7 @@ public class ExportDialogTests
                 else form.DialogResult = result;
             };
             timer.Start();
-            WorkbookCommands.ShowSettingsDialog();
+            WorkbookExporter.ShowSettingsDialog();
         }
     }
 

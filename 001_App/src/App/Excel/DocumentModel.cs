@@ -23,12 +23,12 @@ namespace App.Excel
         public IReadOnlyList<string> GetLinks() { return links; }
         public void SetLinks(IReadOnlyList<string> value) { links = value; }
         private IReadOnlyList<string> links = new List<string>();
-        public IReadOnlyList<DocumentSection> GetSections() { return sections; }
+        public IReadOnlyList<ReadOnlyStringList> GetSections() { return sections; }
         /// <summary>
         /// Stores into the sections field, not links.
         /// </summary>
-        public void SetSections(IReadOnlyList<DocumentSection> value) { sections = value; }
-        private IReadOnlyList<DocumentSection> sections = new List<DocumentSection>();
+        public void SetSections(IReadOnlyList<ReadOnlyStringList> value) { sections = value; }
+        private IReadOnlyList<ReadOnlyStringList> sections = new List<ReadOnlyStringList>();
     }
     internal static class FileLookup
     {
@@ -50,7 +50,7 @@ namespace App.Excel
                 List<(int Row, Report Report)> rows = ExcelReportHelper.ReadEntryRows(workbook);
                 List<Report> reports = rows.Select(row => row.Report).ToList();
                 FileExistsChecker checker = new FileExistsChecker { baseDirectory = ExcelReportHelper.GetBlankFilePath(workbook) };
-                model.SetSections(rows.Select((row, index) => new DocumentSection(
+                model.SetSections(rows.Select((row, index) => new ReadOnlyStringList(
                     new DocumentEntry(row.Row, row.Report.GetAuthor(), row.Report.GetTitle().Trim().Length > 0 ? row.Report.GetTitle().Trim() : row.Report.GetRevision().ToString()),
                     CitationFormatter.ValidateEntry(reports, index, checker.Exists).Select(issue => issue.Text).ToList())).ToList());
             }

@@ -55,11 +55,11 @@ namespace App.Excel {
         }
     }
 
-    internal sealed class DocumentSection {
+    internal sealed class ReadOnlyStringList {
         private readonly System.Collections.Generic.IReadOnlyList<string> issues;
         private readonly DocumentEntry entry;
 
-        public DocumentSection(DocumentEntry entry, System.Collections.Generic.IReadOnlyList<string> issues) {
+        public ReadOnlyStringList(DocumentEntry entry, System.Collections.Generic.IReadOnlyList<string> issues) {
             this.entry = entry;
             this.issues = issues;
         }

@@ -19,12 +19,12 @@ internal sealed class PaneFlags
   public bool IsVisible() => this.isVisible;
 }
 
-internal sealed class SheetReport
+internal sealed class ErrorReport
 {
   private readonly string message;
   private readonly IReadOnlyList<PaneFlags> entries;
 
-  public SheetReport(string message, IReadOnlyList<PaneFlags> entries)
+  public ErrorReport(string message, IReadOnlyList<PaneFlags> entries)
   {
     this.message = message;
     this.entries = entries;
@@ -37,7 +37,7 @@ internal sealed class SheetReport
   /// <summary>
   /// Gives a report with an empty, non-null entry list.
   /// </summary>
-  public static SheetReport Create(string message) => new SheetReport(message, Array.Empty<PaneFlags>());
+  public static ErrorReport Create(string message) => new ErrorReport(message, Array.Empty<PaneFlags>());
 }
 
 internal static class SheetReader
@@ -46,15 +46,15 @@ internal static class SheetReader
   /// The quick-entry page's report of the active sheet: its name and how many rows under the
   /// header hold a value. Anything but a worksheet gives an empty report.
   /// </summary>
-  public static SheetReport Read(global::Microsoft.Office.Interop.Excel.Application application)
+  public static ErrorReport Read(global::Microsoft.Office.Interop.Excel.Application application)
   {
     if (application.ActiveSheet is not global::Microsoft.Office.Interop.Excel.Worksheet sheet)
     {
-      return SheetReport.Create(App.Text.StringPool.GetString18());
+      return ErrorReport.Create(App.Text.StringPool.GetString18());
     }
 
     var rows = Read(sheet).Count(cells => cells.Any(cell => cell.Length > 0));
-    return SheetReport.Create(sheet.Name + App.Text.StringPool.GetString440() + rows);
+    return ErrorReport.Create(sheet.Name + App.Text.StringPool.GetString440() + rows);
   }
 
   private static IEnumerable<IReadOnlyList<string>> Read(global::Microsoft.Office.Interop.Excel.Worksheet sheet)

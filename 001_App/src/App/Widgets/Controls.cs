@@ -50,11 +50,11 @@ namespace App.Widgets {
                 return false;
             }
 
-            // This message goes to the first IHorizontalWheelHandler up the parent chain from the control
+            // This message goes to the first IWheelHandler up the parent chain from the control
             // under the cursor. It is consumed only if such a handler is found.
             if (m.Msg == 0x020E) {
                 for (Control c = Control.FromChildHandle(WindowFromPoint(Cursor.Position)); c != null; c = c.Parent)
-                    if (c is IHorizontalWheelHandler wh) { wh.HandleHorizontalWheel((short)((long)m.WParam >> 16)); return true; }
+                    if (c is IWheelHandler wh) { wh.HandleHorizontalWheel((short)((long)m.WParam >> 16)); return true; }
                 return false;
             }
 

@@ -42,7 +42,7 @@ namespace App.Widgets
             return Math.Max(0, _quickModeTabs.SelectedIndex);
         }
 
-        internal void ShowReport(SheetReport report)
+        internal void ShowReport(ErrorReport report)
         {
             _statusText = report.Message;
             _quickHeader.UpdateSubtitle(_statusText);
@@ -125,7 +125,7 @@ namespace App.Widgets
         private void RenderDocument(DocumentModel document)
         {
             List<object> rows = new List<object>();
-            foreach (IGrouping<string, DocumentSection> group in document.GetSections().GroupBy(entry => entry.GetEntry().GetName().Trim(), StringComparer.OrdinalIgnoreCase))
+            foreach (IGrouping<string, ReadOnlyStringList> group in document.GetSections().GroupBy(entry => entry.GetEntry().GetName().Trim(), StringComparer.OrdinalIgnoreCase))
             {
                 rows.Add(group.Key);
                 if (!_collapsedGroups.Contains(group.Key))
@@ -135,7 +135,7 @@ namespace App.Widgets
             }
 
             _entryRows = rows;
-            _entryList.SetItems(rows.Select(row => row is DocumentSection entry
+            _entryList.SetItems(rows.Select(row => row is ReadOnlyStringList entry
                 ? new BadgedItem(entry.GetEntry().GetKey(), string.Join(StringPool.GetString218(), entry.GetIssues()), Array.Empty<(string, Color)>())
                 : new BadgedItem((string)row, StringPool.GetString18(), Array.Empty<(string, Color)>())), index => false);
             _entryListSection.UpdateSubtitle(document.GetSections().Count.ToString());

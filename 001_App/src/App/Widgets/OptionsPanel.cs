@@ -61,7 +61,7 @@ namespace App.Widgets
         /// Questions in display order, aligned with _questionList rows; SetQuestions replaces
         /// it and the selection and delete handlers index into it.
         /// </summary>
-        private IReadOnlyList<Question> _questions;
+        private IReadOnlyList<MergeRequest> _questions;
         private readonly ScrollPanel _documentPage;
         private readonly ToneBadge _documentStatusBadge;
         private readonly SectionPanel _entryListSection;
@@ -69,7 +69,7 @@ namespace App.Widgets
         private readonly ToneBadge _selectionSummaryBadge;
         /// <summary>
         /// Rows of _entryList in display order: a string row is a group header and a
-        /// DocumentSection row is an entry, so list indices read from the list box index
+        /// ReadOnlyStringList row is an entry, so list indices read from the list box index
         /// directly into this list.
         /// </summary>
         private List<object> _entryRows;
@@ -89,7 +89,7 @@ namespace App.Widgets
         /// Full entry list, including entries not present as rows; OnEntryMoved searches it when
         /// the drop position has no following entry in its group.
         /// </summary>
-        private IReadOnlyList<DocumentSection> _entries;
+        private IReadOnlyList<ReadOnlyStringList> _entries;
         /// <summary>
         /// Starts true and is changed only by the export toggle; it is passed as the last argument
         /// of ExportRequested.
@@ -109,8 +109,8 @@ namespace App.Widgets
         internal event Action<string, string> RoomMoved;
         internal event Action GroupActionRequested;
         internal event Action<string> QuestionAddRequested;
-        internal event Action<Question> QuestionOpened;
-        internal event Action<IReadOnlyList<Question>> QuestionsDeleteRequested;
+        internal event Action<MergeRequest> QuestionOpened;
+        internal event Action<IReadOnlyList<MergeRequest>> QuestionsDeleteRequested;
         internal event Action QuestionsRefreshRequested;
         internal event Action QuestionSheetRequested;
         internal event Action DocumentReloadRequested;
@@ -166,7 +166,7 @@ namespace App.Widgets
             _questionsNoticeBadge = new ToneBadge(Tone.Neutral) { Visible = false };
             _questionListSection = new SectionPanel(StringPool.GetString363(), IconKind.Merge);
             _questionList = new OwnerDrawListBox { Height = Theme.ScaleInt(230) };
-            _questions = Array.Empty<Question>();
+            _questions = Array.Empty<MergeRequest>();
             _documentPage = new ScrollPanel();
             _documentStatusBadge = new ToneBadge(Tone.Danger);
             _entryListSection = new SectionPanel(StringPool.GetString364(), IconKind.Document);
@@ -178,7 +178,7 @@ namespace App.Widgets
             _collapsedGroups = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             _exportModeTabs = new SegmentedTabBar { Height = Theme.ScaleInt(32) };
             _exportNoticeBadge = new ToneBadge(Tone.Neutral) { Visible = false };
-            _entries = Array.Empty<DocumentSection>();
+            _entries = Array.Empty<ReadOnlyStringList>();
             _padding = true;
             _statusText = StringPool.GetString18();
             _toggles = new Dictionary<string, LabeledToggle>();
@@ -377,7 +377,7 @@ namespace App.Widgets
             _questionsPage.Controls.Add(_questionListSection);
         }
 
-        internal void SetQuestions(IReadOnlyList<Question> questions)
+        internal void SetQuestions(IReadOnlyList<MergeRequest> questions)
         {
             // Records the selection by each question's Row() rather than by list position, so a
             // refresh that reorders or inserts questions keeps the same questions selected; indices
@@ -483,20 +483,20 @@ namespace App.Widgets
         /// Returns null for an out-of-range index or a group header row, so callers can pass any
         /// selected index and filter out nulls.
         /// </summary>
-        private DocumentSection GetListEntry(int index)
+        private ReadOnlyStringList GetListEntry(int index)
         {
             if (index < 0 || index >= _entryRows.Count)
             {
                 return null;
             }
-            return _entryRows[index] as DocumentSection;
+            return _entryRows[index] as ReadOnlyStringList;
         }
 
         private void UpdateSelectionSummary()
         {
             // Keeps at most the first three selected entries that have at least one name; header
             // rows and entries without names are skipped.
-            List<DocumentSection> selected = _entryList.SelectedIndices.Cast<int>().Select(GetListEntry).Where(entry => entry != null && entry.GetIssues().Count > 0).Take(3).ToList();
+            List<ReadOnlyStringList> selected = _entryList.SelectedIndices.Cast<int>().Select(GetListEntry).Where(entry => entry != null && entry.GetIssues().Count > 0).Take(3).ToList();
             // The badge is made as wide as the list but never narrower than 200 scaled pixels.
             _selectionSummaryBadge.SetPreferredWidth(Math.Max(Theme.ScaleInt(200), _entryList.Width));
             // With nothing selected, the text is the empty join followed by the pooled empty
@@ -512,7 +512,7 @@ namespace App.Widgets
         private void OnEntryMoved(int fromIndex, int toIndex)
         {
             List<object> rows = _entryRows.ToList();
-            if (fromIndex < 0 || fromIndex >= rows.Count || !(rows[fromIndex] is DocumentSection moved))
+            if (fromIndex < 0 || fromIndex >= rows.Count || !(rows[fromIndex] is ReadOnlyStringList moved))
             {
                 return;
             }
@@ -535,7 +535,7 @@ namespace App.Widgets
             // moved entry now precedes; in the example above that is e2.
             for (int i = start; i > 0 && i < rows.Count && !(rows[i] is string); i++)
             {
-                if (rows[i] is DocumentSection next)
+                if (rows[i] is ReadOnlyStringList next)
                 {
                     beforeId = next.GetEntry().GetId();
                     found = true;
@@ -548,7 +548,7 @@ namespace App.Widgets
             {
                 // The full entry list, minus the moved entry, is searched for the last entry whose
                 // trimmed name matches the group case-insensitively.
-                List<DocumentSection> others = _entries.Where(entry => entry.GetEntry().GetId() != moved.GetEntry().GetId()).ToList();
+                List<ReadOnlyStringList> others = _entries.Where(entry => entry.GetEntry().GetId() != moved.GetEntry().GetId()).ToList();
                 int lastInGroup = others.FindLastIndex(entry => string.Equals(entry.GetEntry().GetName().Trim(), group, StringComparison.OrdinalIgnoreCase));
                 if (lastInGroup >= 0)
                 {
@@ -589,7 +589,7 @@ namespace App.Widgets
             return button;
         }
 
-        private static BadgedItem CreateQuestionItem(Question question)
+        private static BadgedItem CreateQuestionItem(MergeRequest question)
         {
             // Two pooled substrings in the label are each replaced by a third before display. A
             // question for which IsHidden() is true gets a single red badge; otherwise the row has
@@ -605,7 +605,7 @@ namespace App.Widgets
         /// Pooled text surrounds the entry key, followed by each name prefixed with a pooled marker
         /// and joined by the same separator the summary badge uses.
         /// </summary>
-        private static string DescribeEntry(DocumentSection entry)
+        private static string DescribeEntry(ReadOnlyStringList entry)
         {
             return StringPool.GetString304() + entry.GetEntry().GetKey() + StringPool.GetString625() + string.Join(StringPool.GetString218(), entry.GetIssues().Select(name => StringPool.GetString822() + name));
         }
@@ -694,7 +694,7 @@ namespace App.Widgets
         {
             // Selected indices at or beyond the cached count are skipped; the selection is raised
             // only when at least one request remains.
-            List<Question> selected = _questionList.SelectedIndices.Cast<int>().Where(index => index < _questions.Count).Select(index => _questions[index]).ToList();
+            List<MergeRequest> selected = _questionList.SelectedIndices.Cast<int>().Where(index => index < _questions.Count).Select(index => _questions[index]).ToList();
             if (selected.Count > 0)
             {
                 QuestionsDeleteRequested?.Invoke(selected);
@@ -705,7 +705,7 @@ namespace App.Widgets
         {
             // GetListEntry returns null for no selection (-1) and for a header row, so
             // double-clicking a header opens nothing.
-            DocumentSection entry = GetListEntry(_entryList.SelectedIndex);
+            ReadOnlyStringList entry = GetListEntry(_entryList.SelectedIndex);
             if (entry != null)
             {
                 EntryOpened?.Invoke(entry.GetEntry().GetId());

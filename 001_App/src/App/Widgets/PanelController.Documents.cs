@@ -26,9 +26,9 @@ namespace App.Widgets
             panel.EntriesDeleteRequested += rows => RunForPage(PageExportIndex, () => DeleteEntries(rows));
             panel.EntryMoved += (row, beforeRow, group) => RunForPage(PageExportIndex, () => MoveEntry(row, beforeRow, group));
             panel.ActSheetRequested += () => RunForPage(PageExportIndex, OpenActSheet);
-            panel.FoldersRequested += () => RunForPage(PageExportIndex, WorkbookCommands.InitializeWorkbookFolders);
+            panel.FoldersRequested += () => RunForPage(PageExportIndex, WorkbookExporter.InitializeWorkbookFolders);
             panel.EntriesCheckRequested += () => RunForPage(PageExportIndex, CheckEntries);
-            panel.TemplateSetupRequested += () => RunForPage(PageExportIndex, WorkbookCommands.ShowSettingsDialog);
+            panel.TemplateSetupRequested += () => RunForPage(PageExportIndex, WorkbookExporter.ShowSettingsDialog);
         }
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace App.Widgets
             string folder = ExcelReportHelper.GetBlankFilePath(workbook);
             bool confirmed;
             using (var form = new MainForm(ExcelReportHelper.ReadSettings(workbook), rows.Select(entry => entry.Report).ToList(), index, row,
-                folder, folder != null ? FileHelper.EnsureDefaultFile(folder) : StringPool.GetString18(), text => WorkbookCommands.PromptRange(workbook, text)))
+                folder, folder != null ? FileHelper.EnsureDefaultFile(folder) : StringPool.GetString18(), text => WorkbookExporter.PromptRange(workbook, text)))
             {
                 confirmed = form.ShowCentered(new WindowHandleAdapter(GetExcelInstance())) == DialogResult.OK && form.IsCommitted();
                 if (confirmed)

@@ -426,7 +426,7 @@ namespace App.Widgets
             });
         }
 
-        private static void DeleteQuestions(IReadOnlyList<Question> questions)
+        private static void DeleteQuestions(IReadOnlyList<MergeRequest> questions)
         {
             // The prompt lists at most ten numbers and adds a suffix beyond that, so 12 questions
             // show ten entries plus the suffix. Button2 is the default, so pressing Enter
@@ -513,7 +513,7 @@ namespace App.Widgets
                     var workbook = GetExcelInstance().ActiveWorkbook;
                     // With no active workbook, the requests page gets an empty list instead of
                     // reading questions.
-                    var items = workbook != null ? QuestionSheet.ReadQuestions(workbook) : new List<Question>();
+                    var items = workbook != null ? QuestionSheet.ReadQuestions(workbook) : new List<MergeRequest>();
                     showPage = p => p.SetQuestions(items);
                     break;
             }

@@ -1,7 +1,7 @@
 /*
  * Keeps a question log on its own worksheet, where row 1 holds headers and each later row is one
  * question. Adding a question creates the sheet on demand, binds the cells to a new hidden
- * workbook name and appends a row. Reading turns rows back into Question objects and prefers
+ * workbook name and appends a row. Reading turns rows back into MergeRequest objects and prefers
  * the live binding over the stored address text. Deleting removes rows together with their names
  * and closes the gaps in numbering. Selecting merges the stored addresses, activates and selects
  * them, and centres them in the window.
@@ -41,9 +41,9 @@ namespace App.Widgets
         };
 
         /// <summary>Читает вопросы из листа вопросов; пустой список, если листа нет.</summary>
-        public static List<Question> ReadQuestions(Excel.Workbook workbook)
+        public static List<MergeRequest> ReadQuestions(Excel.Workbook workbook)
         {
-            var list = new List<Question>();
+            var list = new List<MergeRequest>();
             var ws = GetExisting(workbook);
             if (ws == null) return list;
             // LastRow looks only at column 1, so on a sheet with just headers it returns 1 and the
@@ -62,7 +62,7 @@ namespace App.Widgets
                 var (sheet, cell, hidden) = ReadReference(workbook, ws, row);
                 // The live binding wins: the sheet and address text from columns 2 and 3 are used
                 // only when ReadReference returns null for them.
-                list.Add(new Question(row, number,
+                list.Add(new MergeRequest(row, number,
                     sheet ?? listed, cell ?? Cell(ws, row, 3),
                     Cell(ws, row, 4), Cell(ws, row, 5), Cell(ws, row, 6), hidden));
             }
@@ -99,7 +99,7 @@ namespace App.Widgets
         }
 
         /// <summary>Удаляет переданные вопросы с листа вместе с их скрытыми именами и перенумеровывает оставшиеся.</summary>
-        public static void DeleteQuestions(Excel.Workbook workbook, IEnumerable<Question> questions)
+        public static void DeleteQuestions(Excel.Workbook workbook, IEnumerable<MergeRequest> questions)
         {
             var ws = GetExisting(workbook);
             if (ws == null) return;
@@ -125,7 +125,7 @@ namespace App.Widgets
         }
 
         /// <summary>Фокус на ячейку вопроса: указанный лист, выделение и перевод на экран.</summary>
-        public static void SelectQuestion(Excel.Application app, Excel.Workbook workbook, Question question)
+        public static void SelectQuestion(Excel.Application app, Excel.Workbook workbook, MergeRequest question)
         {
             if (question.IsHidden())
                 throw new InvalidOperationException("Ячейки из скрытого диапазона на экран не выносятся.");

@@ -21,10 +21,10 @@ namespace App.Widgets
         /// selection B2:C3 gives entries from B2 and C2, with values from B3 and C3; a later area
         /// that touches column B adds nothing.
         /// </summary>
-        public static List<ColumnEntry> ReadColumns(Range range)
+        public static List<Notice> ReadColumns(Range range)
         {
             Worksheet sheet = range.Worksheet;
-            List<ColumnEntry> columns = new List<ColumnEntry>();
+            List<Notice> columns = new List<Notice>();
             HashSet<int> seenColumns = new HashSet<int>();
             foreach (Range area in range.Areas)
             foreach (Range cell in area.Cells)
@@ -36,7 +36,7 @@ namespace App.Widgets
                     string value = (((Range)sheet.Cells[cell.Row + 1, cell.Column]).Text as string ?? App.Text.StringPool.GetString18()).Trim();
                     // A blank caption is replaced by the cell's relative A1 address, such as C2,
                     // so every entry still has a label.
-                    columns.Add(new ColumnEntry(
+                    columns.Add(new Notice(
                         cell.Column,
                         caption.Length == 0 ? ((string)cell.Address[false, false, XlReferenceStyle.xlA1] ?? App.Text.StringPool.GetString18()) : caption,
                         value));
@@ -57,7 +57,7 @@ namespace App.Widgets
         /// a number when the text reads as one. The result holds the new name, the entry count,
         /// the count of entries with a non-zero value and the captions of the others.
         /// </summary>
-        public static SheetSummary CreateSheet(Application app, Worksheet source, List<ColumnEntry> columns, string sheetName)
+        public static ReleaseInfo CreateSheet(Application app, Worksheet source, List<Notice> columns, string sheetName)
         {
             Worksheet sheet = (Worksheet)((Workbook)source.Parent).Worksheets.Add(System.Type.Missing, source);
             sheet.Name = sheetName;
@@ -65,7 +65,7 @@ namespace App.Widgets
             WriteLabelRow(sheet, 2, source.Name);
             List<string> withoutValue = new List<string>();
             int row = 3;
-            foreach (ColumnEntry column in columns)
+            foreach (Notice column in columns)
             {
                 sheet.Cells[row, 1].Value2 = column.Caption();
                 sheet.Cells[row, 2].Value2 = double.TryParse(column.Value, NumberStyles.Number, CultureInfo.CurrentCulture, out double number) ? (object)number : column.Value;
@@ -74,7 +74,7 @@ namespace App.Widgets
                 row++;
             }
             ApplyThinBorders(sheet.Range[sheet.Cells[3, 1], sheet.Cells[row - 1, 2]]);
-            return new SheetSummary(sheet.Name, columns.Count, columns.Count - withoutValue.Count, withoutValue);
+            return new ReleaseInfo(sheet.Name, columns.Count, columns.Count - withoutValue.Count, withoutValue);
         }
 
         private static bool IsNonZero(Worksheet sheet, int row, int column)

@@ -273,7 +273,7 @@ namespace App.Widgets
     /// <summary>
     /// Holds eight values that are set only in the constructor and cannot change afterwards.
     /// </summary>
-    internal sealed class Question
+    internal sealed class MergeRequest
     {
         private readonly int row;
         private readonly int number;
@@ -284,7 +284,7 @@ namespace App.Widgets
         public string Author { get; }
         private readonly bool isHidden;
 
-        public Question(int row, int number, string sheet, string address, string text, string date, string author, bool isHidden)
+        public MergeRequest(int row, int number, string sheet, string address, string text, string date, string author, bool isHidden)
         {
             this.row = row;
             this.number = number;

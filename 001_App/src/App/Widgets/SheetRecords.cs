@@ -1,13 +1,13 @@
 /*
- * Defines two immutable data holders: ColumnEntry pairs a column number with a caption and value, and
- * SheetSummary holds a sheet name, two counts and a list of captions. Both set every field once
+ * Defines two immutable data holders: Notice pairs a column number with a caption and value, and
+ * ReleaseInfo holds a sheet name, two counts and a list of captions. Both set every field once
  * in their constructors and expose them only through read-only accessors.
  */
 using System.Collections.Generic;
 
 namespace App.Widgets
 {
-    internal sealed class ColumnEntry
+    internal sealed class Notice
     {
         private readonly int column;
 
@@ -15,7 +15,7 @@ namespace App.Widgets
 
         private readonly string value;
 
-        public ColumnEntry(int column, string caption, string value)
+        public Notice(int column, string caption, string value)
         {
             this.column = column;
             this.caption = caption;
@@ -38,7 +38,7 @@ namespace App.Widgets
         }
     }
 
-    internal sealed class SheetSummary
+    internal sealed class ReleaseInfo
     {
         private readonly string name;
 
@@ -48,7 +48,7 @@ namespace App.Widgets
 
         private readonly IReadOnlyList<string> captionsWithoutValue;
 
-        public SheetSummary(string name, int entryCount, int nonZeroCount, IReadOnlyList<string> captionsWithoutValue)
+        public ReleaseInfo(string name, int entryCount, int nonZeroCount, IReadOnlyList<string> captionsWithoutValue)
         {
             this.name = name;
             this.entryCount = entryCount;

@@ -15,7 +15,7 @@ internal interface IWheelScrollable
 /// <summary>
 /// Takes a horizontal wheel turn; delta is the signed wheel amount.
 /// </summary>
-internal interface IHorizontalWheelHandler
+internal interface IWheelHandler
 {
     void HandleHorizontalWheel(int delta);
 }

@@ -22,7 +22,7 @@ using PtoPro.Dialogs;
 using Application = Microsoft.Office.Interop.Excel.Application;
 
 namespace App.Widgets {
-    internal static class WorkbookCommands {
+    internal static class WorkbookExporter {
         /// <summary>
         /// Win32 call that PromptRange uses to turn input to the Excel main window on and off
         /// around the cell picker.
